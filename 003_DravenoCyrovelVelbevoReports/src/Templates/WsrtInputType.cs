@@ -1,0 +1,30 @@
+using System;
+using System.Xml.Serialization;
+
+namespace Draveno.Cyrovel.Velbevo.Reports.Templates
+{
+    /// <summary>
+    /// Признак обязательности ввода значения в ячейку по нормативному документу
+    /// </summary>
+    [Serializable]
+    public enum WsrtInputType
+    {
+        /// <summary>
+        /// ячейка с автоматической простановкой значения или с текстом-заголовком
+        /// </summary>
+        [XmlEnum("0")]
+        ReadOnly,
+
+        /// <summary>
+        /// ячейка, требующая обязательного введения в нее значения
+        /// </summary>
+        [XmlEnum("1")]
+        Mandatory,
+
+        /// <summary>
+        /// ячейка, допускающая "пропуск" в заполнении
+        /// </summary>
+        [XmlEnum("2")]
+        Optional,
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace OfflineApplication.Business.Validation
+{
+    /// <summary>
+    /// Статус проверки
+    /// </summary>
+    [Serializable]
+    public enum ValidationStatus
+    {
+        Unknown = 0,
+        Error = 1,
+        Warning = 2,
+        Information = 4,
+        Valid = 5
+    }
+}

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Model.DataFilters;
+using System.Security.Cryptography.X509Certificates;
+using Draveno.Cyrovel.Velbevo.Signature;
+using Draveno.Cyrovel.ApplicationCore.Entities;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Model.CertificatesManagement;
+using System.Windows.Forms;
+
+namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDetail
+{
+    #region Общие действия
+
+    /// <summary>
+    /// Действие подготовки форм
+    /// </summary>
+    [Model.ActionAttribute("CreateReportFromReportFilteredTemplateAction", "Создать отчёт", "Создать отчёт", typeof(Template),
+        "Draveno.Cyrovel.Velbevo.OfflineApplication.Resources.Images.Toolbar.FormCreate.png")]
+    public class CreateReportFromReportFilteredTemplateAction : MasterDetailActionBase
+    {
+        /// <summary>
+        /// Выполняет подготовку отчётов
+        /// </summary>
+        public override void Do()
+        {
+            // Получаем форму
+            Template template = (Template)SelectedObject;
+
+            // The editor is built for the template chosen in CheckCanDo and shown in wizard mode.
+            Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowControls.ReportEditorPart control = new Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowControls.ReportEditorPart(template);
+
+            // Отображаем окно редактора
+            Program.MainWindow.WindowsManager.ShowManagedForm(control, Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows.ManagedFormMode.Wizard);
+        }
+
+        /// <summary>
+        /// Определить возможность выполнения действия
+        /// </summary>
+        /// <param name="context">Контекст</param>
+        public override void CheckCanDo(MasterDetailActionContext context)
+        {
+            string formName = context.CurrentFilterRules.ContainsKey("FormName")
+                ? context.CurrentFilterRules["FormName"].ToString()
+                : null;
+
+            string formOkud = context.CurrentFilterRules.ContainsKey("FormOkud")
+                ? context.CurrentFilterRules["FormOkud"].ToString()
+                : null;
+
+            string formVersion = context.CurrentFilterRules.ContainsKey("FormVersion")
+                ? context.CurrentFilterRules["FormVersion"].ToString()
+                : null;
+
+            // All three filter values are required; without this check a missing one would drop
+            // its restriction and could match too broadly.
+            if (String.IsNullOrEmpty(formName) || String.IsNullOrEmpty(formOkud) || String.IsNullOrEmpty(formVersion))
+            {
+                setCanDo(false);
+                return;
+            }
+
+            // Получаем форму
+            NHibernate.ICriteria templateCriteria = 
+                Data.Database.Instance.Session.CreateCriteria(typeof(OfflineApplication.Model.Template));
+
+            // Always true after the check above, so every restriction is applied.
+            if (!String.IsNullOrEmpty(formName))
+            {
+                templateCriteria = templateCriteria.Add(NHibernate.Criterion.Restrictions.InsensitiveLike("Name", formName, NHibernate.Criterion.MatchMode.Anywhere));
+            }
+
+            if (!String.IsNullOrEmpty(formOkud))
+            {
+                // The OKUD property is cast to a string so a partial, case-insensitive match works
+                // on it.
+                templateCriteria = templateCriteria.Add(NHibernate.Criterion.Restrictions.InsensitiveLike(
+                        NHibernate.Criterion.Projections.Cast(NHibernate.NHibernateUtil.String, NHibernate.Criterion.Projections.Property("_okud")), formOkud, NHibernate.Criterion.MatchMode.Anywhere));
+            }
+
+            if (!String.IsNullOrEmpty(formVersion))
+            {
+                templateCriteria = templateCriteria.Add(NHibernate.Criterion.Restrictions.InsensitiveLike("Version", formVersion, NHibernate.Criterion.MatchMode.Anywhere));
+            }
+
+            // Runs a database query on every availability check, so it costs a round trip each
+            // time the filter changes.
+            System.Collections.IList templates = templateCriteria.List();
+
+            // Only a single match enables the action; zero or several matches disable it, since
+            // the editor needs one unambiguous template.
+            if (templates.Count == 1)
+            {
+                // The matched template replaces the selection, so Do opens the editor for the
+                // filtered form, not for whatever row was selected.
+                SelectedObject = (OfflineApplication.Model.Template)templates[0];
+                setCanDo(true);
+            }
+            else
+            {
+                setCanDo(false);
+            }
+
+        }
+
+
+        /// <summary>
+        /// Устанавливает значение доступности действия и генерирует событие 
+        /// при его изменении
+        /// </summary>
+        /// <param name="cando">Новое значение признака выполнения действия</param>
+        private void setCanDo(bool cando)
+        {
+            // Holds whether the value changes, not the old value, so the event fires only on a
+            // real change.
+            bool oldValue = CanDo != cando;
+
+            CanDo = cando;
+
+            if (oldValue)
+            {
+                onCanDoChanged();
+            }
+        }
+    }
+        #endregion
+}

@@ -1,0 +1,64 @@
+using System;
+using System.Windows.Forms;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Controls;
+
+namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows
+{
+    /// <summary>
+    /// форма прогресса действия
+    /// </summary>
+    public partial class ActionProgressFormWithOpenFolder : ActionProgressForm
+    {
+        //путь открытия папки с файлом при нажатии на кнопку
+        private string _pathOpenFolderWithFile;
+
+        /// <summary>
+        /// Must be set before the action completes, otherwise the button stays hidden.
+        /// </summary>
+        public string PathOpenFolderWithFile
+        {
+            get { return _pathOpenFolderWithFile; }
+            set { _pathOpenFolderWithFile = value; }
+        }
+
+        public ActionProgressFormWithOpenFolder(IProgressAction action)
+            :base(action)
+        {
+            InitializeComponent();
+        }
+
+        protected override void onActionDone(object sender, ActionProgressDoneEventArgs e)
+        {
+            base.onActionDone(sender, e);
+
+            // The button is shown only when this runs on the UI thread and a path was set before
+            // the action finished.
+            if (!this.InvokeRequired && (!String.IsNullOrEmpty(_pathOpenFolderWithFile)))
+            {
+                //включить отображение кнопки открытия папки
+                buttonOpenFolder.Visible = true;
+            }
+        }
+
+        /// <summary>
+        /// открыть папку где сохранен файл.
+        /// и выделить его
+        /// </summary>
+        private void buttonOpenFolder_Click(object sender, EventArgs e)
+        {
+            // Checked on each click, since the file may be moved or deleted after the action
+            // finishes; a null or empty path also fails here and shows the error.
+            if (!System.IO.File.Exists(_pathOpenFolderWithFile))
+            {
+                MessageBox.Show("Не корректный путь к файлу", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+
+            // Explorer's "/select," switch opens the parent folder with the file highlighted; the
+            // path is wrapped in quotes so spaces don't split it into separate arguments.
+            string argument = @"/select, " + "\"" + _pathOpenFolderWithFile + "\"";
+            System.Diagnostics.Process.Start("explorer.exe", argument);
+        }
+    }
+}
