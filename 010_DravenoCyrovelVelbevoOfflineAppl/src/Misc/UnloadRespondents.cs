@@ -11,6 +11,7 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Configuration;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model.ViewModel;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Helpers;
 using UniversalDataExchangeFormat.Format;
+using UniversalDataExchangeFormat.Models;
 using UniversalDataExchangeFormat.Serialization;
 
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
