@@ -126,6 +126,15 @@ namespace Draveno.Stat.Signature.Signer
             }
             return false;
         }
+
+        /// <summary>
+        /// Открывает форму выбора личного сертификата для подписи
+        /// </summary>
+        /// <returns>Выбранный сертификат</returns>
+        public X509Certificate2 PromptCertificate()
+        {
+            return new CryptoPro().PromptCertificate();
+        }
         #endregion
     }
 }
