@@ -46,6 +46,14 @@ namespace Draveno.Cyrovel.Velbevo.Reports
             throw new NotSupportedException();
         }
 
+        /// <summary>
+        /// Приводит код периода нового формата к старому, как и отчёт.
+        /// </summary>
+        public int GetRawPeriod(int period)
+        {
+            return WsrReport.IsValidPeriod(period) ? period % 100 : period;
+        }
+
         public PeriodCheckSource(int year, int periodNumber)
         {
             _year = year;

@@ -1028,13 +1028,13 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                         {
                             if (colresults.ContainsKey(col.Code))
                             {
-                                if ((col.TemplateCell == null) || (col.TemplateCell.InputType != WsrtTemplateCellInputType.None))
+                                if ((col.TemplateCell == null) || (col.TemplateCell.InputType != WsrtInputType.ReadOnly))
                                 {
                                     string cellResult = col.Validate();
                                     // hasValues is set only by a non-empty cell that has a
                                     // template cell with an input type. A cell without a template
                                     // cell is still validated but does not count as data.
-                                    if (col.TemplateCell != null && col.TemplateCell.InputType != WsrtTemplateCellInputType.None && !string.IsNullOrEmpty(col.Value))
+                                    if (col.TemplateCell != null && col.TemplateCell.InputType != WsrtInputType.ReadOnly && !string.IsNullOrEmpty(col.Value))
                                     {
                                         hasValues = true;
                                     }
@@ -1210,7 +1210,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                                             // A specific cell that is empty and not editable is
                                             // filled with its default value before comparison, so
                                             // this method can change the report's data.
-                                            if (String.IsNullOrEmpty(spvalue) && row.GetSpecificColumn(i + 1).TemplateCell.InputType == WsrtTemplateCellInputType.None)
+                                            if (String.IsNullOrEmpty(spvalue) && row.GetSpecificColumn(i + 1).TemplateCell.InputType == WsrtInputType.ReadOnly)
                                             {
                                                 spvalue = row.GetDefaultValue(tsCols[i]);
                                                 if (!string.IsNullOrEmpty(spvalue))
@@ -1873,21 +1873,21 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                 var sect = _sections.GetByCode(section).TemplateSection;
                 switch (coordSelector)
                 {
-                    case CoordSelector.RowSelector:
-                    {
-                        return sect.GetValueColumns(from,to);
-                    }
-                    case CoordSelector.ColumnSelector:
+                    case CoordSelector.Row:
                     {
                         return sect.GetValueRows(from, to);
                     }
-                    case CoordSelector.Specific1Selector:
-                    case CoordSelector.Specific2Selector:
-                    case CoordSelector.Specific3Selector:
+                    case CoordSelector.Column:
                     {
-                        // Specific1, Specific2 and Specific3 map to specific indexes 1 to 3, which
+                        return sect.GetValueColumns(from,to);
+                    }
+                    case CoordSelector.Specific0:
+                    case CoordSelector.Specific1:
+                    case CoordSelector.Specific2:
+                    {
+                        // Specific0, Specific1 and Specific2 map to specific indexes 1 to 3, which
                         // relies on the three enum members being consecutive.
-                        return sect.GetSpecificCodes((int)coordSelector - (int)CoordSelector.Specific1Selector + 1, @from, to);
+                        return sect.GetSpecificCodes((int)coordSelector - (int)CoordSelector.Specific0 + 1, @from, to);
                     }
                     default:
                     {

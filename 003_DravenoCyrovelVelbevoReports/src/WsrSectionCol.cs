@@ -408,7 +408,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports
             //попытка обработки случая генерации до полной инициализации ячейки
             if (_ownerRow != null &&
                 _templateCell != null &&
-                _templateCell.InputType != CellInputType.Technical)
+                _templateCell.InputType != WsrtInputType.ReadOnly)
             {
                 // Technical cells do not pass changes up to the row and report.
                 _ownerRow.NotifyValueChanged(this, eventArgs);
@@ -544,7 +544,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                 }
                 if (this.TemplateCell != null)
                 {
-                    if (this.TemplateCell.InputType == CellInputType.Technical)
+                    if (this.TemplateCell.InputType == WsrtInputType.ReadOnly)
                     {
                         // для 0-вых колонок - не выгружаются
                         return false;

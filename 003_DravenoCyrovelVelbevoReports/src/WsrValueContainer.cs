@@ -182,9 +182,9 @@ namespace Draveno.Cyrovel.Velbevo.Reports
             // Добавляем валидатор формата
             try
             {
-                // A format of type Any adds no format check. Construction errors are swallowed,
+                // A format of type Unknown adds no format check. Construction errors are swallowed,
                 // leaving the cell without format validation.
-                if (col.TemplateCell.CellFormat != null && col.TemplateCell.CellFormat.FormatType != WsrtFormatType.Any)
+                if (col.TemplateCell.CellFormat != null && col.TemplateCell.CellFormat.FormatType != WsrtCellFormatType.Unknown)
                 {
                     AddValidator(new FormatValidator(col.TemplateCell.CellFormat));
                 }

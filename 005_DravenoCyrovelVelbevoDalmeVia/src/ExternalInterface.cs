@@ -44,6 +44,10 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
   {
     Warning = 0,
     Error = 1,
+    /// <summary>
+    /// Режим по умолчанию для контроля без заданного режима.
+    /// </summary>
+    HighRisk = 2,
     Blocked = -1
   }
 

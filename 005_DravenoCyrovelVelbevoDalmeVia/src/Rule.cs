@@ -5,6 +5,7 @@ using Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Ast.Control;
 using Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime;
 using Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types;
 using Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.CalculationEngine;
+using Irony;
 using Irony.Ast;
 using Irony.Parsing;
 using Irony.Interpreter;
@@ -62,11 +63,11 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
         public bool IsCrossPeriod { get; private set; }
 
         // Словарь для сообщений об ошибках
-        private static readonly Dictionary<ParserErrorLevel, string> _friendlyLevel = new Dictionary<ParserErrorLevel, string>
+        private static readonly Dictionary<ErrorLevel, string> _friendlyLevel = new Dictionary<ErrorLevel, string>
         {
-            {ParserErrorLevel.Error, "Ошибка"},
-            {ParserErrorLevel.Warning, "Предупреждение"},
-            {ParserErrorLevel.Info, "Инфо"},
+            {ErrorLevel.Error, "Ошибка"},
+            {ErrorLevel.Warning, "Предупреждение"},
+            {ErrorLevel.Info, "Инфо"},
         };
 
         /// <summary>
@@ -132,7 +133,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
         /// <param Типс="level"></param>
         /// <param Позиция="position"></param>
         /// <param Сообщение="message"></param>
-        private void AddError(ParserErrorLevel level, int position, string message)
+        private void AddError(ErrorLevel level, int position, string message)
         {
             // Format example: an error at position 7 gives "[Ошибка в позиции 7] message". A level
             // missing from _friendlyLevel throws KeyNotFoundException.
@@ -149,17 +150,18 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
             {
                 if (ParseTree.Root.AstNode == null)
                 {
-                    AddError(ParserErrorLevel.Error, 0, "Не удалось создать AST дерево");
+                    AddError(ErrorLevel.Error, 0, "Не удалось создать AST дерево");
                     return false;
                 }
                 // Argument-count and nested-sum errors are added only here, so a rule that was
                 // never validated can still run even if it has these errors.
                 CheckFunctions(ParseTree.Root.AstNode as IBrowsableAstNode);
-
-                // This also covers errors recorded by the constructor during parsing.
-                if (Errors.Count > 0)
-                    return false;
             }
+
+            // This also covers errors recorded by the constructor during parsing, after which
+            // the parser leaves no root.
+            if (Errors.Count > 0)
+                return false;
 
             return true;
         }
@@ -201,8 +203,8 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
                     // itself; sum(1 + sum(...)) is rejected.
                     if (function == "sum" && FindSum((childNodes as AstNodeList)[0], out location))
                     {
-                        AddError(ParserErrorLevel.Error,
-                                 astNode.Location.Position,
+                        AddError(ErrorLevel.Error,
+                                 astNode.Position,
                                  "Вложенный оператор SUM не допускается (позиция: " + location.Position + ")");
                     }
 
@@ -215,8 +217,8 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
                         if ((params_ as AstNodeList).Count < ExpectedParams[function][0]
                             || (params_ as AstNodeList).Count > ExpectedParams[function][1])
                         {
-                            AddError(ParserErrorLevel.Error,
-                                     astNode.Location.Position,
+                            AddError(ErrorLevel.Error,
+                                     astNode.Position,
                                      string.Format("{0} имеет некорректное количество параметров ({1}, ожидается: {2}{3})",
                                                    friendlyFunctionName,
                                                    (params_ as AstNodeList).Count,
@@ -296,7 +298,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
 
             if (astNode is BaseFunctionNode && (astNode as BaseFunctionNode).Name == "sum")
             {
-                location = astNode.Location;
+                location = (astNode as AstNode).Location;
                 return true;
             }
 
@@ -348,7 +350,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
             return RunResult.Invalid;
         }
         
-        internal BooleanMatrix<Matrix<double, DoubleCalculator>, double> Execute(IExternalRuntime externalRuntime, IArithmeticSetup arithmeticSetup, bool weak, IGatherSource gatherSource, List<string[]> conditionalRows)
+        internal BooleanMatrix<Matrix<double, DoubleCalculator>, double> Execute(IExternalRuntime externalRuntime, IArithmeticSetup arithmeticSetup, bool weak, IGatherSource gatherSource = null, List<string[]> conditionalRows = null)
         {
             if (Errors.Count == 0)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
 using Aspose.Cells;
@@ -63,8 +64,8 @@ namespace ObleDor.Data.Squeezer.Provider.Excel {
 				} else {
 					int index = 1;
 					while (rows.Length != 0) {
-						// FillWorksheet always returns an empty array, so this loop runs once and
-						// writes only the first 65536 rows.
+						// FillWorksheet returns the rows left after the 65536 it wrote, so each pass
+						// fills one more sheet.
 						rows = this.FillWorksheet(templateWorksheet, rows, index, ref startPage);
 						index = index + 1;
 					}
@@ -138,13 +139,13 @@ namespace ObleDor.Data.Squeezer.Provider.Excel {
 
 		private DocumentRow[] FillWorksheet(TemplateWorksheet templateWorksheet, DocumentRow[] rows, int index, ref int startPage) {
 			// The first template sheet reuses the blank sheet a new Workbook already contains;
-			// every other sheet is appended.
-			Worksheet worksheet = templateWorksheet._worksheet.Index == 0 ? this._workbook.Worksheets[0] : this._workbook.Worksheets[this._workbook.Worksheets.Add()];
+			// every other sheet, and every further part of a split sheet, is appended.
+			Worksheet worksheet = templateWorksheet._worksheet.Index == 0 && index <= 1 ? this._workbook.Worksheets[0] : this._workbook.Worksheets[this._workbook.Worksheets.Add()];
 			this.SetWorksheet(templateWorksheet, worksheet, index);
 			ArrayList autoFits = new ArrayList();
 			AutoFit currentAutoFit = null;
 			int rowIndex = 0;
-			// Rows past index 65535 are never written, whatever the length of rows.
+			// Rows past index 65535 are left for the next sheet.
 			while (rowIndex < rows.Length && rowIndex <= 65535) {
 				rows[rowIndex].Render(worksheet, rowIndex);
 				// Runs of consecutive Auto-height rows are merged into one AutoFit span, so each
@@ -217,7 +218,7 @@ namespace ObleDor.Data.Squeezer.Provider.Excel {
 
 				rowIndex++;
 			}
-			return new DocumentRow[0];
+			return rows.Skip(65536).ToArray();
 		}
 
 		/// <summary>

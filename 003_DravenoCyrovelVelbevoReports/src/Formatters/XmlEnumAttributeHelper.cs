@@ -7,7 +7,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Formatters
 	{
 		#region Методы
 
-		public static string GetValue(Enum en)
+		public static string GetValue(this Enum en)
 		{
 			// ToString returns a combined or numeric string for flag combinations and undefined
 			// values, so the lookup finds no member and that string is returned instead.

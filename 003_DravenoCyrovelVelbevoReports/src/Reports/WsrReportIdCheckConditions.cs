@@ -16,6 +16,6 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Reports
         /// <summary>
         /// Идентификатор шаблона не содержит номер периода, поэтому его нужно игнорировать при проверке.
         /// </summary>
-        NotCheckPeriod = 0x0001,
+        AllowEmptyPeriod = 0x0001,
     }
 }

@@ -10,10 +10,16 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
     public enum WsrtSectionColumnType
     {
         /// <summary>
-        /// Колонки, в которых хранится заголовок секции
+        /// Графа А: наименование строки
+        /// </summary>
+        [XmlEnum("A")]
+        Label,
+
+        /// <summary>
+        /// Графа Б: код строки (заголовок секции)
         /// </summary>
         [XmlEnum("B")]
-        Header,
+        Code,
 
         /// <summary>
         /// Колонки, в которых хранится значение для секции

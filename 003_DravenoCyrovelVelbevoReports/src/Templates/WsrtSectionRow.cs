@@ -235,7 +235,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
             {
                 // When the row's pr_inp rule is true the whole row is inactive, so no column takes
                 // input.
-                var rule = new Rule(InactiveClause, GrammarType.NipiRules);
+                var rule = new Rule(InactiveClause, GrammarType.Control);
                 if (rule.Run(report, null, true) == RunResult.True)
                 {
                     return result;
@@ -273,13 +273,13 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
 
             if (result && !String.IsNullOrEmpty(col.InactiveClause))
             {
-                var rule = new Rule(col.InactiveClause, GrammarType.NipiRules);
+                var rule = new Rule(col.InactiveClause, GrammarType.Control);
                 result = rule.Run(periodSource, null, true) != RunResult.True;
             }
 
             if (result && col.DefaultCell != null)
             {
-                result = col.DefaultCell.InputType != WsrtSectionInputType.NotInput;
+                result = col.DefaultCell.InputType != WsrtInputType.ReadOnly;
             }
 
             if (result && col.ColumnType == WsrtSectionColumnType.Specific)
@@ -293,13 +293,13 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
 
         private bool IsInputCell(WsrtSectionCell cell, IExternalRuntime periodSource)
         {
-            bool result = cell.InputType != WsrtSectionInputType.NotInput;
+            bool result = cell.InputType != WsrtInputType.ReadOnly;
 
             if (result)
             {
                 if (!string.IsNullOrEmpty(cell.InactiveClause))
                 {
-                    var rule = new Rule(cell.InactiveClause, GrammarType.NipiRules);
+                    var rule = new Rule(cell.InactiveClause, GrammarType.Control);
                     result = rule.Run(periodSource, null, true) != RunResult.True;
                 }
 
@@ -323,7 +323,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
             // is.
             if (!string.IsNullOrEmpty(InactiveClause))
             {
-                var rule = new Rule(InactiveClause, GrammarType.NipiRules);
+                var rule = new Rule(InactiveClause, GrammarType.Control);
                 if (rule.Run(report, null, true) == RunResult.True)
                 {
                     return result;

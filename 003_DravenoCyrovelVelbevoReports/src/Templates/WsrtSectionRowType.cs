@@ -10,10 +10,10 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
     public enum WsrtSectionRowType
     {
         /// <summary>
-        /// Строка только для чтения.
+        /// Строка только для чтения (текст, без значений).
         /// </summary>
         [XmlEnum("C")]
-        ReadOnly,
+        Text,
 
         /// <summary>
         /// Строка с входными полями.</summary>

@@ -8,7 +8,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars
     /// <summary>
     /// Базовый класс для грамматик.
     /// </summary>
-    class BaseGrammar : Grammar
+    class BaseGrammar : InterpretedLanguageGrammar
     {
         /// <summary>
         /// Кеш грамматики для быстрого запуска.

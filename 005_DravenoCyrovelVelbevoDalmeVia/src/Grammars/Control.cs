@@ -23,7 +23,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars
             var constant = new NumberLiteral("константа", NumberOptions.AllowStartEndDot | NumberOptions.AllowSign, typeof(LiteralValueNode)) { DefaultIntTypes = new[] { System.TypeCode.Int32 }, DefaultFloatType = System.TypeCode.Double };
             // Specifics are made of digits with '.', 'А' or 'Г' allowed as first characters, and
             // after that digits only.
-            var specification = new IdentifierTerminal("идентификатор специфики", ".АГ", "0123456789") { AstNodeType = typeof(LiteralValueNode) };
+            var specification = new IdentifierTerminal("идентификатор специфики", ".АГ", "0123456789") { AstConfig = { NodeType = typeof(LiteralValueNode) } };
             var integer = new NumberLiteral("номер", NumberOptions.IntOnly, typeof(LiteralValueNode)) { DefaultIntTypes = new[] { System.TypeCode.Int32 } };
             // Signs are turned off so that "1-5" in a coordinate list parses as a range, not as 1
             // followed by -5.
@@ -149,7 +149,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars
             // for typed terms.
             MarkTransient(arithmeticOperation, comparisonOperation, element, coord, section, regItem, functionName, spec, sumParameter, logicalExpression, logicalOperation, condition, arithmeticExpressionOrClone, sugarComparison, territory, list, item);
             // CreateAst is required: Rule.Validate reports an error when the root has no AST node.
-            LanguageFlags = LanguageFlags.CreateAst | LanguageFlags.CanRunSample;
+            LanguageFlags = LanguageFlags.CreateAst;
         }
 
         /// <summary>

@@ -83,7 +83,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars
             // Не будут выводиться в AST - транзитные грамматики
             MarkTransient(onClausule, logicalOperator, periodTerminal, operatorRepeater, generalClause, logicalClause);
 
-            LanguageFlags = LanguageFlags.CreateAst | LanguageFlags.CanRunSample; // Компиляция в Ast
+            LanguageFlags = LanguageFlags.CreateAst; // Компиляция в Ast
         }
 
         /// <summary>

@@ -1,8 +1,5 @@
-using System.Windows.Forms;
-using FarPoint.Win.Spread.CellType;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Configuration;
 using OfflineApplication.Business.Data;
-using OfflineApplication.Business.Data.FirebirdSql;
 
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
 {

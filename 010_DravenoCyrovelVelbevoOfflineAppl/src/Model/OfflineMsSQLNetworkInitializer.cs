@@ -1,7 +1,6 @@
 using System.Data.SqlClient;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Configuration;
 using OfflineApplication.Business.Data;
-using OfflineApplication.Business.Data.FirebirdSql;
 
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
 {

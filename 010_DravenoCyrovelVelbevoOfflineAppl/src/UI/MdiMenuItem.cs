@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI
@@ -96,7 +97,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI
 
             DropDownItems.Clear();
 
-            foreach (Model.IDocumentObject doc in Program.OpenDocuments)
+            foreach (IDocumentObject doc in Program.OpenDocuments)
             {
                 // The document's ToString gives the caption; the tag keeps the document for the
                 // click and for check marking.
@@ -126,6 +127,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI
             Program.OpenDocuments.ItemAdded += new CollectionChangeEventHandler<IDocumentObject>(OpenDocuments_ItemAdded);
             Program.OpenDocuments.ItemChanged += new CollectionChangeEventHandler<IDocumentObject>(OpenDocuments_ItemChanged);
             Program.OpenDocuments.ItemRemoved += new CollectionChangeEventHandler<IDocumentObject>(OpenDocuments_ItemRemoved);
+            Program.MainWindow.ActiveDocumentChanged += MainWindow_ActiveDocumentChanged;
         }
     }
 }

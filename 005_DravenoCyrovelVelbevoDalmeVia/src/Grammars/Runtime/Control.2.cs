@@ -1,6 +1,5 @@
 using System;
 using Irony.Interpreter;
-using Irony.Interpreter.Ast;
 using Irony.Parsing;
 
 using Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types;

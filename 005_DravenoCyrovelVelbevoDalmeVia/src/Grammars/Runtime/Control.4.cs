@@ -1,7 +1,5 @@
 using Irony.Interpreter;
-using Irony.Interpreter.Ast;
 using Irony.Parsing;
-using Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Functions;
 using Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types;
 using Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.CalculationEngine;
 using Irony;

@@ -4,7 +4,6 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime {
     using Irony.Parsing;
     using Irony.Interpreter;
     using Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types;
-    using Irony.Interpreter.Ast;
     using Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Ast;
     using Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.CalculationEngine;
     

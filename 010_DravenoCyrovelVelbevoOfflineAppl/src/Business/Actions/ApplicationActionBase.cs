@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using System.Reflection;
 using System.Xml.Serialization;
@@ -47,7 +49,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions
 		/// <summary>
 		/// Атрибут действия
 		/// </summary>
-		public Model.ActionAttribute ActionAttribute
+		public ActionAttribute ActionAttribute
 		{
 			get { return _actionAttribute; }
 		}

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
 
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail
 {

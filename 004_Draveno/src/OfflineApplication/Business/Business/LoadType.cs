@@ -20,6 +20,15 @@ namespace OfflineApplication.Business.Business
         OverwriteTemplate,
 
         [EnumCaption("Добавление ранее пропущенной версии")]
-        OldVersionTemplate
+        OldVersionTemplate,
+
+        // Имена, под которыми типы загрузки известны вызывающему коду.
+        New = NewFormTemplate,
+        NewTemplate = NewFormTemplate,
+        NewVersionTemplate = UpdateTemplate,
+        Replace = UpdateTemplate,
+        Update = OverwriteTemplate,
+        Replacement = OverwriteTemplate,
+        Archive = OldVersionTemplate
     }
 }

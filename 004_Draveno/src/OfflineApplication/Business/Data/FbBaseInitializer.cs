@@ -60,7 +60,7 @@ namespace OfflineApplication.Business.Data
             {
                 using (var command = connection.CreateCommand())
                 {
-                    command.CommandText = commandText;
+                    command.CommandText = commandText.Text;
                     
                     try
                     {

@@ -22,12 +22,12 @@ namespace OfflineApplication.Business.Data
         /// <summary>
         /// A local database file under the user's application-data folder.
         /// </summary>
-        static readonly string s_DatabasePath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ESSO"), "OfflineApplication.fdb");
+        static readonly string s_DatabasePath = Path.Combine(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "ESSO"), "OfflineApplication.fdb");
         /// <summary>
         /// ServerType=1 selects the Firebird embedded server, so no separate server process is
         /// used.
         /// </summary>
-        static readonly string s_ConnectionString = string.Format("Database=\"{0}\";ServerType=1;username=sysdba;password=masterkey;Charset=WIN1251;", s_DatabasePath);
+        static readonly string s_ConnectionString = string.Format("Database=\"{0}\";ServerType=1;username=sysdba;password=masterkey;Charset=WIN1251;ClientLibrary=libfbclient.so.2;", s_DatabasePath);
 
         public override string ConnectionString
         {
@@ -111,12 +111,12 @@ namespace OfflineApplication.Business.Data
                     script.Parse();
 
                     var com = con.CreateCommand();
-                    com.CommandText = script.Results[0];
+                    com.CommandText = script.Results[0].Text;
                     // The first statement checks that the version table exists. The second reads
                     // the version rows, whose fourth column holds the DB version.
                     if (com.ExecuteScalar() != null)
                     {
-                        com.CommandText = script.Results[1];
+                        com.CommandText = script.Results[1].Text;
                         using (var dr = com.ExecuteReader())
                         {
                             // A table with no rows or a null version counts as a damaged file, not

@@ -103,7 +103,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types
         /// The merge already collapses cross-source pairs; CheapDistinct then removes duplicates
         /// inside each source. Example: {1,1,3} with {1,2} gives 1,2,3.
         /// </summary>
-        public static IEnumerable<T1> DistinctMerge<T1>(IEnumerable<T1> source1, IEnumerable<T1> source2, IComparer<T1> comparer)
+        public static IEnumerable<T1> DistinctMerge<T1>(this IEnumerable<T1> source1, IEnumerable<T1> source2, IComparer<T1> comparer)
         {
             return CheapDistinct(Merge(source1, source2, comparer), comparer);
         }

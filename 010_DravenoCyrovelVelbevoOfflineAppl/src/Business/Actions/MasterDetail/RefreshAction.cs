@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Misc;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Misc.MasterDetail;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows;
 

@@ -4,7 +4,6 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Program;
 using OfflineApplication.Business.Validation;
 
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDetail

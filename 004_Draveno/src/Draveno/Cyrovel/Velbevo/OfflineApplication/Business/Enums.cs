@@ -94,6 +94,80 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
         /// </summary>
         [EnumCaption("Выгружен в xml")]
         UnloadToXML = 10,
+
+        /// <summary>
+        /// Отклонен
+        /// </summary>
+        [EnumCaption("Отклонен")]
+        Rejected = 11,
+
+        /// <summary>
+        /// Принят с предупреждениями
+        /// </summary>
+        [EnumCaption("Принят с предупреждениями")]
+        Warning = 12,
+
+        /// <summary>
+        /// Удален
+        /// </summary>
+        [EnumCaption("Удален")]
+        Deleted = 13,
+
+        /// <summary>
+        /// Загружен в программу
+        /// </summary>
+        [EnumCaption("Загружен в программу")]
+        LoadedIntoOfflineApp = 14,
+
+        /// <summary>
+        /// Сдача не разрешена
+        /// </summary>
+        [EnumCaption("Не разрешен")]
+        NotAllowed = 15,
+
+        /// <summary>
+        /// Разрешен к редактированию
+        /// </summary>
+        [EnumCaption("Разрешен к редактированию")]
+        AllowedToEdit = 16,
+
+        /// <summary>
+        /// Разрешен
+        /// </summary>
+        [EnumCaption("Разрешен")]
+        Allowed = 17,
+
+        /// <summary>
+        /// Проверен, запрошена подпись
+        /// </summary>
+        [EnumCaption("Проверен, запрошена подпись")]
+        ValidatedSignRequest = 18,
+
+        /// <summary>
+        /// Сдан
+        /// </summary>
+        [EnumCaption("Сдан")]
+        Completed = 19,
+
+        /// <summary>
+        /// Сдан другим способом
+        /// </summary>
+        [EnumCaption("Сдан другим способом")]
+        CompletedDifferentMethod = 20,
+
+        // Имена, под которыми состояния известны вызывающему коду.
+        Draft = Saved,
+        Editing = Saved,
+        Validated = Saved,
+        Accepted = Ok,
+        AcceptedByTogs = Ok,
+        Correct = Ok,
+        NotCorrect = Error,
+        Archived = Obsolete,
+        Unloaded = UnloadToXML,
+        SendingToGetNotification = UnloadToXML,
+        SentToVelbeVo = Sent,
+        ValidOnline = Sent,
     }
 
 }

@@ -27,18 +27,18 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
             TimeSpan result = new TimeSpan();
             switch (period)
             {
-                case WsrtPeriodType.Yearly:
+                case WsrtPeriodType.Annual:
                     result = now.AddYears(1) - now; break;
-                case WsrtPeriodType.TwiceYearly:
+                case WsrtPeriodType.Biannual:
                     result = now.AddMonths(6) - now; break;
-                case WsrtPeriodType.EveryQuarter:
+                case WsrtPeriodType.Quarterly:
                     result = now.AddMonths(3) - now; break;
                 case WsrtPeriodType.Monthly:
                     DateTime d = new DateTime(year, part, 1).AddMonths(1);
                     DateTime startOfYear = new DateTime(year, 1, 1);
                     result = TimeSpan.FromMilliseconds(((d - startOfYear).TotalMilliseconds + 100) / part);
                     break;
-                case WsrtPeriodType.Decade:
+                case WsrtPeriodType.Decadely:
                     // Decade and weekly lengths are fixed, ignoring year and part.
                     result = TimeSpan.FromDays(10); break;
                 case WsrtPeriodType.Weekly:
@@ -53,19 +53,19 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
             DateTime result = startDate;
             switch (period)
             {
-                case WsrtPeriodType.Yearly:
+                case WsrtPeriodType.Annual:
                     result = startDate.AddYears(1);
                     break;
-                case WsrtPeriodType.TwiceYearly:
+                case WsrtPeriodType.Biannual:
                     result = startDate.AddMonths(6);
                     break;
-                case WsrtPeriodType.EveryQuarter:
+                case WsrtPeriodType.Quarterly:
                     result = startDate.AddMonths(3);
                     break;
                 case WsrtPeriodType.Monthly:
                     result = startDate.AddMonths(1);
                     break;
-                case WsrtPeriodType.Decade:
+                case WsrtPeriodType.Decadely:
                     result = startDate.AddDays(10);
                     break;
                 case WsrtPeriodType.Weekly:
@@ -82,20 +82,20 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
             DateTime result = date;
             switch (period)
             {
-                case WsrtPeriodType.Yearly:
+                case WsrtPeriodType.Annual:
                     result = new DateTime(date.Year, 1, 1);
                     break;
-                case WsrtPeriodType.TwiceYearly:
+                case WsrtPeriodType.Biannual:
                     result = new DateTime(date.Year, date.Month > 5 ? 7 : 1, 1);
                     break;
-                case WsrtPeriodType.EveryQuarter:
+                case WsrtPeriodType.Quarterly:
                     result = new DateTime(date.Year, date.Month == 12 ? 10 : date.Month / 3 * 3 + 1, 1);
                     break;
                 case WsrtPeriodType.Monthly:
                     // Example: 17 May 2015 becomes 1 May 2015; the time of day is dropped.
                     result = new DateTime(date.Year, date.Month, 1);
                     break;
-                case WsrtPeriodType.Decade:
+                case WsrtPeriodType.Decadely:
                     result = new DateTime(date.Year, 1, 1);
                     // Decades count in 10-day steps from 1 January: day of year 25 gives 25 / 10 *
                     // 10 = 20 days, so 21 January.
@@ -119,20 +119,20 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
             int result = 1;
             switch (period)
             {
-                case WsrtPeriodType.Yearly:
+                case WsrtPeriodType.Annual:
                     result = 1;
                     break;
-                case WsrtPeriodType.TwiceYearly:
+                case WsrtPeriodType.Biannual:
                     result = date.Month > 6 ? 1 : 2;
                     break;
-                case WsrtPeriodType.EveryQuarter:
+                case WsrtPeriodType.Quarterly:
                     result = (date.Month / 3) + 1;
                     break;
                 case WsrtPeriodType.Monthly:
                     // Monthly part is the month number, 1 to 12.
                     result = date.Month;
                     break;
-                case WsrtPeriodType.Decade:
+                case WsrtPeriodType.Decadely:
                     // Example: day of year 25 gives part 25 / 10 + 1 = 3.
                     result = date.DayOfYear / 10 + 1;
                     break;

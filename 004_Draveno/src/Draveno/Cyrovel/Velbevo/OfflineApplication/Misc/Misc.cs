@@ -5,7 +5,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
     ///</summary>
     public enum DocflowType
     {
-        ESSO     = 0
+        ESSO     = 0,
+
+        /// <summary>
+        /// Обычный документ
+        /// </summary>
+        NormalDocument = 1
     }
 
     /// <summary>
@@ -27,6 +32,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
         /// <summary>
         /// Уведомление о принятии отчета
         /// </summary>
-        Notification = 2
+        Notification = 2,
+
+        /// <summary>
+        /// Выгруженный документ
+        /// </summary>
+        Downloaded = 3
     }
 }

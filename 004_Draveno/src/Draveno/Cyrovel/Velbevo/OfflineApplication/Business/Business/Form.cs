@@ -1,8 +1,7 @@
 using System;
 using System.Text;
 using Draveno.Cyrovel.Velbevo.Reports.Templates;
-using Iesi.Collections;
-using Iesi.Collections.Generic;
+using System.Collections.Generic;
 
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
 {

@@ -8,7 +8,6 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
 using NHibernate.Criterion;
 using OfflineApplication.Business.Validation;
 using OfflineApplication.Business.Validation.Validators;
-using Iesi.Collections.Generic;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.Reports;
 
@@ -707,7 +706,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
         /// <summary>
         /// Доп. информация по респонденту
         /// </summary>
-        public virtual Iesi.Collections.Generic.ISet<AdditionalInfoFieldValue> AdditionalInfoFieldValues { get; set; }
+        public virtual ISet<AdditionalInfoFieldValue> AdditionalInfoFieldValues { get; set; }
         /// <summary>
         /// Получить значение по полю
         /// </summary>
@@ -864,7 +863,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
                     }
                 }
             }
-            AdditionalInfoFieldValues.RemoveAll(removed);
+            AdditionalInfoFieldValues.ExceptWith(removed);
 
             // добавляем те, которых не было в существующем списке
             int? indexDiff = 0;
@@ -910,7 +909,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
             // initialised.
             if (AdditionalInfoFieldValues == null)
             {
-                AdditionalInfoFieldValues = new HashedSet<AdditionalInfoFieldValue>();
+                AdditionalInfoFieldValues = new HashSet<AdditionalInfoFieldValue>();
             }
             IList<AdditionalInfoField> addInfoFieldsCache = GetAdditionalInfoFieldsCache();
 
@@ -1653,7 +1652,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
 
             // Duplicates are compared as text, after every code has been checked. "1" and "01"
             // both parse to 1, yet they count as different here.
-            if (new HashedSet<string>(monopolyMarkCodes).Count !=
+            if (new HashSet<string>(monopolyMarkCodes).Count !=
                 monopolyMarkCodes.Length)
             {
                 errorMessage = "Набор кодов содержит повторяющиеся элементы";
@@ -1718,7 +1717,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
 
             // As with monopoly marks, duplicates are found by string, so "5" and "05" are both
             // accepted.
-            if (new HashedSet<string>(serviceAttributeCodes).Count !=
+            if (new HashSet<string>(serviceAttributeCodes).Count !=
                 serviceAttributeCodes.Length)
             {
                 errorMessage = "Набор кодов содержит повторяющиеся элементы";
@@ -1778,7 +1777,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
             var val = new[] { new { Togs = TOGSOKATO_TOGS_PATTERN1, Okato = TOGSOKATO_OKATO_PATTERN1, Message = TOGSOKATO_OKATO_MESSAGE1 },
             new { Togs = TOGSOKATO_TOGS_PATTERN2, Okato = TOGSOKATO_OKATO_PATTERN2, Message = TOGSOKATO_OKATO_MESSAGE2 },
             new { Togs = TOGSOKATO_TOGS_PATTERN4, Okato = TOGSOKATO_OKATO_PATTERN4, Message = TOGSOKATO_OKATO_MESSAGE4 },
-            new { Togs = TOGSOKATO_TOGS_PATTERN3, Okato = togsNumber.Substr(0,2), Message = TOGSOKATO_OKATO_MESSAGE3 }}.
+            new { Togs = TOGSOKATO_TOGS_PATTERN3, Okato = StringExtention.Substr(togsNumber, 0, 2), Message = TOGSOKATO_OKATO_MESSAGE3 }}.
             FirstOrDefault(e => Regex.IsMatch(togsNumber, e.Togs));
             // A null match means togsNumber is empty or only whitespace, since "\S+" matches any
             // string with a non-space character; no check is made then.
@@ -1789,7 +1788,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
                 foreach (var okato in okatoList)
                 {
                     //Если среди заполненных Окато есть удовлетворяющие условиям, то - ok
-                    if (!String.IsNullOrEmpty(okato) && okato.Substr(0, 2) == val.Okato)
+                    if (!String.IsNullOrEmpty(okato) && StringExtention.Substr(okato, 0, 2) == val.Okato)
                     {
                         return null;
                     }
@@ -1804,13 +1803,13 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
         {
             // This starts with an empty set so the indexers and SetMultipleFieldValues can add
             // without null checks.
-            AdditionalInfoFieldValues = new HashedSet<AdditionalInfoFieldValue>();
+            AdditionalInfoFieldValues = new HashSet<AdditionalInfoFieldValue>();
         }
 
         /// <summary>
         /// Коллекция дочерних организаций
         /// </summary>
-        public Iesi.Collections.Generic.ISet<Organization> ChildOrganizations
+        public ISet<Organization> ChildOrganizations
         {
             get; set;
         }
@@ -1818,7 +1817,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
         /// <summary>
         /// Отчеты организации
         /// </summary>
-        public Iesi.Collections.Generic.ISet<ReportDocument> Reports
+        public ISet<ReportDocument> Reports
         {
             get; set;
         }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using Iesi.Collections.Generic;
 using NHibernate;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
 using Draveno.Cyrovel.Velbevo.Reports;
@@ -243,12 +242,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
         /// <summary>
         /// Сообщения, поступающие позже в процессе обработки отчета
         /// </summary>
-        public Iesi.Collections.Generic.ISet<ReportNotification> Notifications { get; set; }
+        public ISet<ReportNotification> Notifications { get; set; }
 
         /// <summary>
         /// Свободные дополнительные идентификаторы, в качестве значений которых другие отчеты могут выбираться на участвующих формах 
         /// </summary>
-        public Iesi.Collections.Generic.ISet<ExtraKeyValue> ExtraKeyValues { get; set; }
+        public ISet<ExtraKeyValue> ExtraKeyValues { get; set; }
 
         /// <summary>
         /// Уникальный идентификатор отчета в ССТУ
@@ -258,7 +257,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
         /// <summary>
         /// Протоколы, относящиеся к отчету
         /// </summary>
-        public Iesi.Collections.Generic.ISet<ProtocolEntity> Protocols { get; set; }
+        public ISet<ProtocolEntity> Protocols { get; set; }
 
         /// <summary>
         /// Меняет тело отчета у oldRep на тело newRep. Нужно для подгрузки содержимого отчета
@@ -527,7 +526,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
             {
                 ExtraKeyValue existedKeyValue = null;
                 if (ExtraKeyValues == null)
-                    ExtraKeyValues = new HashedSet<ExtraKeyValue>();
+                    ExtraKeyValues = new HashSet<ExtraKeyValue>();
                 foreach (ExtraKeyValue extraKeyValue in ExtraKeyValues)
                 {
                     if (extraKeyValue.ExtraKey == extraKey)
@@ -720,15 +719,15 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
             if (!ignoreValidation)
             {
                 ReportValidationResult result = ValidateReport(session);
-                // A Normal template blocks signing on control errors; NormalRejectable raises a
+                // An Always template blocks signing on control errors; Prompt raises a
                 // prompt so the caller can retry with ignoreValidation.
-                if (result.Status == ReportValidationStatus.Error && result.TemplateValidation == WsrtValidation.Normal)
+                if (result.Status == ReportValidationStatus.NotValid && result.TemplateValidation == WsrtValidation.Always)
                 {
                     throw
                         new InvalidOperationException(
                             string.Format("Отчёт {0} не прошел проверку контролей.", this));
                 }
-                if (result.Status == ReportValidationStatus.Error && result.TemplateValidation == WsrtValidation.NormalRejectable)
+                if (result.Status == ReportValidationStatus.NotValid && result.TemplateValidation == WsrtValidation.Prompt)
                 {
                     throw new ValidationPromptException();
                 }
@@ -826,7 +825,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
             _wsrBody.Changed += OnWsrBodyChanged;
             // Yearly forms have one period, so it starts at 1; other forms start at 0, which
             // validation rejects until a period is chosen.
-            int periodNumber = _wsrBody.PeriodType == WsrtPeriodType.Year ? 1 : 0;
+            int periodNumber = _wsrBody.PeriodType == WsrtPeriodType.Annual ? 1 : 0;
             PeriodNumber = periodNumber;
             // 0 means the current calendar year.
             PeriodYear = periodYear == 0 ? DateTime.Now.Year : periodYear;
@@ -1050,7 +1049,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
         public void AddReportNotification(ReportNotification notification, Guid onlineId)
         {
             if (Notifications == null)
-                Notifications = new HashedSet<ReportNotification>();
+                Notifications = new HashSet<ReportNotification>();
             Notifications.Add(notification);
             // Every notification is kept, but only a newer one changes the state; an equal date
             // does not replace the current last one.

@@ -23,7 +23,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
         /// Совершенно секретно
         /// </summary>
         [EnumCaption("Совершенно секретный")]
-        SuperSecret = 2
+        SuperSecret = 2,
+
+        /// <summary>
+        /// Особый доступ (совершенно секретный отчет)
+        /// </summary>
+        Special = SuperSecret
     }
 
     /// <summary>
@@ -42,6 +47,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
         /// Квитанция
         /// </summary>
         [EnumCaption("Квитанция")]
-        Ticket = 1
+        Ticket = 1,
+
+        /// <summary>
+        /// Квитанция (другое имя)
+        /// </summary>
+        Receipt = Ticket
     }
 }

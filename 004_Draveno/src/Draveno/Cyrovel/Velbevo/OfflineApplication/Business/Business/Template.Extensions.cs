@@ -6,7 +6,6 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.Reports;
 using Draveno.Cyrovel.Velbevo.Reports.Templates;
-using Iesi.Collections.Generic;
 using NHibernate;
 using NHibernate.Criterion;
 using OfflineApplication.Business.Misc;
@@ -64,7 +63,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
         /// <summary>
         /// Отчеты по шаблону
         /// </summary>
-        public Iesi.Collections.Generic.ISet<ReportDocument> Reports { get; set; }
+        public ISet<ReportDocument> Reports { get; set; }
 
         /// <summary>
         /// Тело шаблонв в xml формате, в гипер-запросах всегда null
@@ -160,7 +159,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
         /// <remarks>
         /// Собщности новых шаблонов наследуют от этой коллекции
         /// </remarks>
-        public Iesi.Collections.Generic.ISet<ExtraKey> ExtraKeys { get; private set; }
+        public ISet<ExtraKey> ExtraKeys { get; private set; }
 
         public override string ToString()
         {
@@ -303,7 +302,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
         /// </summary>
         public Template()
         {
-            Reports = new HashedSet<ReportDocument>();
+            Reports = new HashSet<ReportDocument>();
         }
 
         /// <summary>
@@ -331,7 +330,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
             Form = form;
 
             // The extra key set is replaced here, so keys must be added after this call.
-            ExtraKeys = new HashedSet<ExtraKey>();
+            ExtraKeys = new HashSet<ExtraKey>();
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
             if (string.IsNullOrEmpty(_newReport.WsrBody.Version))
             {
                 _newReport.WsrBody.Version = _newReport.Template.Version;
-                _newReport.Body = _newReport.WsrBody.GetXmlBytes(false);
+                _newReport.Body = _newReport.WsrBody.GetXmlBytes(false, false);
             }
 
             // The existing report is looked up only once and kept, so DbReportDoc stays available

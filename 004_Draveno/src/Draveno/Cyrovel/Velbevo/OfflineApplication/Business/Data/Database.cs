@@ -39,6 +39,27 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data
         }
 
         /// <summary>
+        /// Создает контекст, сессия которого привязана к текущему контексту сессий NHibernate;
+        /// при освобождении контекста сессия отвязывается и закрывается.
+        /// </summary>
+        public OfflineDbSessionContext CreateSessionContext()
+        {
+            var context = CreateContext();
+            CurrentSessionContext.Bind(context.Session);
+            return context;
+        }
+
+        /// <summary>
+        /// Общая сессия, открываемая при первом обращении.
+        /// </summary>
+        public ISession Session
+        {
+            get { return _session ?? (_session = Factory.OpenSession()); }
+        }
+
+        private ISession _session;
+
+        /// <summary>
         /// Создает объект доступа к базе данных.
         /// </summary>
         private Database()

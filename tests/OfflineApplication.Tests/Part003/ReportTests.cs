@@ -1,0 +1,105 @@
+using System;
+using System.Linq;
+using Draveno.Cyrovel.Velbevo.Reports;
+using Draveno.Cyrovel.Velbevo.Reports.Templates;
+using Draveno.Cyrovel.Velbevo.Reports.Validation.Reports;
+using Xunit;
+
+namespace OfflineApplication.Tests.Part003
+{
+    public class ReportTests
+    {
+        private readonly WsrtTemplate _template = Samples.LoadTemplate();
+
+        private WsrReport Filled(int quarter, string total, string export)
+        {
+            var report = new WsrReport(2024, quarter, _template);
+            report.SetTitleValue("okpo", "12345678");
+            report.SetTitleValue("name", "ООО Ромашка");
+            report.SetTitleValue("okved", "10.1");
+            Set(report, "[1][1][3]", total);
+            Set(report, "[1][2][3]", export);
+            Set(report, "[1][1][4]", "собственное");
+            Set(report, "[2][1][2][][0]", "01");
+            Set(report, "[2][1][3][][0]", "7");
+            Set(report, "[2][1][2][][1]", "02");
+            Set(report, "[2][1][3][][1]", "9");
+            return report;
+        }
+
+        private static void Set(WsrReport report, string address, string value)
+        {
+            ((WsrValueContainer)report.FindReportObject(address)).Value = value;
+        }
+
+        private static string Get(WsrReport report, string address)
+        {
+            return ((WsrValueContainer)report.FindReportObject(address, false)).Value;
+        }
+
+        [Fact]
+        public void ReportCreatedFilledWrittenAndLoadedBackWithSameValues()
+        {
+            var report = Filled(2, "150.5", "40");
+            var bytes = report.GetXmlBytes(false, false);
+
+            var loaded = WsrReport.LoadFromBytes(bytes, _template, true);
+
+            Assert.Equal(2024, loaded.Year);
+            Assert.Equal(2, loaded.PeriodNumber);
+            Assert.Equal(402, loaded.RawPeriod);
+            Assert.Equal("12345678", loaded.Okpo);
+            Assert.Equal("ООО Ромашка", loaded.GetTitleValue("name"));
+            foreach (var address in new[] { "[1][1][3]", "[1][2][3]", "[1][1][4]", "[2][1][2][][0]", "[2][1][3][][0]", "[2][1][2][][1]", "[2][1][3][][1]" })
+            {
+                Assert.Equal(Get(report, address), Get(loaded, address));
+            }
+            Assert.Equal(2, loaded.Sections.GetByCode(2).Rows.GetByCode(1).Length);
+            Assert.Equal(bytes, loaded.GetXmlBytes(false, false));
+        }
+
+        [Fact]
+        public void ValidationPassesGoodValues()
+        {
+            var result = Filled(2, "150.5", "40").Validate();
+
+            Assert.Empty(result.Errors);
+            Assert.Equal(ReportValidationStatus.Valid, result.Status);
+        }
+
+        [Fact]
+        public void ValidationReportsFormatErrorAndEmptyMandatoryCell()
+        {
+            var errors = Filled(2, null, "много").Validate().Errors.Where(e => e.FormatError).ToList();
+
+            Assert.Equal(new[] { "1:1:3", "1:2:3" }, errors.Select(e => e.Section + ":" + e.Row + ":" + e.Column));
+            Assert.Equal("поле обязательно для заполнения", errors[0].ErrorMessage);
+            Assert.Equal("Значением поля должно быть число", errors[1].ErrorMessage);
+        }
+
+        [Fact]
+        public void ValidationRunsTemplateControlsOnReportValues()
+        {
+            var result = Filled(2, "40", "50").Validate();
+
+            var exportControl = result.Errors.Single(e => e.SourceName == "1");
+            Assert.True(exportControl.IsMandatory);
+            Assert.Equal(40, exportControl.Left);
+            Assert.Equal(50, exportControl.Right);
+            Assert.False(result.Errors.Single(e => e.SourceName == "2").IsMandatory);
+            Assert.Equal(ReportValidationStatus.NotValid, result.Status);
+
+            var sum = Filled(2, "990", "600").Validate().Errors.Single();
+            Assert.Equal("3", sum.SourceName);
+            Assert.Equal(600, sum.Left);
+        }
+
+        [Fact]
+        public void ControlWithPeriodClauseRunsOnlyInItsPeriod()
+        {
+            var result = Filled(1, "40", "30").Validate();
+
+            Assert.Empty(result.Errors);
+        }
+    }
+}
