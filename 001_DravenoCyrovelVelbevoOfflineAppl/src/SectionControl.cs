@@ -1098,7 +1098,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
         {
             // Cells in the column header area only get the header style and stay editable here.
             // Only body cells are locked.
-            if (gridCell.Parent.Parent is ColumnHeader)
+            if (gridCell.Parent.Parent is FarPoint.Win.Spread.ColumnHeader)
             {
                 gridCell.StyleName = "ColumnHeader";
                 return;

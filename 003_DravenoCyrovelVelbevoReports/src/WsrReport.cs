@@ -1589,7 +1589,8 @@ namespace Draveno.Cyrovel.Velbevo.Reports
 		    }
 		    else
 		    {
-			    code = string.Format("{0:00}{1:00}", (int)_periodType.GetValueOrDefault(), Template.RecodePeriod(_rawPeriod));
+			    // A report created here (not loaded) has no raw period: its own period number is used.
+			    code = string.Format("{0:00}{1:00}", (int)_periodType.GetValueOrDefault(), _periodNumber > 0 ? _periodNumber : Template.RecodePeriod(_rawPeriod));
 		    }
 	    }
 

@@ -26,5 +26,15 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
         /// </summary>
         [XmlEnum("2")]
         Optional,
+
+        /// <summary>
+        /// Имя ячейки без ввода в редакторе отчёта (часть 001).
+        /// </summary>
+        [XmlIgnore] Controll = ReadOnly,
+
+        /// <summary>
+        /// Ячейка с текстом-заголовком в выгрузке в Excel (часть 006).
+        /// </summary>
+        [XmlIgnore] Text = ReadOnly,
     }
 }

@@ -38,5 +38,16 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
         /// </summary>
         [XmlEnum("V")]
         View,
+
+        /// <summary>
+        /// Имена граф А и Б, под которыми их читает редактор отчёта (часть 001).
+        /// </summary>
+        [XmlIgnore] SimpleText = Label,
+        [XmlIgnore] Index = Code,
+
+        /// <summary>
+        /// Графа-заголовок строки (тип B) в выгрузке в Excel (часть 006).
+        /// </summary>
+        [XmlIgnore] Caption = Code,
     }
 }

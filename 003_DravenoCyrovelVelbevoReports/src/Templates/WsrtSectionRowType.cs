@@ -25,5 +25,19 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
         /// </summary>
         [XmlEnum("M")]
         MultipleInput,
+
+        /// <summary>
+        /// Имена, под которыми типы строк читает редактор отчёта (часть 001).
+        /// </summary>
+        [XmlIgnore] Empty = Text,
+        [XmlIgnore] Simple = SingleInput,
+        [XmlIgnore] MultilineOpen = MultipleInput,
+
+        /// <summary>
+        /// Имена, под которыми типы строк читает выгрузка в Excel (часть 006).
+        /// </summary>
+        [XmlIgnore] Plain = Text,
+        [XmlIgnore] OneTypeRow = SingleInput,
+        [XmlIgnore] Multiline = MultipleInput,
     }
 }

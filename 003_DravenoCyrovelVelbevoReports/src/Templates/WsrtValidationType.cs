@@ -38,5 +38,10 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
         /// Проверка по строке регулярного выражения – в теге <c>Value</c>.
         /// </summary>
         [XmlEnum("5")] VldFilter = 5,
+
+        /// <summary>
+        /// Имя проверки по перечислению в редакторе отчёта (часть 001).
+        /// </summary>
+        [XmlIgnore] Domain = VldEnum,
     }
 }

@@ -7,6 +7,16 @@ using Xunit;
 
 namespace OfflineApplication.Tests.Part003
 {
+    /// <summary>
+    /// Part 005 parses and runs rules on grammar objects shared by all threads: the tests that run controls
+    /// are kept in one collection that runs on its own.
+    /// </summary>
+    [CollectionDefinition("DalmeVia", DisableParallelization = true)]
+    public class DalmeViaCollection
+    {
+    }
+
+    [Collection("DalmeVia")]
     public class ReportTests
     {
         private readonly WsrtTemplate _template = Samples.LoadTemplate();
@@ -75,6 +85,27 @@ namespace OfflineApplication.Tests.Part003
             Assert.Equal(new[] { "1:1:3", "1:2:3" }, errors.Select(e => e.Section + ":" + e.Row + ":" + e.Column));
             Assert.Equal("поле обязательно для заполнения", errors[0].ErrorMessage);
             Assert.Equal("Значением поля должно быть число", errors[1].ErrorMessage);
+        }
+
+        [Fact]
+        public void CellValidatorsOfTemplateCheckRangeListDictionaryAndFormat()
+        {
+            var xml = Samples.TemplateXml
+                .Replace(@"format=""N(10,2)"" inputType=""1""", @"format=""N(10,2)"" inputType=""1"" vldType=""2"" vld=""0-1000""")
+                .Replace(@"format=""C(20)"" inputType=""2""", @"format=""C(20)"" inputType=""2"" vldType=""3"" vld=""да,нет""");
+            var report = new WsrReport(2024, 1, WsrtTemplate.LoadFromBytes(System.Text.Encoding.UTF8.GetBytes(xml)));
+            var total = (WsrValueContainer)report.FindReportObject("[1][1][3]");
+            var note = (WsrValueContainer)report.FindReportObject("[1][1][4]");
+            var kind = (WsrValueContainer)report.FindReportObject("[2][1][2][][0]");
+
+            Assert.Null(total.Validate("1000", true));
+            Assert.Equal("Значение должно быть числом в диапазоне от 0 до 1000", total.Validate("1000.01", true));
+            Assert.Equal("В целой части числа должно быть не более 10 символов в дробной не более 2", total.Validate("1.005", true));
+            Assert.Null(note.Validate("нет", true));
+            Assert.Equal("Значение 'Нет' не содержится в списке допустимых значений: да, нет", note.Validate("Нет", true));
+            Assert.Null(kind.Validate("02", true));
+            Assert.Equal("Значение '03' отсутствует в словаре 'Продукция'", kind.Validate("03", true));
+            Assert.Equal("Длина строки должна быть не более 10 символов", kind.Validate("01234567890", true));
         }
 
         [Fact]

@@ -27,7 +27,22 @@ namespace OfflineApplication.Tests.Part003
             var again = WsrtTemplate.LoadFromBytes(template.GetXmlBytes());
             Assert.Equal(template.GetXmlString(), again.GetXmlString());
             Assert.Equal(template.GetTemplateHash(), again.GetTemplateHash());
+            Assert.Contains("{\"code\":\"1\",\"type\":\"B\"", template.GetTemplateHash());
+            Assert.Contains("{\"code\":\"1\",\"type\":\"M\"", template.GetTemplateHash());
             Assert.Null(template.GetControlsDiffDescriptionOrNull(again));
+        }
+
+        [Fact]
+        public void MalformedTemplateIsRefused()
+        {
+            var badType = Samples.TemplateXml.Replace(@"type=""F"" name=""Всего""", @"type=""X"" name=""Всего""");
+            var ex = Assert.Throws<FormatException>(() => WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes(badType)));
+            Assert.Contains("type", ex.Message);
+            var noCode = Samples.TemplateXml.Replace(@"<metaForm code=""600001""", "<metaForm");
+            Assert.Throws<FormatException>(() => WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes(noCode)));
+            Assert.Throws<FormatException>(() => WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes("<report code=\"1\"/>")));
+            Assert.Throws<FormatException>(() => WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes("<metaForm code=\"1\">")));
+            Assert.Throws<InvalidOperationException>(() => WsrtTemplate.LoadFromBytes(new byte[0]));
         }
     }
 }

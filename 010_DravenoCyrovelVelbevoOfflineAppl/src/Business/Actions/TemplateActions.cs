@@ -7,11 +7,6 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Misc;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Helpers;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetails;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Util;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Controls;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor;
-using Draveno.Cyrovel.Velbevo.Reports.Interfaces;
 using Draveno.Cyrovel.Velbevo.Reports.Templates;
 
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions

@@ -44,19 +44,19 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
 
                 var validationResult = report.ValidateReport(context.Session, false);
 
-                if (validationResult.Status == ReportValidationStatus.Failed)
+                if (validationResult.Status == ReportValidationStatus.NotValid)
                 {
-                    // With Contacts template validation, a failed check cannot be overridden.
-                    if (validationResult.TemplateValidation == WsrtValidation.Contacts)
+                    // With Always template validation, a failed check cannot be overridden.
+                    if (validationResult.TemplateValidation == WsrtValidation.Always)
                     {
                         System.Windows.Forms.MessageBox.Show(string.Format("Отчёт {0} не прошел проверку контролей, его подписание невозможно.", report));
                         continue;
                     }
 
-                    // With Full template validation, the user may choose to sign despite failed
+                    // With Prompt template validation, the user may choose to sign despite failed
                     // checks; any other validation kind lets a failed report through with no
                     // prompt.
-                    if (validationResult.TemplateValidation == WsrtValidation.Full)
+                    if (validationResult.TemplateValidation == WsrtValidation.Prompt)
                     {
                         if (System.Windows.Forms.MessageBox.Show(
                                 string.Format(
@@ -72,7 +72,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
                 }
 
                 // Warnings always ask the user; answering No drops the report.
-                if (validationResult.Status == ReportValidationStatus.Warning)
+                if (validationResult.Status == ReportValidationStatus.ValidWithWarnings)
                 {
                     if (System.Windows.Forms.MessageBox.Show(
                             string.Format(
