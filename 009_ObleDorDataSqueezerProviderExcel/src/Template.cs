@@ -3,7 +3,7 @@ using Aspose.Cells;
 
 namespace ObleDor.Data.Squeezer.Provider.Excel
 {
-    public class Template
+    internal class Template
     {
         internal string _name;
         internal Workbook _workbook;

@@ -16,7 +16,7 @@ namespace Aspose.Cells
 	/// </summary>
 	public class Cells
 	{
-		private static readonly Graphics _measure = Graphics.FromImage(new Bitmap(1, 1));
+		private static Graphics _measure;
 
 		internal readonly Worksheet _worksheet;
 		internal readonly HSSFSheet _sheet;
@@ -266,6 +266,7 @@ namespace Aspose.Cells
 				return;
 			}
 			double height = _sheet.DefaultRowHeightInPoints;
+			_measure = _measure ?? Graphics.FromImage(new Bitmap(1, 1));
 			for (int c = Math.Max(0, firstColumn); c <= lastColumn; c++)
 			{
 				ICell cell = r.GetCell(c);
@@ -366,7 +367,26 @@ namespace Aspose.Cells
 			get
 			{
 				ICell cell = Find();
-				return cell == null ? string.Empty : Worksheet._workbook._formatter.FormatCellValue(cell, Worksheet._workbook._evaluator);
+				if (cell == null)
+				{
+					return string.Empty;
+				}
+				if (cell.CellType != CellType.Formula)
+				{
+					return Worksheet._workbook._formatter.FormatCellValue(cell);
+				}
+				// A formula shows its last computed (cached) result.
+				switch (cell.CachedFormulaResultType)
+				{
+					case CellType.Numeric:
+						return Worksheet._workbook._formatter.FormatRawCellContents(cell.NumericCellValue, cell.CellStyle.DataFormat, cell.CellStyle.GetDataFormatString());
+					case CellType.String:
+						return cell.StringCellValue;
+					case CellType.Boolean:
+						return cell.BooleanCellValue ? "TRUE" : "FALSE";
+					default:
+						return string.Empty;
+				}
 			}
 		}
 

@@ -17,7 +17,6 @@ namespace Aspose.Cells
 	{
 		internal HSSFWorkbook _book;
 		internal DataFormatter _formatter = new DataFormatter();
-		internal IFormulaEvaluator _evaluator;
 		private readonly Dictionary<string, ICellStyle> _styles = new Dictionary<string, ICellStyle>();
 
 		public Workbook()
@@ -42,7 +41,6 @@ namespace Aspose.Cells
 		private void Attach(HSSFWorkbook book)
 		{
 			_book = book;
-			_evaluator = new HSSFFormulaEvaluator(book);
 			_styles.Clear();
 			Worksheets = new WorksheetCollection(this);
 			Settings = new WorkbookSettings(book);
@@ -81,6 +79,8 @@ namespace Aspose.Cells
 			{
 				sheet.Cells.Flush();
 			}
+			// Formulas are computed by Excel when it opens the file.
+			_book.ForceFormulaRecalculation = true;
 			_book.Write(stream);
 		}
 

@@ -1,7 +1,10 @@
 // Stand-in for Aspose.Cells (worksheet, page setup, auto filter, row auto-fit): only the members parts 006, 009
 // and 010 call, written from those calls, over NPOI's HSSF sheet. Margins are in centimetres.
+using NPOI.HSSF.Model;
 using NPOI.HSSF.Record;
 using NPOI.HSSF.UserModel;
+using NPOI.SS.Formula;
+using NPOI.SS.Formula.PTG;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
 
@@ -112,16 +115,13 @@ namespace Aspose.Cells
 			get
 			{
 				HSSFWorkbook book = _worksheet._workbook._book;
-				for (int i = 0; i < book.NumberOfNames; i++)
+				NameRecord record = book.Workbook.GetSpecificBuiltinRecord(NameRecord.BUILTIN_FILTER_DB, _worksheet.Index + 1);
+				if (record == null)
 				{
-					IName name = book.GetNameAt(i);
-					if (name.NameName == "_FilterDatabase" && name.SheetIndex == _worksheet.Index)
-					{
-						string reference = name.RefersToFormula;
-						return reference.Substring(reference.LastIndexOf('!') + 1).Replace("$", string.Empty);
-					}
+					return null;
 				}
-				return null;
+				string reference = HSSFFormulaParser.ToFormulaString(book, record.NameDefinition);
+				return reference.Substring(reference.LastIndexOf('!') + 1).Replace("$", string.Empty);
 			}
 			set { _worksheet._sheet.SetAutoFilter(CellRangeAddress.ValueOf(value)); }
 		}
@@ -356,13 +356,70 @@ namespace Aspose.Cells
 			set { Headings.PrintHeaders = value; }
 		}
 
+		private NameRecord TitlesRecord
+		{
+			get { return _worksheet._workbook._book.Workbook.GetSpecificBuiltinRecord(NameRecord.BUILTIN_PRINT_TITLE, _worksheet.Index + 1); }
+		}
+
+		/// <summary>
+		/// Часть имени Print_Titles листа: строки ("$1:$3") или столбцы ("$A:$B"), или null.
+		/// </summary>
+		private string Titles(bool rows)
+		{
+			NameRecord record = TitlesRecord;
+			if (record == null)
+			{
+				return null;
+			}
+			foreach (string part in HSSFFormulaParser.ToFormulaString(_worksheet._workbook._book, record.NameDefinition).Split(','))
+			{
+				CellRangeAddress range = CellRangeAddress.ValueOf(part.Substring(part.LastIndexOf('!') + 1));
+				bool wholeRows = range.FirstColumn <= 0 && (range.LastColumn == -1 || range.LastColumn == 255);
+				if (rows && wholeRows)
+				{
+					return "$" + (range.FirstRow + 1) + ":$" + (range.LastRow + 1);
+				}
+				if (!rows && !wholeRows)
+				{
+					return "$" + CellReference.ConvertNumToColString(range.FirstColumn) + ":$" + CellReference.ConvertNumToColString(range.LastColumn);
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Пишет Print_Titles листа; уже заведённое имя правится на месте (поиск имени в NPOI 2.4.1 его не находит).
+		/// </summary>
+		private void SetTitles(string rows, string columns)
+		{
+			NameRecord record = TitlesRecord;
+			if (record == null)
+			{
+				Sheet.RepeatingRows = string.IsNullOrEmpty(rows) ? null : CellRangeAddress.ValueOf(rows);
+				Sheet.RepeatingColumns = string.IsNullOrEmpty(columns) ? null : CellRangeAddress.ValueOf(columns);
+				return;
+			}
+			string sheet = "'" + Sheet.SheetName.Replace("'", "''") + "'!";
+			var parts = new System.Collections.Generic.List<string>();
+			if (!string.IsNullOrEmpty(columns))
+			{
+				parts.Add(sheet + columns);
+			}
+			if (!string.IsNullOrEmpty(rows))
+			{
+				CellRangeAddress range = CellRangeAddress.ValueOf(rows);
+				parts.Add(sheet + "$A$" + (range.FirstRow + 1) + ":$IV$" + (range.LastRow + 1));
+			}
+			record.NameDefinition = parts.Count == 0 ? new Ptg[0] : HSSFFormulaParser.Parse(string.Join(",", parts), _worksheet._workbook._book, FormulaType.NamedRange, _worksheet.Index);
+		}
+
 		/// <summary>
 		/// Сквозные столбцы, например "$A:$B", или null.
 		/// </summary>
 		public string PrintTitleColumns
 		{
-			get { return Sheet.RepeatingColumns == null ? null : Sheet.RepeatingColumns.FormatAsString(); }
-			set { Sheet.RepeatingColumns = string.IsNullOrEmpty(value) ? null : CellRangeAddress.ValueOf(value); }
+			get { return Titles(false); }
+			set { SetTitles(Titles(true), value); }
 		}
 
 		/// <summary>
@@ -370,8 +427,8 @@ namespace Aspose.Cells
 		/// </summary>
 		public string PrintTitleRows
 		{
-			get { return Sheet.RepeatingRows == null ? null : Sheet.RepeatingRows.FormatAsString(); }
-			set { Sheet.RepeatingRows = string.IsNullOrEmpty(value) ? null : CellRangeAddress.ValueOf(value); }
+			get { return Titles(true); }
+			set { SetTitles(value, Titles(false)); }
 		}
 	}
 

@@ -43,8 +43,20 @@ namespace OfflineApplication.Tests.Part004
         }
     }
 
+    /// <summary>
+    /// Closes the database after the last test: pooled embedded connections left open keep the test host from exiting.
+    /// </summary>
+    public sealed class DatabaseFixture : IDisposable
+    {
+        public void Dispose()
+        {
+            Database.ReInitDb();
+            FbConnection.ClearAllPools();
+        }
+    }
+
     [CollectionDefinition("Part004 database", DisableParallelization = true)]
-    public class DatabaseCollection
+    public class DatabaseCollection : ICollectionFixture<DatabaseFixture>
     {
     }
 }
