@@ -17,5 +17,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Protocol
         Errors,
         [XmlEnum("warnings")]
         Warnings,
+        [XmlEnum("timedOut")]
+        TimedOut,
     }
 }

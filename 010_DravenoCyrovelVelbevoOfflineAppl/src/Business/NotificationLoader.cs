@@ -73,7 +73,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
         {
             if (_zipFile != null)
             {
-                _zipFile.Dispose();
+                _zipFile.Close();
             }
         }
 

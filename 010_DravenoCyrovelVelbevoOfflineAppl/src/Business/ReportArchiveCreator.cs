@@ -51,7 +51,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
                     }
                     else if (result == DialogResult.Yes)
                     {
-                        ReportActions.ReportSign.SignReportCollection(notSigned.ToArray(), context);
+                        Actions.ReportActions.ReportSign.SignReportCollection(notSigned.ToArray(), context);
                         // для обновления состояния отчётов согласно подписанных документов
                         notSigned = ReportHelper.GetNotSignedReports(selectedReports);
                     }

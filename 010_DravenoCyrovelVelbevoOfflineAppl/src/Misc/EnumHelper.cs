@@ -10,7 +10,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
 		/// <summary>
 		/// A custom value-to-string converter function.
 		/// </summary>
-		public static string GetUiText(Enum value)
+		public static string GetUiText(this Enum value)
 		{
 		    if (value == null)
 		        throw new ArgumentNullException("value");

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using OfflineApplication.Business.Misc.Serialization;
 using OfflineApplication.Business.Validation;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
@@ -238,7 +237,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
                     // message.
                     ValidationResult validationResult = ValidateOrganizationDownloadableFields(organization);
 
-                    if (validationResult.Status != ValidationStatus.Success)
+                    if (validationResult.Status != ValidationStatus.Valid)
                     {
                         validationMsgBuilder.AppendFormat(
                             "Невозможно выгрузить респондента [{0}] {1}:" + Environment.NewLine, organization.Okpo,

@@ -77,6 +77,21 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail
         /// Задать условия фильтра (переход на страницу с условиями)
         /// </summary>
         void SetFilterRestrictions(IDictionary<string, object> restrictions);
+
+        /// <summary>
+        /// Добавить условия фильтра в запрос
+        /// </summary>
+        NHibernate.ICriteria FillCriteriaWithFilters(NHibernate.ICriteria criteria);
+
+        /// <summary>
+        /// Текущая страница (с 1)
+        /// </summary>
+        int CurrentPage { get; }
+
+        /// <summary>
+        /// Строк на странице
+        /// </summary>
+        int MaxRows { get; }
     }
 
     /// <summary>

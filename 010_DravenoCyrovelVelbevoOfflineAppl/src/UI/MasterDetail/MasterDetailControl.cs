@@ -5,6 +5,7 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDetail;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Misc;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls;
 
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail
 {
@@ -17,7 +18,17 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail
         /// Создатели страниц главного окна
         /// </summary>
         public static readonly Dictionary<MasterDetailsPage, Func<IMasterDetailView>> PageFactories =
-            new Dictionary<MasterDetailsPage, Func<IMasterDetailView>>();
+            new Dictionary<MasterDetailsPage, Func<IMasterDetailView>>
+            {
+                {
+                    MasterDetailsPage.Templates, () =>
+                    {
+                        var page = new SelectTemplateMasterDetail();
+                        page.SetupPage("TemplateToolbarMenu", "TemplateContextMenu", new TemplateControlsDetail());
+                        return page;
+                    }
+                }
+            };
 
         private readonly Dictionary<MasterDetailsPage, IMasterDetailView> _pages = new Dictionary<MasterDetailsPage, IMasterDetailView>();
 

@@ -12,7 +12,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.MessageBoxEx
         No,
         YesToAll,
         NoToAll,
-        Cancel
+        Cancel,
+        /// <summary>
+        /// Для всех (ответ "Да для всех")
+        /// </summary>
+        ToAll = YesToAll
     }
 
     /// <summary>
@@ -48,7 +52,15 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.MessageBoxEx
         /// <summary>
         /// Да, Нет, Да для всех
         /// </summary>
-        YesNoYesToAll
+        YesNoYesToAll,
+        /// <summary>
+        /// Да, Да для всех, Нет, Нет для всех, Отмена
+        /// </summary>
+        YesNoToAll,
+        /// <summary>
+        /// Да, Да для всех, Отмена
+        /// </summary>
+        OkYesAllToNo
     }
 
     /// <summary>
@@ -107,6 +119,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.MessageBoxEx
                     return new[] { MessageBoxExResult.Yes, MessageBoxExResult.YesToAll, MessageBoxExResult.No, MessageBoxExResult.NoToAll };
                 case MessageBoxExButtons.YesNoYesToAll:
                     return new[] { MessageBoxExResult.Yes, MessageBoxExResult.No, MessageBoxExResult.YesToAll };
+                case MessageBoxExButtons.OkYesAllToNo:
+                    return new[] { MessageBoxExResult.Yes, MessageBoxExResult.YesToAll, MessageBoxExResult.Cancel };
                 default:
                     return new[] { MessageBoxExResult.Yes, MessageBoxExResult.YesToAll, MessageBoxExResult.No, MessageBoxExResult.NoToAll, MessageBoxExResult.Cancel };
             }

@@ -139,7 +139,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.FileAction
                                          : "успешно" + Environment.NewLine;
 
                     // Присоединение уведомления к екземпляру Отчёта
-                    notification.Report.AddReportNotification(notification);
+                    notification.Report.AddReportNotification(notification, Guid.Empty);
                     notification.Report.Save(context.Session);
                     context.SaveChanges();
 

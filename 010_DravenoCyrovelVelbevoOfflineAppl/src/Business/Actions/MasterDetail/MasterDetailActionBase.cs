@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail;
@@ -110,11 +111,26 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDeta
         }
 
         /// <summary>
-        /// Проверка на соответствие действия текущему состоянию приложения
+        /// Перед выполнением действия; обработчик может отменить действие
+        /// </summary>
+        public event CancelEventHandler BeforeDo;
+
+        /// <summary>
+        /// Проверка на соответствие действия текущему состоянию приложения (и что BeforeDo не отменил действие)
         /// </summary>
         protected bool EnsureActionCanBeExecuted()
         {
-            return CanDo;
+            if (!CanDo)
+            {
+                return false;
+            }
+            var args = new CancelEventArgs();
+            var handler = BeforeDo;
+            if (handler != null)
+            {
+                handler(this, args);
+            }
+            return !args.Cancel;
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDetail;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Program;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowControls;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows;
 

@@ -7,7 +7,6 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Configuration;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Misc;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model.ViewModel;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Resources;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Helpers;
 
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.OrganizationActions

@@ -4,8 +4,6 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Misc;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Program;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Resources;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Helpers;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowControls;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows;

@@ -7,8 +7,6 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Configuration;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Shell;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.SettingControls.ThirdPartyTools;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.ThirdPartyTools;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows;
 using UniversalDataExchangeFormat;
@@ -210,7 +208,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.Organizati
 			}
 			catch (System.Runtime.Serialization.SerializationException)
 			{
-				OnError(string.Format("Файл '{0}' не соответствует универсальному формату обмена данными.", respondentsDescFilePath));
+				OnError(string.Format("Файл '{0}' не соответствует универсальному формату обмена данными.", respondentsDescFilePath), 0);
 				return false;
 			}
 			finally
@@ -224,7 +222,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.Organizati
 			// This check runs only after a successful read, so udef is not null at this point.
 			if (string.IsNullOrEmpty(udef.FileName))
 			{
-				OnError("В файле описания выгрузки не задано имя файла данных.");
+				OnError("В файле описания выгрузки не задано имя файла данных.", 0);
 				return false;
 			}
 
@@ -265,7 +263,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.Organizati
 				OnError(
 					string.Format(
 						"Ошибка чтения данных из файла '{0}': структура файла, содержащего данные, не соответствует формату выгрузки. {1}",
-						respondentsDataFilePath, ex));
+						respondentsDataFilePath, ex), 0);
 				return false;
 			}
 
@@ -411,7 +409,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.Organizati
 														// any part of the list is stored.
 														var dubichki = Organization.ParseEnumStringCodes(value, ',');
 														string message = null;
-														if (!Organization.CheckServiceAttributeCodesAreValid(dubichki, ref message))
+														if (!Organization.CheckServiceAttributeCodesAreValid(dubichki, out message))
 														{
 															throw new System.FormatException(string.Format("Ошибка обработки кодов служебных признаков '{0}': {1}", value, message));
 														}
@@ -423,7 +421,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.Organizati
 														var field = Organization.GetAdditionalFieldCodeToFieldMap()["prizprinestmon"];
 														var dubichki = Organization.ParseEnumStringCodes(value, ',');
 														string message = null;
-														if (!Organization.CheckMonopolyMarkCodesAreValid(dubichki, ref message))
+														if (!Organization.CheckMonopolyMarkCodesAreValid(dubichki, out message))
 														{
 															throw new System.FormatException(string.Format("Ошибка обработки признаков субъекта естественных монополий '{0}': {1}", value, message));
 														}

@@ -9,7 +9,6 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business.Protocols;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Misc;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Resources;
 using Draveno.Cyrovel.Velbevo.Reports.Protocol;
 using NHibernate.Criterion;
 

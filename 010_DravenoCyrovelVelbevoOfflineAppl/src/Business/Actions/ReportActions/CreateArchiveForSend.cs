@@ -9,11 +9,8 @@ using System.Windows.Forms;
 using System.Xml;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Configuration;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.DataLogic;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.FormPools;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.MessageBoxEx;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Grids;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Helpers;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowControls;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows;
@@ -298,7 +295,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
 							zipStream.PutNextEntry(new ZipEntry(zipFileName) { Size = fileBuf.Length });
 							zipStream.Write(fileBuf, 0, fileBuf.Length);
 							zipStream.CloseEntry();
-							packageDescription.AddXmlDocument(zipFileName, zipFileName, "отчет");
+							packageDescription.AddXmlDocument(zipFileName, zipFileName, "отчет", false, false);
 						}
 
 						var serializer = new XmlSerializer(typeof(PackageDescription));

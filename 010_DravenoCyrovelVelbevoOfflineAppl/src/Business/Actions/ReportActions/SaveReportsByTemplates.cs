@@ -12,7 +12,6 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Configuration;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Misc;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model.ViewModel;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Model.WorkFlow;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Properties;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Helpers;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows;
@@ -20,7 +19,6 @@ using Draveno.Cyrovel.Velbevo.Reports;
 using Draveno.Cyrovel.Velbevo.Reports.Templates;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Queries;
 using Draveno.Cyrovel.Velbevo.Reports.Validation.Reports;
 using System.Windows.Threading;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.MessageBoxEx;
@@ -350,7 +348,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
                     // A report with errors is never exported: answering Yes, No or To All all drop
                     // it; To All only stops further questions. Only Cancel stops the whole
                     // operation.
-                    if (validationResult == ReportValidationStatus.Error)
+                    if (validationResult == ReportValidationStatus.NotValid)
                     {
                         if (!skipToAll)
                         {

@@ -517,6 +517,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                 // Taken before reloadGrid clears the rows, so the same document can be selected
                 // again afterwards.
                 DocumentObjectBase selectedDocument = SelectedDocument;
+                updateFilterPaging();
                 reloadGrid();
                 OnCheckedItemsChanged(GetSelectionChangedEventArgs());
                 SetSelectedObject(selectedDocument);

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Data;
 using System.Windows.Forms;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.DataRepository;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model.ViewModel;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Helpers;
@@ -38,7 +37,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
             {
                 try
                 {
-                    string str = (doc as Template).WsrBody;
+                    var str = (doc as Template).WsrBody;
                 }
                 catch(Exception err)
                 {

@@ -14,7 +14,6 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Misc;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Helpers;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows;
-using DRC.DataExchangeWcfContract.Integration.Objects;
 using OfflineApplication.Business.Validation;
 
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowControls

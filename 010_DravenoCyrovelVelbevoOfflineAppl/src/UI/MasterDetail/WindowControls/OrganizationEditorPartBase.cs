@@ -6,7 +6,6 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
 	using System.Windows.Forms;
 	using System.Xml.Serialization;
 
-	using global::OfflineApplication.Business.Misc.Delegates;
 	using global::OfflineApplication.Business.Validation;
 
 	using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;

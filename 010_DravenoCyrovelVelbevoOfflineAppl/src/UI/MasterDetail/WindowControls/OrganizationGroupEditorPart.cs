@@ -460,7 +460,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
                     {
                         if (flagYesForAllShowMessageBox == false && flagNoForAllShowMessageBox == false)
                         {
-                            switch (MessageBoxEx.ShowMessageBoxEx(textForMessageBoxCheckExistData, "Групповое изменение параметров организации", MessageBoxExIcon.Warning, MessageBoxExButtons.YesNoAll, null))
+                            switch (MessageBoxEx.MessageBoxEx.ShowMessageBoxEx(textForMessageBoxCheckExistData, "Групповое изменение параметров организации", MessageBoxExIcon.Warning, MessageBoxExButtons.YesNoAll, null))
                             { 
                                 //Да для всех
                                 case MessageBoxExResult.YesToAll:

@@ -167,6 +167,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
         Unloaded = UnloadToXML,
         SendingToGetNotification = UnloadToXML,
         SentToVelbeVo = Sent,
+        SendingAccepted = Sent,
         ValidOnline = Sent,
     }
 

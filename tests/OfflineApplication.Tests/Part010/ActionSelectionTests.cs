@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Draveno.Cyrovel.Velbevo.OfflineApplication;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDetail;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.TemplateActions;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Misc;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail;
+using Xunit;
+
+namespace OfflineApplication.Tests.Part010
+{
+    /// <summary>
+    /// Selection on a page of the main window reaches the program's selection and each action's CanDo.
+    /// </summary>
+    [Collection("Part010 selection")]
+    public class ActionSelectionTests
+    {
+        /// <summary>A page that shows given templates (no database).</summary>
+        private class TemplatesPage : IMasterDetailView
+        {
+            public Control MasterControl { get; } = new Panel();
+            public IFilter Filter { get { return null; } }
+            public IDictionary<string, IApplicationAction> ToolbarActions { get; } = new Dictionary<string, IApplicationAction>();
+            public DocumentObjectBase SelectedDocument { get; set; }
+            public IList<DocumentObjectBase> CheckedItems { get; } = new List<DocumentObjectBase>();
+            public OfflineDbSessionContext Context { get { return null; } }
+            public void RefreshCollectionView() { }
+            public bool SetSelectedObject(IDocumentObject document) { return false; }
+            public event EventHandler<MasterDetailSelectionChangedEventArgs> SelectedRowChanged;
+            public event EventHandler<MasterDetailSelectionChangedEventArgs> CheckedItemsChanged;
+
+            public void Select(Template template)
+            {
+                SelectedDocument = template;
+                SelectedRowChanged(this, new MasterDetailSelectionChangedEventArgs(typeof(Template), CheckedItems.Count > 0));
+            }
+
+            public void Check(params Template[] templates)
+            {
+                CheckedItems.Clear();
+                foreach (var t in templates) CheckedItems.Add(t);
+                CheckedItemsChanged(this, new MasterDetailSelectionChangedEventArgs(typeof(Template), templates.Length > 0));
+            }
+        }
+
+        private static IApplicationAction Action(string id)
+        {
+            return ActionsManager.Instance[id];
+        }
+
+        [Fact]
+        public void CanDo_FollowsSelectedAndCheckedTemplates()
+        {
+            var page = new TemplatesPage();
+            MasterDetailControl.PageFactories[MasterDetailsPage.Templates] = () => page;
+            var control = new MasterDetailControl();
+            control.ShowPage(MasterDetailsPage.Templates, null);
+            Assert.Same(page, control.CurrentView);
+
+            var actual = new Template { IsArchive = false };
+            var archived = new Template { IsArchive = true };
+
+            page.Select(actual);
+            Assert.True(Action("MarkTemplateAsArchive").CanDo);
+            Assert.False(Action("MakeTemplateActual").CanDo);
+            Assert.True(Action("DeleteTemplate").CanDo);
+            Assert.Equal(new IDocumentObject[] { actual }, Program.GetSelectedObjects(SelectedObjectLayer.MasterDetail));
+
+            page.Select(archived);
+            Assert.False(Action("MarkTemplateAsArchive").CanDo);
+            Assert.True(Action("MakeTemplateActual").CanDo);
+
+            // Checked templates are what a multi-document action works on; the selected row alone is not.
+            page.Check(actual, archived);
+            Assert.True(Action("DeleteTemplate").CanDo);
+            Assert.Equal(new IDocumentObject[] { actual, archived }, Program.GetSelectedObjects(typeof(Template)));
+
+            page.Check();
+            page.Select(null);
+            Assert.False(Action("DeleteTemplate").CanDo);
+            Assert.False(Action("MakeTemplateActual").CanDo);
+            Assert.False(Action("MoveToReportsOfThisFormAction").CanDo);
+            Assert.True(Action("Обновить").CanDo);
+            Assert.Empty(Program.GetSelectedObjects());
+        }
+    }
+}

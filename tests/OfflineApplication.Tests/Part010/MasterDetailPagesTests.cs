@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using Draveno.Cyrovel.Velbevo.OfflineApplication;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Misc;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Menu;
+using Draveno.Cyrovel.Velbevo.Reports.Templates;
+using Xunit;
+
+namespace OfflineApplication.Tests.Part010
+{
+    /// <summary>
+    /// The pages of the main window on the embedded database (temp folder, as the program start tests):
+    /// rows, filter, paging, details, toolbars from the menu XML.
+    /// </summary>
+    [Collection("Part004 database")]
+    public class MasterDetailPagesTests
+    {
+        private const string TemplateXml =
+@"<?xml version=""1.0"" encoding=""utf-8""?>
+<metaForm code=""{0}"" idp=""4"" idf=""{0}"" shifr=""Т-{0}"" name=""{1}"" obj=""okpo"" OKUD=""{0}"" version=""01-02-2020"" format-version=""1.3"">
+  <settings><sign>false</sign><validation>always</validation><notEmpty>true</notEmpty></settings>
+  <title><item field=""okpo"" name=""ОКПО"" /><item field=""name"" name=""Наименование"" /></title>
+  <sections>
+    <section code=""1"" name=""Производство"">
+      <columns>
+        <column code=""1"" type=""B"" name=""Код строки"" />
+        <column code=""3"" type=""Z"" name=""Всего""><default-cell column=""3"" format=""N(10,2)"" inputType=""1"" /></column>
+      </columns>
+      <rows><row code=""1"" type=""F"" name=""Всего"" /><row code=""2"" type=""F"" name=""экспорт"" /></rows>
+    </section>
+  </sections>
+  <controls>
+    <control id=""1"" name=""Экспорт не больше всего"" rule=""{{[1][1][3]}} |&gt;=| {{[1][2][3]}}"" />
+    <control id=""2"" name=""Всего не меньше 100"" rule=""{{[1][1][3]}} |&gt;=| 100"" periodClause=""(&amp;NP = 2)"" />
+  </controls>
+</metaForm>";
+
+        static MasterDetailPagesTests()
+        {
+            // The same temp application-data and lock folders as the program start tests (whichever runs first sets them).
+            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null || !Environment.GetEnvironmentVariable("XDG_CONFIG_HOME").StartsWith(Path.GetTempPath()))
+            {
+                var folder = Path.Combine(Path.GetTempPath(), "oa010-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(folder);
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+            }
+            if (Environment.GetEnvironmentVariable("FIREBIRD_LOCK") == null)
+            {
+                var locks = Path.Combine(Path.GetTempPath(), "oa010-lock-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(locks);
+                Environment.SetEnvironmentVariable("FIREBIRD_LOCK", locks);
+            }
+        }
+
+        /// <summary>Stores templates named prefix + number, each of its own form.</summary>
+        private static List<Template> SeedTemplates(string prefix, int firstCode, int count)
+        {
+            var result = new List<Template>();
+            using (OfflineDbSessionContext context = Database.Instance.CreateContext())
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    string xml = string.Format(TemplateXml, firstCode + i, prefix + " " + (i + 1));
+                    Template template = Template.CreateTemplate(WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes(xml)), context);
+                    template.SetActualAndSave(context.Session);
+                    result.Add(template);
+                }
+                context.SaveChanges();
+            }
+            return result;
+        }
+
+        private static T Find<T>(Control parent) where T : Control
+        {
+            foreach (Control child in parent.Controls)
+            {
+                var found = child as T ?? Find<T>(child);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        private static Button Button(Control filter, string text)
+        {
+            return filter.Controls.OfType<Button>().Single(b => b.Text == text);
+        }
+
+        [Fact]
+        public void TemplatesPage_ListsRows_FilterNarrows_PagingMoves_DetailShowsControlsOfSelected()
+        {
+            List<Template> seeded = SeedTemplates("Страничная форма", 7100001, 12);
+            using (var form = new System.Windows.Forms.Form())
+            {
+                var host = new MasterDetailControl { Dock = DockStyle.Fill };
+                form.Controls.Add(host);
+                form.Show();
+                host.ShowPage(MasterDetailsPage.Templates, null);
+                var page = (SelectTemplateMasterDetail)host.CurrentView;
+                var grid = Find<DataGridView>(page);
+                Assert.True(grid.Rows.Count >= 12);
+
+                var filter = (BaseFilter)page.Filter;
+                filter.Controls.OfType<NumericUpDown>().Single().Value = 10;
+                host.ShowPage(MasterDetailsPage.Templates, new Dictionary<string, object> { { "Name", "страничная" } });
+                Assert.Equal(12, page.TableRowsCount);
+                Assert.Equal(10, grid.Rows.Count);
+                Assert.Equal("Страница 1 из 2", filter.Controls.OfType<Label>().Single(l => l.Text.StartsWith("Страница")).Text);
+
+                Button(filter, ">").PerformClick();
+                Assert.Equal(2, grid.Rows.Count);
+                Assert.Equal(2, filter.CurrentPage);
+                Button(filter, "<<").PerformClick();
+                Assert.Equal(10, grid.Rows.Count);
+
+                // A template on the shown page is selected and its controls fill the detail panel.
+                Template first = seeded[0];
+                Assert.True(((IMasterDetailView)page).SetSelectedObject(first));
+                Assert.Equal(first.Id, page.SelectedDocument.Id);
+                var detail = (TemplateControlsDetail)page.Details.Single();
+                Assert.Equal(first.Id, ((Template)detail.Document).Id);
+                var controls = Find<DataGridView>(detail);
+                Assert.Equal(new object[] { 1, 2 }, controls.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value).ToArray());
+
+                // The selection reaches the program and the template actions of the page toolbar.
+                Assert.Same(page.SelectedDocument, Program.GetSelectedObjects(SelectedObjectLayer.MasterDetail).Single());
+                Assert.True(page.ToolbarActions["DeleteTemplate"].CanDo);
+                Assert.True(page.ToolbarActions["MoveToReportsOfThisFormAction"].CanDo);
+
+                Button(filter, "Очистить фильтр").PerformClick();
+                Assert.True(page.TableRowsCount >= 12);
+                Assert.Empty(filter.GetFilterRestrictions());
+            }
+        }
+
+        [Fact]
+        public void MenuXml_ListsEveryReportActionOnce_AndSkipsUnregisteredActions()
+        {
+            List<string> toolbar = MenuXml.ReadMenuStructure("ReportToolbarMenu").Items.Select(i => i.Action).ToList();
+            Assert.Equal(toolbar.Count, toolbar.Distinct().Count());
+            Assert.All(toolbar, a => Assert.NotNull(ActionsManager.Instance[a]));
+            foreach (IApplicationAction action in ActionsManager.Instance.GetAllActions()
+                .Where(a => a.ActionAttribute.ObjectType == typeof(ReportDocument)))
+            {
+                Assert.Contains(action.ActionAttribute.Name, toolbar, StringComparer.OrdinalIgnoreCase);
+            }
+            // A menu item whose action the program does not have is not read.
+            Assert.DoesNotContain(MenuXml.ReadMenuStructure("FirstDepartmentReportToolbarMenu").Items, i => ActionsManager.Instance[i.Action] == null);
+        }
+    }
+}
