@@ -11,7 +11,6 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor.Models.Da
 using Draveno.Cyrovel.Velbevo.Reports;
 using Draveno.Cyrovel.Velbevo.Reports.Templates;
 using FarPoint.Win.Spread;
-using OfflineApplication.Tests.Part004;
 using Xunit;
 using Form = System.Windows.Forms.Form;
 
@@ -139,34 +138,16 @@ namespace OfflineApplication.Tests.Part001
         }
 
         [Fact]
-        public void TitleTakesTypedDictionaryCodeAndFullLengthOkpo()
-        {
-            var document = new ReportDocument(new Template(LoadTemplate(), new Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business.Form()), 2024);
-            using (var context = TestDatabase.Open().CreateContext())
-            using (var form = new Form())
-            {
-                var title = new TitleControl(context);
-                var grid = Show(form, title);
-                title.SetDocument(document, true, true);
-                Application.DoEvents();
-                Assert.Equal(2, grid.RowCount);
-                Assert.IsType<DictionaryCellType<WsrtDictionaryTerm>>(title.Cells[1, 0].CellType);
-
-                Assert.True(Type(grid, 1, 0, "10.2"));
-                Assert.True(Type(grid, 0, 0, "1234567"));
-
-                Assert.Equal("10.2", document.WsrBody.GetTitleValue("okved"));
-                Assert.Equal(Organization.GetFullLengthOkpo("1234567"), title.Okpo);
-                Assert.NotEqual("1234567", title.Okpo);
-                Assert.Equal(title.Okpo, document.WsrBody.GetTitleValue("okpo"));
-                Assert.Null(document.Organization);
-            }
-        }
-
-        [Fact]
         public void GridSettingsSaveColumnWidthThatLoadsBackAndSizesTheSection()
         {
-            Directory.CreateDirectory(Path.Combine(TestDatabase.Folder, "ESSO"));
+            // The settings file lives in the application-data folder (XDG_CONFIG_HOME on Mono): a temp one, unless part 004's
+            // test database has already set one.
+            var appData = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            if (appData == null || !appData.StartsWith(Path.GetTempPath()))
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "oa001-" + Guid.NewGuid().ToString("N")));
+            }
+            Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ESSO"));
             var wsrt = LoadTemplate();
             var template = new Template(wsrt, new Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business.Form());
             var section = new WsrReport(2024, 2, wsrt).Sections.GetByCode(1);

@@ -1,8 +1,13 @@
 using System;
 using System.IO;
+using System.Text;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
+using Draveno.Cyrovel.Velbevo.Reports;
+using Draveno.Cyrovel.Velbevo.Reports.Templates;
 using FirebirdSql.Data.FirebirdClient;
 using OfflineApplication.Business.Data;
+using OfflineApplication.Tests.Part003;
 using Xunit;
 
 namespace OfflineApplication.Tests.Part004
@@ -23,9 +28,9 @@ namespace OfflineApplication.Tests.Part004
 
         public static string FilePath { get { return Path.Combine(Folder, "ESSO", "OfflineApplication.fdb"); } }
 
-        public static Database Open()
+        public static OfflineDbSessionContext Context()
         {
-            return Database.Instance;
+            return Database.Instance.CreateContext();
         }
 
         /// <summary>Runs plain SQL on the database file, next to NHibernate.</summary>
@@ -41,22 +46,47 @@ namespace OfflineApplication.Tests.Part004
                 }
             }
         }
-    }
 
-    /// <summary>
-    /// Closes the database after the last test: pooled embedded connections left open keep the test host from exiting.
-    /// </summary>
-    public sealed class DatabaseFixture : IDisposable
-    {
-        public void Dispose()
+        /// <summary>The quarterly sample template of part 003 under another form code, stored as its form's actual template.</summary>
+        public static Template StoreTemplate(OfflineDbSessionContext context, long code, params string[] extraKeys)
         {
-            Database.ReInitDb();
-            FbConnection.ClearAllPools();
+            var xml = Samples.TemplateXml.Replace("<metaForm code=\"600001\"", "<metaForm code=\"" + code + "\"");
+            var template = Template.CreateTemplate(WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes(xml)), context);
+            for (int i = 0; i < extraKeys.Length; i++)
+            {
+                template.AddExtraField(extraKeys[i], extraKeys[i].ToUpper(), i);
+            }
+            template.SetActualAndSave(context.Session);
+            context.SaveChanges();
+            return template;
+        }
+
+        public static Organization StoreOrganization(OfflineDbSessionContext context, string okpo, string name)
+        {
+            var organization = new Organization { Okpo = okpo, ShortName = name };
+            organization.Save(context.Session);
+            context.SaveChanges();
+            return organization;
+        }
+
+        /// <summary>A report of the sample template filled with a total (cell [1][1][3]) and the title's okved (the extra key).</summary>
+        public static ReportDocument NewReport(Template template, Organization organization, int year, int quarter, string total, string okved = "10.1")
+        {
+            var report = new ReportDocument(template, year) { Organization = organization, PeriodNumber = quarter };
+            report.WsrBody.SetTitleValue("name", organization.ShortName);
+            report.WsrBody.SetTitleValue("okved", okved);
+            ((WsrValueContainer)report.WsrBody.FindReportObject("[1][1][3]")).Value = total;
+            return report;
+        }
+
+        public static string Total(ReportDocument report)
+        {
+            return ((WsrValueContainer)report.WsrBody.FindReportObject("[1][1][3]", false)).Value;
         }
     }
 
     [CollectionDefinition("Part004 database", DisableParallelization = true)]
-    public class DatabaseCollection : ICollectionFixture<DatabaseFixture>
+    public class DatabaseCollection
     {
     }
 }

@@ -25,9 +25,11 @@ namespace OfflineApplication.Business.Data
         static readonly string s_DatabasePath = Path.Combine(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "ESSO"), "OfflineApplication.fdb");
         /// <summary>
         /// ServerType=1 selects the Firebird embedded server, so no separate server process is
-        /// used.
+        /// used. ClientLibrary names the client library that loads the embedded engine (Debian's
+        /// libfbclient.so.2). Pooling is off: a pooled connection detached by the pool's timer while
+        /// the process exits leaves the embedded engine spinning and the process never ends.
         /// </summary>
-        static readonly string s_ConnectionString = string.Format("Database=\"{0}\";ServerType=1;username=sysdba;password=masterkey;Charset=WIN1251;ClientLibrary=libfbclient.so.2;", s_DatabasePath);
+        static readonly string s_ConnectionString = string.Format("Database=\"{0}\";ServerType=1;username=sysdba;password=masterkey;Charset=WIN1251;ClientLibrary=libfbclient.so.2;Pooling=false;", s_DatabasePath);
 
         public override string ConnectionString
         {
