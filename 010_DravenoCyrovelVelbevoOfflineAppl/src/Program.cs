@@ -80,9 +80,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication
                     Database.SetDbInitializer(new FbClientInitializer());
                     break;
             }
-            Database.ReInitDb();
             // Открытие БД: создание, проверка версии и обновление схемы
-            var database = Database.Instance;
+            Database.Instance.CreateContext().Dispose();
 
             var mainForm = new MainForm();
             MainWindow = mainForm;

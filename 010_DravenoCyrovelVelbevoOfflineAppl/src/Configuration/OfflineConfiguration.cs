@@ -51,7 +51,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Configuration
         {
             lock (_sync)
             {
-                _file.Save(ConfigurationSaveMode.Modified);
+                _file.Save(ConfigurationSaveMode.Full);
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
@@ -140,6 +141,7 @@ namespace OfflineApplication.Tests.Part004
                 Assert.Same(result, next.ValidationLastResult);
                 Assert.Equal("100", ((WsrValueContainer)next.WsrBody.PreviousReport.FindReportObject("[1][1][3]", false)).Value);
                 Assert.Null(OfflineDbSessionContext.GetReportByPeriodDifference(next, -2, context.Session));
+                Assert.Equal("validation", new ReportDocumentValidation(next).ValidationXml.DocumentElement.LocalName);
 
                 var twin = TestDatabase.NewReport(template, organization, 2024, 4, "1");
                 var error = Assert.Throws<ValidationFailedException>(() => twin.SaveReport(context.Session));

@@ -15,9 +15,10 @@ using Xunit;
 namespace OfflineApplication.Tests.Part010
 {
     /// <summary>
-    /// Selection on a page of the main window reaches the program's selection and each action's CanDo.
+    /// Selection on a page of the main window reaches the program's selection and each action's CanDo
+    /// (with the other tests that drive the shared actions and pages, one at a time).
     /// </summary>
-    [Collection("Part010 selection")]
+    [Collection("Part004 database")]
     public class ActionSelectionTests
     {
         /// <summary>A page that shows given templates (no database).</summary>
@@ -57,9 +58,11 @@ namespace OfflineApplication.Tests.Part010
         public void CanDo_FollowsSelectedAndCheckedTemplates()
         {
             var page = new TemplatesPage();
+            var templatesPage = MasterDetailControl.PageFactories[MasterDetailsPage.Templates];
             MasterDetailControl.PageFactories[MasterDetailsPage.Templates] = () => page;
             var control = new MasterDetailControl();
             control.ShowPage(MasterDetailsPage.Templates, null);
+            MasterDetailControl.PageFactories[MasterDetailsPage.Templates] = templatesPage;
             Assert.Same(page, control.CurrentView);
 
             var actual = new Template { IsArchive = false };

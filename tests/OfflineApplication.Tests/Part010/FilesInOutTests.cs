@@ -233,6 +233,67 @@ namespace OfflineApplication.Tests.Part010
             }
         }
 
+        private static byte[] Unzip(byte[] zip, string namePattern)
+        {
+            using (var file = new ZipFile(new MemoryStream(zip)))
+            {
+                var entry = file.Cast<ZipEntry>().Single(e => System.Text.RegularExpressions.Regex.IsMatch(e.Name, namePattern));
+                var body = new MemoryStream();
+                file.GetInputStream(entry).CopyTo(body);
+                return body.ToArray();
+            }
+        }
+
+        [Fact]
+        public void SavedByTemplates_ZipHoldsTheCompletedReportsOfTheChosenPeriodAndTheirRespondents()
+        {
+            MainForm form;
+            ReportsPage page;
+            var reports = Start(2, out form, out page);
+            try
+            {
+                foreach (var report in reports)
+                {
+                    report.ChangeState(ReportState.Completed);
+                    report.Save(page.Context.Session);
+                }
+                page.Context.SaveChanges();
+                var action = ActionsManager.Instance["SaveReportsByTeplates"];
+                var type = action.GetType();
+                Func<string, FieldInfo> field = name => type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+                var folder = NewFolder();
+                // What Do takes from the settings and the dialogs: the statistics office number, the first quarter of
+                // the template chosen in TemplatesSelectorPart and the folder chosen for the archive.
+                field("_togsNumber").SetValue(action, "71");
+                var templates = new List<TemplateDataToUnload>
+                {
+                    new TemplateDataToUnload { Id = reports[0].TemplateId, Code = Wsrt.Code, Okud = Wsrt.Okud, Year = "2024", PeriodNumber = "1", PeriodType = WsrtPeriodType.Quarterly }
+                };
+                field("_selectedTemplates").SetValue(action, templates);
+                field("_selectedReports").SetValue(action, Call(action, type, "GetReportDocumentsForUnload", templates));
+                field("_unloadedFolder").SetValue(action, folder);
+                field("_unloadZipFileName").SetValue(action, Call(action, type, "CreateResultFileName", folder));
+                field("_unloadSuperSecretZipFileName").SetValue(action, null);
+                string done = null;
+                ActionProgressDoneEventHandler onDone = (sender, e) => done = e.Text;
+                ((IProgressAction)action).Done += onDone;
+                Call(action, type, "UnloadToFiles", null, new DoWorkEventArgs(null));
+                ((IProgressAction)action).Done -= onDone;
+
+                Assert.Contains("- выгружено отчётов: 1", done);
+                var result = File.ReadAllBytes(Directory.GetFiles(folder).Single());
+                var okudZip = Unzip(result, "^71_0610013_.*\\.zip$");
+                var reportXml = Unzip(Unzip(okudZip, "^71_otchet_0610013_.*\\.zip$"), "^" + reports[0].GetReportFileNameFormatted(true) + "__.*\\.xml$");
+                Assert.Equal("101.5", Total(reportXml));
+                var respondents = Unzip(okudZip, "^71_resp_0610013_.*\\.zip$");
+                Assert.Contains(reports[0].Organization.Okpo, Encoding.GetEncoding(1251).GetString(Unzip(respondents, "\\.csv$")) + Encoding.UTF8.GetString(Unzip(respondents, "\\.csv$")));
+            }
+            finally
+            {
+                Stop(form, page);
+            }
+        }
+
         /// <summary>
         /// A receipt package as the statistics office sends it: description, receipt, its signature by the office's
         /// certificate and the certificate itself; <paramref name="change"/> alters the receipt after signing.
@@ -318,9 +379,10 @@ namespace OfflineApplication.Tests.Part010
                 for (int i = 0; i < reports.Count; i++)
                 {
                     var file = Path.Combine(folder, "protocol" + i + ".xml");
+                    // The protocol names the file the report was unloaded to.
                     using (var stream = File.Create(file))
                     {
-                        Protocol.CreateStub(reports[i].ReportFileName + ".xml", statuses[i], reports[i].WsrBody).WriteToStream(stream, true, false);
+                        Protocol.CreateStub(reports[i].ReportFileName + "__202405061200.xml", statuses[i], reports[i].WsrBody).WriteToStream(stream, true, false);
                     }
                     files.Add(file);
                 }
@@ -335,7 +397,7 @@ namespace OfflineApplication.Tests.Part010
 
                 Assert.Contains("Файл \"other\" не является протоколом.", result);
                 Assert.Contains("Обработано 3 файл(-а/ов), из них загружено 2.", result);
-                Assert.Equal(new[] { ReportState.Correct, ReportState.NotCorrect }, reports.Select(r => Stored(r).TargetState));
+                Assert.Equal(new[] { ReportState.Correct, ReportState.NotCorrect }, reports.Select(r => Stored(r).TargetState).ToArray());
                 using (var context = Database.Instance.CreateContext())
                 {
                     var protocol = context.Session.Get<ReportDocument>(reports[1].Id).Protocols.Single();

@@ -12,6 +12,7 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Menu;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows;
 using Draveno.Cyrovel.Velbevo.Reports.Templates;
 using Xunit;
 
@@ -100,12 +101,12 @@ namespace OfflineApplication.Tests.Part010
         [Fact]
         public void TemplatesPage_ListsRows_FilterNarrows_PagingMoves_DetailShowsControlsOfSelected()
         {
+            var form = (MainForm)Program.Start();
             List<Template> seeded = SeedTemplates("Страничная форма", 7100001, 12);
-            using (var form = new System.Windows.Forms.Form())
+            using (form)
             {
-                var host = new MasterDetailControl { Dock = DockStyle.Fill };
-                form.Controls.Add(host);
                 form.Show();
+                MasterDetailControl host = form.MasterDetail;
                 host.ShowPage(MasterDetailsPage.Templates, null);
                 var page = (SelectTemplateMasterDetail)host.CurrentView;
                 var grid = Find<DataGridView>(page);
@@ -124,8 +125,8 @@ namespace OfflineApplication.Tests.Part010
                 Button(filter, "<<").PerformClick();
                 Assert.Equal(10, grid.Rows.Count);
 
-                // A template on the shown page is selected and its controls fill the detail panel.
-                Template first = seeded[0];
+                // Names sort descending as text (9, 8 ... 2, 12, 11 on the first page): the second template is shown and is selected; its controls fill the detail panel.
+                Template first = seeded[1];
                 Assert.True(((IMasterDetailView)page).SetSelectedObject(first));
                 Assert.Equal(first.Id, page.SelectedDocument.Id);
                 var detail = (TemplateControlsDetail)page.Details.Single();
@@ -137,6 +138,14 @@ namespace OfflineApplication.Tests.Part010
                 Assert.Same(page.SelectedDocument, Program.GetSelectedObjects(SelectedObjectLayer.MasterDetail).Single());
                 Assert.True(page.ToolbarActions["DeleteTemplate"].CanDo);
                 Assert.True(page.ToolbarActions["MoveToReportsOfThisFormAction"].CanDo);
+
+                // Refresh (toolbar) rereads the list and keeps the selected template.
+                SeedTemplates("Страничная форма", 7100013, 1);
+                IApplicationAction refresh = ActionsManager.Instance["Обновить"];
+                Assert.True(refresh.CanDo);
+                refresh.Do();
+                Assert.Equal(13, page.TableRowsCount);
+                Assert.Equal(first.Id, page.SelectedDocument.Id);
 
                 Button(filter, "Очистить фильтр").PerformClick();
                 Assert.True(page.TableRowsCount >= 12);

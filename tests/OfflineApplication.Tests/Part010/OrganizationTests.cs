@@ -82,7 +82,7 @@ namespace OfflineApplication.Tests.Part010
         [Fact]
         public void EditorPart_CreatesThenEditsOrganizationWithFieldsAndMultiValueField()
         {
-            TestDatabase.Open();
+            TestDatabase.Context().Dispose();
             var main = (System.Windows.Forms.Form)Program.Start();
             try
             {
@@ -96,7 +96,7 @@ namespace OfflineApplication.Tests.Part010
                 Editor(create, "okato").Text = "45000000";
                 Editor(create, "okato_reg").Text = "45000001";
                 Editor(create, "okved").Text = "01.11";
-                ((TextBoxWithSeparateSelection)Editor(create, "prizprinestmon")).SelectedData = new[] { "3", "1" };
+                ((TextBoxWithSeparateSelection)Editor(create, "prizprinestmon")).SelectedData = new[] { "1", "3" };
                 Assert.True(create.IsModified);
                 Assert.True(create.SaveChanges(true));
                 Assert.False(create.IsModified);
@@ -153,7 +153,7 @@ namespace OfflineApplication.Tests.Part010
         [Fact]
         public void GroupEdit_ChangesTickedFieldsOfChosenOrganizationsOnly()
         {
-            TestDatabase.Open();
+            TestDatabase.Context().Dispose();
             foreach (var okpo in new[] { "12345101", "12345102", "12345103" })
             {
                 Create(okpo, "Орг " + okpo, org => org.UpdateOrInsertNotMultipleFieldValue("okved", "01.11"));
@@ -171,7 +171,7 @@ namespace OfflineApplication.Tests.Part010
                 Editor(part, "okved").Text = "02.22";
                 // typed but not ticked: not written
                 Find(part, "textBoxName").Text = "не меняется";
-                Assert.True(Find(part, "_saveBtn").Enabled);
+                Assert.True(Find(part, "_saveBtn").Enabled, "save");
 
                 // what the overwrite prompt would list: ticked fields that already hold data
                 var filled = (List<string>)typeof(OrganizationGroupEditorPart).GetMethod("IsExistDataInEditField", Private).Invoke(part, new object[] { chosen[0] });
@@ -181,7 +181,7 @@ namespace OfflineApplication.Tests.Part010
                 var save = typeof(OrganizationGroupEditorPart).GetMethod("SaveOrganization", Private);
                 foreach (var org in chosen)
                 {
-                    Assert.True((bool)save.Invoke(part, new object[] { org }));
+                    Assert.True((bool)save.Invoke(part, new object[] { org }), "saved");
                 }
                 part._context.SaveChanges();
             }
@@ -209,7 +209,7 @@ namespace OfflineApplication.Tests.Part010
         [Fact]
         public void Respondents_ExportedToUdefAndImportedAgain_GiveTheSameOrganizationsAndFields()
         {
-            TestDatabase.Open();
+            TestDatabase.Context().Dispose();
             var mode = OfflineConfiguration.Default.Mode;
             var togs = OfflineConfiguration.Default.TogsNumber;
             OfflineConfiguration.Default.Mode = OfflineApplicationMode.TogsSpec;
@@ -270,7 +270,7 @@ namespace OfflineApplication.Tests.Part010
         [Fact]
         public void Upload_OfUdefWithUnknownColumnTypeOrShortDataRow_TakesTheErrorPaths()
         {
-            TestDatabase.Open();
+            TestDatabase.Context().Dispose();
             var folder = Path.Combine(TestDatabase.Folder, "udef-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             Create("12345301", "Для выгрузки", org => { });

@@ -21,7 +21,13 @@ namespace OfflineApplication.Tests.Part010
     {
         static ProgramStartTests()
         {
-            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null || !Environment.GetEnvironmentVariable("XDG_CONFIG_HOME").StartsWith(Path.GetTempPath()))
+            // The part 004 tests' database folder where they are built in, else a folder of this run.
+            var partDatabase = Type.GetType("OfflineApplication.Tests.Part004.TestDatabase");
+            if (partDatabase != null)
+            {
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(partDatabase.TypeHandle);
+            }
+            else
             {
                 var folder = Path.Combine(Path.GetTempPath(), "oa010-" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(folder);

@@ -88,6 +88,9 @@ namespace OfflineApplication.Tests.Part010
             }
         }
 
+        /// <summary>The program's own reports page, put back after each test.</summary>
+        private static Func<IMasterDetailView> _reportsFactory;
+
         static ReportListActionsTests()
         {
             // The same temp application-data folder as the program start tests.
@@ -124,6 +127,7 @@ namespace OfflineApplication.Tests.Part010
             }
 
             var reportsPage = page = new ReportsPage(Database.Instance.CreateContext());
+            MasterDetailControl.PageFactories.TryGetValue(MasterDetailsPage.Reports, out _reportsFactory);
             MasterDetailControl.PageFactories[MasterDetailsPage.Reports] = () => reportsPage;
             form.MasterDetail.ShowPage(MasterDetailsPage.Reports, null);
             return ids.Select(id => reportsPage.Context.Session.Get<ReportDocument>(id)).ToList();
@@ -132,6 +136,10 @@ namespace OfflineApplication.Tests.Part010
         private static void Stop(MainForm form, ReportsPage page)
         {
             MasterDetailControl.PageFactories.Remove(MasterDetailsPage.Reports);
+            if (_reportsFactory != null)
+            {
+                MasterDetailControl.PageFactories[MasterDetailsPage.Reports] = _reportsFactory;
+            }
             page.Context.Dispose();
             form.Dispose();
         }
@@ -162,7 +170,7 @@ namespace OfflineApplication.Tests.Part010
                 Assert.True(archive.CanDo);
                 Assert.False(returnToWork.CanDo);
                 archive.Do();
-                Assert.Equal(new[] { ReportState.Obsolete, ReportState.Obsolete, ReportState.Saved }, reports.Select(r => Stored(r).TargetState));
+                Assert.Equal(new[] { ReportState.Obsolete, ReportState.Obsolete, ReportState.Saved }, reports.Select(r => Stored(r).TargetState).ToArray());
                 Assert.Equal(2, page.Refreshed);
 
                 // Archived reports are not offered again; a draft is not returned to work.
@@ -176,7 +184,7 @@ namespace OfflineApplication.Tests.Part010
                 Assert.True(returnToWork.CanDo);
                 returnToWork.Do();
                 var stored = reports.Select(Stored).ToList();
-                Assert.Equal(new[] { ReportState.Saved, ReportState.Obsolete, ReportState.Saved }, stored.Select(r => r.TargetState));
+                Assert.Equal(new[] { ReportState.Saved, ReportState.Obsolete, ReportState.Saved }, stored.Select(r => r.TargetState).ToArray());
                 Assert.Equal(ReportState.Obsolete, stored[0].PreviousState);
                 Assert.Equal(ReportState.Unknown, stored[2].PreviousState);
 
@@ -237,13 +245,17 @@ namespace OfflineApplication.Tests.Part010
 
                 using (var stream = File.OpenRead(file))
                 {
-                    var sheet = new HSSFWorkbook(stream).GetSheetAt(0);
+                    var workbook = new HSSFWorkbook(stream);
                     var texts = new List<string>();
-                    for (int r = sheet.FirstRowNum; r <= sheet.LastRowNum; r++)
+                    for (int s = 0; s < workbook.NumberOfSheets; s++)
                     {
-                        var row = sheet.GetRow(r);
-                        if (row == null) continue;
-                        texts.AddRange(row.Cells.Select(c => c.ToString()));
+                        var sheet = workbook.GetSheetAt(s);
+                        for (int r = sheet.FirstRowNum; r <= sheet.LastRowNum; r++)
+                        {
+                            var row = sheet.GetRow(r);
+                            if (row == null) continue;
+                            texts.AddRange(row.Cells.Select(c => c.ToString()));
+                        }
                     }
                     Assert.Contains(texts, t => t.Contains("102.5") || t.Contains("102,5"));
                     Assert.Contains(texts, t => t.Contains(reports[1].Organization.Okpo));

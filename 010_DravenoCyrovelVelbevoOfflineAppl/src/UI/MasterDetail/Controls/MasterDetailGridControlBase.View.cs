@@ -59,6 +59,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                 {
                     dataGridView.CurrentCell = target.Cells[column.Index];
                 }
+                dataGridView.ClearSelection();
                 target.Selected = true;
             }
             return found != null;

@@ -10,13 +10,10 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
 using OfflineApplication.Business.Validation;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Configuration;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.IntegrationClient.RogsRsbdn;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.IntegrationClient.Tsi;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model.ViewModel;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Helpers;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls.Filter;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Validation;
 using FarPoint.Win.Spread;
 using NHibernate;
 using NHibernate.Criterion;
@@ -347,7 +344,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
             // Standard organization fields are tried first, and then the name is treated as an
             // additional field code. If neither has a validator, the value is saved without
             // validation.
-            IValueValidator validator = org.GetFieldValidator(fieldName);
+            IValueValidator validator = org.GetFieldValidator(fieldName, null);
             // если не является стандартным - пробуем как дополнительное
             if (validator == null)
             {
