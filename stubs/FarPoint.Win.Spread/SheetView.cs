@@ -979,11 +979,11 @@ namespace FarPoint.Win.Spread
         }
 
         /// <summary>
-        /// Тип, которым ячейка редактируется: свой или столбца.
+        /// Тип, которым ячейка редактируется: свой или (в области данных) столбца.
         /// </summary>
         internal BaseCellType EditType
         {
-            get { return _cellType ?? Column.CellType; }
+            get { return _cellType ?? (_area.IsData ? Column.CellType : null); }
         }
 
         /// <summary>

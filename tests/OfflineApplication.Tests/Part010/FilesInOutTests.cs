@@ -17,6 +17,7 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActions;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Configuration;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Misc;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail;
@@ -237,7 +238,9 @@ namespace OfflineApplication.Tests.Part010
         {
             using (var file = new ZipFile(new MemoryStream(zip)))
             {
-                var entry = file.Cast<ZipEntry>().Single(e => System.Text.RegularExpressions.Regex.IsMatch(e.Name, namePattern));
+                var names = file.Cast<ZipEntry>().Select(e => e.Name).ToList();
+                var entry = file.GetEntry(names.SingleOrDefault(n => System.Text.RegularExpressions.Regex.IsMatch(n, namePattern)) ?? string.Join(", ", names));
+                Assert.True(entry != null, namePattern + " not in " + string.Join(", ", names));
                 var body = new MemoryStream();
                 file.GetInputStream(entry).CopyTo(body);
                 return body.ToArray();
@@ -264,10 +267,11 @@ namespace OfflineApplication.Tests.Part010
                 var folder = NewFolder();
                 // What Do takes from the settings and the dialogs: the statistics office number, the first quarter of
                 // the template chosen in TemplatesSelectorPart and the folder chosen for the archive.
-                field("_togsNumber").SetValue(action, "71");
+                OfflineConfiguration.Default.TogsNumber = "71";
+                field("_togsNumber").SetValue(action, OfflineConfiguration.Default.TogsNumber);
                 var templates = new List<TemplateDataToUnload>
                 {
-                    new TemplateDataToUnload { Id = reports[0].TemplateId, Code = Wsrt.Code, Okud = Wsrt.Okud, Year = "2024", PeriodNumber = "1", PeriodType = WsrtPeriodType.Quarterly }
+                    new TemplateDataToUnload { Id = reports[0].TemplateId, Code = Wsrt.Code, Okud = Wsrt.Okud.ToString(), Year = "2024", PeriodNumber = "1", PeriodType = WsrtPeriodType.Quarterly }
                 };
                 field("_selectedTemplates").SetValue(action, templates);
                 field("_selectedReports").SetValue(action, Call(action, type, "GetReportDocumentsForUnload", templates));
@@ -286,10 +290,11 @@ namespace OfflineApplication.Tests.Part010
                 var reportXml = Unzip(Unzip(okudZip, "^71_otchet_0610013_.*\\.zip$"), "^" + reports[0].GetReportFileNameFormatted(true) + "__.*\\.xml$");
                 Assert.Equal("101.5", Total(reportXml));
                 var respondents = Unzip(okudZip, "^71_resp_0610013_.*\\.zip$");
-                Assert.Contains(reports[0].Organization.Okpo, Encoding.GetEncoding(1251).GetString(Unzip(respondents, "\\.csv$")) + Encoding.UTF8.GetString(Unzip(respondents, "\\.csv$")));
+                Assert.Contains(reports[0].Organization.Okpo, Encoding.UTF8.GetString(Unzip(respondents, "^71_resp_.*\\.csv$")));
             }
             finally
             {
+                OfflineConfiguration.Default.TogsNumber = string.Empty;
                 Stop(form, page);
             }
         }

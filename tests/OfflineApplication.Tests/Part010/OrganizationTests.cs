@@ -115,7 +115,7 @@ namespace OfflineApplication.Tests.Part010
                     // an existing organization keeps its OKPO; the editors show its stored values
                     Assert.False(edit.IsOkpoEditingEnabled);
                     Assert.Equal("45000001", Editor(edit, "okato_reg").Text);
-                    Assert.Equal("1, 3", Editor(edit, "prizprinestmon").Controls.OfType<TextBox>().Single().Text);
+                    Assert.Equal(new[] { "1", "3" }, ((string[])((TextBoxWithSeparateSelection)Editor(edit, "prizprinestmon")).SelectedData).OrderBy(v => v));
                     Assert.False(edit.IsModified);
 
                     Find(edit, "textBoxName").Text = "Завод №2";
@@ -164,14 +164,14 @@ namespace OfflineApplication.Tests.Part010
             {
                 var chosen = context.GetByOkpo("12345101", "12345102").Cast<IDocumentObject>().ToList();
                 var part = new OrganizationGroupEditorPart(chosen);
-                ((CheckBox)Find(part, "checkBoxMail")).Checked = true;
+                ((CheckBox)Find(part, "checkBoxMail")).CheckState = CheckState.Checked;
                 Find(part, "_mailTextBox").Text = "новый адрес";
                 var okved = Organization.GetAdditionalFieldCodeToFieldMap()["okved"];
-                ((CheckBox)Find(part, "cbAdditionalInfoField_" + okved.Id)).Checked = true;
+                ((CheckBox)Find(part, "cbAdditionalInfoField_" + okved.Id)).CheckState = CheckState.Checked;
                 Editor(part, "okved").Text = "02.22";
                 // typed but not ticked: not written
                 Find(part, "textBoxName").Text = "не меняется";
-                Assert.True(Find(part, "_saveBtn").Enabled, "save");
+                Assert.True(Find(part, "_saveBtn").Enabled);
 
                 // what the overwrite prompt would list: ticked fields that already hold data
                 var filled = (List<string>)typeof(OrganizationGroupEditorPart).GetMethod("IsExistDataInEditField", Private).Invoke(part, new object[] { chosen[0] });
@@ -181,7 +181,7 @@ namespace OfflineApplication.Tests.Part010
                 var save = typeof(OrganizationGroupEditorPart).GetMethod("SaveOrganization", Private);
                 foreach (var org in chosen)
                 {
-                    Assert.True((bool)save.Invoke(part, new object[] { org }), "saved");
+                    Assert.True((bool)save.Invoke(part, new object[] { org }));
                 }
                 part._context.SaveChanges();
             }

@@ -79,9 +79,9 @@ namespace OfflineApplication.Tests.Part010
         }
 
         /// <summary>Stores the sample template under another code and version, as loading a template does; returns its id.</summary>
-        private static int Store(long code, string version)
+        private static int Store(long code, string version, string xml = Samples.TemplateXml)
         {
-            var wsrt = WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes(Samples.TemplateXml
+            var wsrt = WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes(xml
                 .Replace(@"code=""600001""", @"code=""" + code + @"""").Replace(@"version=""01-02-2020""", @"version=""" + version + @"""")));
             using (var context = Database.Instance.CreateContext())
             {
@@ -213,7 +213,7 @@ namespace OfflineApplication.Tests.Part010
         [Fact]
         public void ControlsWorkbookListsEveryControlOfTheTemplate()
         {
-            int id = Store(NewCode(), "01-02-2020");
+            int id = Store(NewCode(), "01-02-2020", Samples.TemplateXml.Replace(@"<control id=""3""", @"<control id=""3"" condition=""{[1][1][3]} |&gt;| 0"" fault=""1"""));
             var template = _page.Select(id);
             var export = Action<TemplateControlsExportExcel>("TemplateControlsExportExcel");
             Assert.True(export.CanDo);
@@ -234,9 +234,9 @@ namespace OfflineApplication.Tests.Part010
             Assert.Equal("Контроли формы по ОКУД 0600001||||||", rows[0]);
             Assert.Equal("Сведения о продукции||||||", rows[1]);
             Assert.Equal(template.WsrBody.Controls.Count, rows.Count(r => r.Contains("|да|") || r.Contains("|нет|")));
-            Assert.Contains("1|да|Экспорт не больше всего||||", rows);
-            Assert.Contains("2|нет|Во II квартале всего не меньше 100||(&NP = 2)||", rows);
-            Assert.Contains("3|да|Строки со 2-й не больше 500||||", rows);
+            Assert.Contains("1|да|Экспорт не больше всего|||2|", rows);
+            Assert.Contains("2|нет|Во II квартале всего не меньше 100||(&NP = 2)|2|", rows);
+            Assert.Contains("3|да|Строки со 2-й не больше 500|{[1][1][3]} |>| 0||2|1", rows);
         }
     }
 }
