@@ -12,7 +12,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
         /// </summary>
         /// <param name="ex"></param>
         /// <returns>True, если ответ сервера содержит код 417, False - в противном случае</returns>
-        public static bool Is417CodeException(WebException ex)
+        public static bool Is417CodeException(this WebException ex)
         {
             // Only an HTTP response carries a status code; with no response, or a response of
             // another kind, the result is false.

@@ -14,6 +14,9 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates.FormatValidation
         /// <summary>
         /// Предупреждение – загрузка будет разрешена с предупреждением
         /// </summary>
-        Warning
+        Warning,
+
+        // Имя, под которым ошибка известна вызывающему коду.
+        Error = Critical
     }
 }

@@ -11,6 +11,8 @@ namespace OfflineApplication.Business.Validation
         Unknown = 0,
         Error = 1,
         Warning = 2,
+        // Документ изменён проверкой (так его состояние понимает загрузка шаблонов)
+        Modified = 3,
         Information = 4,
         Valid = 5
     }

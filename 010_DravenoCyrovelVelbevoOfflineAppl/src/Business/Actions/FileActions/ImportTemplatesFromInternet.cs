@@ -13,14 +13,11 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Helpers;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows;
 using Draveno.Cyrovel.Velbevo.Reports.Templates;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
-using OfflineApplication.Model.Configuration;
-using OfflineApplication.Model.Data;
-using OfflineApplication.Model.Forms.FormActions;
 using OfflineApplication.Business.Business;
-using OfflineApplication.Business.Configuration;
 using OfflineApplication.Business.Misc;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
+using Form = Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business.Form;
 
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.FileActions
 {

@@ -10,12 +10,11 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Misc;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Configuration;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.IntegrationClient;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.IntegrationClient.OnlineIntegrationService;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Program;
+using static Draveno.Cyrovel.Velbevo.OfflineApplication.Program;
 using OfflineApplication.Business.Misc;
 using System.Collections;
 using Draveno.Cyrovel.Velbevo.Reports;
 using Draveno.Cyrovel.Velbevo.Reports.Templates;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business.Reports;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
 
 

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.IntegrationClient;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.IntegrationClient.OnlineIntegrationService;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model.ModelVelbeVo;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.FileActions;
 
