@@ -58,7 +58,7 @@ namespace OfflineApplication.Tests.Part010
 </metaForm>";
 
         /// <summary>The reports page with given reports checked.</summary>
-        private class ReportsPage : IMasterDetailView
+        internal class ReportsPage : IMasterDetailView
         {
             public Control MasterControl { get; } = new Panel();
             public IFilter Filter { get { return null; } }
@@ -90,7 +90,7 @@ namespace OfflineApplication.Tests.Part010
         /// Starts the program with the reports page and stores saved reports of a new organization, one per quarter,
         /// each with its own total; returns them as the page's context loaded them.
         /// </summary>
-        private static List<ReportDocument> Start(int count, out MainForm form, out ReportsPage page)
+        internal static List<ReportDocument> Start(int count, out MainForm form, out ReportsPage page)
         {
             form = (MainForm)Program.Start();
             var ids = new List<int>();
@@ -119,14 +119,14 @@ namespace OfflineApplication.Tests.Part010
             return ids.Select(id => reportsPage.Context.Session.Get<ReportDocument>(id)).ToList();
         }
 
-        private static void Stop(MainForm form, ReportsPage page)
+        internal static void Stop(MainForm form, ReportsPage page)
         {
             MasterDetailControl.PageFactories.Remove(MasterDetailsPage.Reports);
             page.Context.Dispose();
             form.Dispose();
         }
 
-        private static ReportDocument Stored(ReportDocument report)
+        internal static ReportDocument Stored(ReportDocument report)
         {
             using (var context = Database.Instance.CreateContext())
             {
@@ -141,7 +141,7 @@ namespace OfflineApplication.Tests.Part010
             return folder;
         }
 
-        private static object Call(object target, Type type, string method, params object[] args)
+        internal static object Call(object target, Type type, string method, params object[] args)
         {
             try
             {

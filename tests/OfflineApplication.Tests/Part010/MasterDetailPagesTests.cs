@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Draveno.Cyrovel.Velbevo.OfflineApplication;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDetail;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Misc;
@@ -47,19 +48,8 @@ namespace OfflineApplication.Tests.Part010
 
         static MasterDetailPagesTests()
         {
-            // The same temp application-data and lock folders as the program start tests (whichever runs first sets them).
-            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null || !Environment.GetEnvironmentVariable("XDG_CONFIG_HOME").StartsWith(Path.GetTempPath()))
-            {
-                var folder = Path.Combine(Path.GetTempPath(), "oa010-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(folder);
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
-            }
-            if (Environment.GetEnvironmentVariable("FIREBIRD_LOCK") == null)
-            {
-                var locks = Path.Combine(Path.GetTempPath(), "oa010-lock-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(locks);
-                Environment.SetEnvironmentVariable("FIREBIRD_LOCK", locks);
-            }
+            // The same temp application-data folder as the program start tests.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ProgramStartTests).TypeHandle);
         }
 
         /// <summary>Stores templates named prefix + number, each of its own form.</summary>
@@ -150,6 +140,113 @@ namespace OfflineApplication.Tests.Part010
                 Button(filter, "Очистить фильтр").PerformClick();
                 Assert.True(page.TableRowsCount >= 12);
                 Assert.Empty(filter.GetFilterRestrictions());
+            }
+        }
+
+        /// <summary>Two organizations; three drafts of the first template for the first one (the third archived), one of the second for the second.</summary>
+        private static List<ReportDocument> SeedReports(List<Template> templates, out string okpo)
+        {
+            var result = new List<ReportDocument>();
+            okpo = new Random().Next(10000000, 99999999).ToString();
+            using (OfflineDbSessionContext context = Database.Instance.CreateContext())
+            {
+                var first = new Organization { Okpo = okpo, ShortName = "ООО Первая" };
+                var second = new Organization { Okpo = (int.Parse(okpo) + 1).ToString(), ShortName = "ООО Вторая" };
+                first.Save(context.Session);
+                second.Save(context.Session);
+                foreach (var item in new[] { Tuple.Create(0, first, 1), Tuple.Create(0, first, 2), Tuple.Create(0, first, 3), Tuple.Create(1, second, 1) })
+                {
+                    var report = new ReportDocument(context.Session.Get<Template>(templates[item.Item1].Id), 2024) { Organization = item.Item2, PeriodNumber = item.Item3 };
+                    report.SaveDraft(context.Session);
+                    result.Add(report);
+                }
+                result[2].ChangeState(ReportState.Obsolete);
+                result[2].Save(context.Session);
+                context.SaveChanges();
+            }
+            return result;
+        }
+
+        [Fact]
+        public void ReportsPage_FiltersByOrganization_ToolbarFollowsSelection_MoveToReportsOfFormFiltersByForm()
+        {
+            var form = (MainForm)Program.Start();
+            List<Template> templates = SeedTemplates("Отчётная форма", 7200001, 2);
+            string okpo;
+            List<ReportDocument> reports = SeedReports(templates, out okpo);
+            using (form)
+            {
+                form.Show();
+                MasterDetailControl host = form.MasterDetail;
+                host.ShowPage(MasterDetailsPage.Reports, new Dictionary<string, object> { { "Okpo", okpo } });
+                IMasterDetailView page = host.CurrentView;
+                var grid = Find<DataGridView>(page.MasterControl);
+                Assert.Equal(3, grid.Rows.Count);
+                Assert.Equal(new[] { "ООО Первая" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Organization"].Value).Distinct());
+
+                // A draft accepts archiving, not return to work; an archived report the other way round. The toolbar buttons follow.
+                ToolStrip toolbar = form.Controls.OfType<ToolStrip>().Single(t => !(t is MenuStrip));
+                Func<string, ToolStripItem> button = id => toolbar.Items.Cast<ToolStripItem>().Single(i => i.Tag == page.ToolbarActions[id]);
+                Assert.True(page.SetSelectedObject(reports[0]));
+                Assert.True(page.ToolbarActions["ReportDocumentMarkAsObsolete"].CanDo);
+                Assert.False(page.ToolbarActions["ReportDocumentReturnToWork"].CanDo);
+                Assert.True(button("ReportDocumentMarkAsObsolete").Enabled);
+                Assert.False(button("ReportDocumentReturnToWork").Enabled);
+                Assert.True(page.SetSelectedObject(reports[2]));
+                Assert.False(page.ToolbarActions["ReportDocumentMarkAsObsolete"].CanDo);
+                Assert.True(page.ToolbarActions["ReportDocumentReturnToWork"].CanDo);
+                Assert.False(button("ReportDocumentMarkAsObsolete").Enabled);
+                Assert.True(button("ReportDocumentReturnToWork").Enabled);
+
+                // Both twins of the action open the reports page filtered by the selected template's form.
+                foreach (var action in new MasterDetailActionBase[]
+                         {
+                             new Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDetail.MoveToReportsOfThisFormAction(),
+                             new Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.TemplateActions.MoveToReportsOfThisFormAction()
+                         })
+                {
+                    host.ShowPage(MasterDetailsPage.Templates, null);
+                    action.CheckCanDo(new MasterDetailActionContext { SelectedDocument = host.CurrentView.Context.Session.Get<Template>(templates[1].Id) });
+                    Assert.True(action.CanDo);
+                    action.Do();
+                    Assert.Same(page, host.CurrentView);
+                    Assert.Equal(templates[1].Okud, page.Filter.GetFilterRestrictions()["FormOkud"]);
+                    Assert.Equal(1, grid.Rows.Count);
+                    Assert.Equal("ООО Вторая", grid.Rows[0].Cells["Organization"].Value);
+                }
+            }
+        }
+
+        [Fact]
+        public void OrganizationsPage_FilterNarrowsToNamedOrganizations_SelectionEnablesEditAndDelete()
+        {
+            var form = (MainForm)Program.Start();
+            string prefix = "Страничная организация " + new Random().Next(1000, 9999);
+            var seeded = new List<Organization>();
+            using (OfflineDbSessionContext context = Database.Instance.CreateContext())
+            {
+                foreach (string suffix in new[] { "В", "А", "Б" })
+                {
+                    var organization = new Organization { Okpo = new Random().Next(10000000, 99999999).ToString(), ShortName = prefix + " " + suffix };
+                    organization.Save(context.Session);
+                    seeded.Add(organization);
+                }
+                context.SaveChanges();
+            }
+            using (form)
+            {
+                form.Show();
+                form.MasterDetail.ShowPage(MasterDetailsPage.Organizations, new Dictionary<string, object> { { "ShortName", prefix.ToUpper() } });
+                IMasterDetailView page = form.MasterDetail.CurrentView;
+                var grid = Find<DataGridView>(page.MasterControl);
+                Assert.Equal(new[] { prefix + " А", prefix + " Б", prefix + " В" },
+                    grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["ShortName"].Value));
+
+                Assert.False(page.SetSelectedObject(null));
+                Assert.True(page.SetSelectedObject(seeded[2]));
+                Assert.Equal(seeded[2].Id, page.SelectedDocument.Id);
+                Assert.True(page.ToolbarActions["EditOrganizationAction"].CanDo);
+                Assert.True(page.ToolbarActions["DeleteOrganizationAction"].CanDo);
             }
         }
 

@@ -6,83 +6,65 @@ using System.Text;
 using System.Windows.Forms;
 using Aspose.Cells;
 using Draveno.Cyrovel.Velbevo.OfflineApplication;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDetail;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.TemplateActions;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Misc;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows;
 using Draveno.Cyrovel.Velbevo.Reports.Templates;
 using FirebirdSql.Data.FirebirdClient;
 using OfflineApplication.Business.Data;
 using OfflineApplication.Tests.Part003;
-using OfflineApplication.Tests.Part004;
 using Xunit;
 
 namespace OfflineApplication.Tests.Part010
 {
     /// <summary>
-    /// Template actions of the templates page (delete, archive, return to work, controls to Excel) on the
-    /// embedded database of the started program.
+    /// Template actions run from the templates page of the started program (delete, archive, return to work,
+    /// controls to Excel) on its embedded database.
     /// </summary>
     [Collection("Part004 database")]
     public class TemplateActionsTests : IDisposable
     {
-        /// <summary>The templates page as the actions see it: selection and checks over the page's own database context.</summary>
-        private class TemplatesPage : IMasterDetailView
+        private readonly MainForm _form;
+
+        static TemplateActionsTests()
         {
-            public Control MasterControl { get; } = new Panel();
-            public IFilter Filter { get { return null; } }
-            public IDictionary<string, IApplicationAction> ToolbarActions { get; } = new Dictionary<string, IApplicationAction>();
-            public DocumentObjectBase SelectedDocument { get; set; }
-            public IList<DocumentObjectBase> CheckedItems { get; } = new List<DocumentObjectBase>();
-            public OfflineDbSessionContext Context { get; } = Database.Instance.CreateContext();
-            public void RefreshCollectionView() { }
-            public bool SetSelectedObject(IDocumentObject document) { return false; }
-            public event EventHandler<MasterDetailSelectionChangedEventArgs> SelectedRowChanged;
-            public event EventHandler<MasterDetailSelectionChangedEventArgs> CheckedItemsChanged;
-
-            /// <summary>Selects the stored template with this id (read by the page's context), checking the others.</summary>
-            public Template Select(int id, params int[] checkedIds)
-            {
-                SelectedDocument = Context.Session.Get<Template>(id);
-                CheckedItems.Clear();
-                foreach (var checkedId in checkedIds)
-                {
-                    CheckedItems.Add(Context.Session.Get<Template>(checkedId));
-                }
-                CheckedItemsChanged(this, new MasterDetailSelectionChangedEventArgs(typeof(Template), checkedIds.Length > 0));
-                SelectedRowChanged(this, new MasterDetailSelectionChangedEventArgs(typeof(Template), checkedIds.Length > 0));
-                return (Template)SelectedDocument;
-            }
+            // The same temp application-data folder as the program start tests.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ProgramStartTests).TypeHandle);
         }
-
-        private readonly System.Windows.Forms.Form _form;
-        private readonly TemplatesPage _page;
 
         public TemplateActionsTests()
         {
-            // The database goes to the test database's temp folder.
-            Assert.True(Directory.Exists(TestDatabase.Folder));
-            _form = Program.Start();
-            _page = new TemplatesPage();
-            MasterDetailControl.PageFactories[MasterDetailsPage.Templates] = () => _page;
-            Program.MainWindow.MasterDetail.ShowPage(MasterDetailsPage.Templates, null);
+            _form = (MainForm)Program.Start();
+            _form.Show();
         }
 
         public void Dispose()
         {
-            _page.Context.Dispose();
             _form.Dispose();
         }
 
-        /// <summary>Stores the sample template under another code and version, as loading a template does; returns its id.</summary>
-        private static int Store(long code, string version, string xml = Samples.TemplateXml)
+        /// <summary>The templates page with the templates of this name (and this status, when given).</summary>
+        private SelectTemplateMasterDetail ShowTemplates(string name, bool? archive = null)
         {
-            var wsrt = WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes(xml
-                .Replace(@"code=""600001""", @"code=""" + code + @"""").Replace(@"version=""01-02-2020""", @"version=""" + version + @"""")));
+            var restrictions = new Dictionary<string, object> { { "Name", name } };
+            if (archive.HasValue)
+            {
+                restrictions.Add("IsArchive", archive.Value);
+            }
+            _form.MasterDetail.ShowPage(MasterDetailsPage.Templates, restrictions);
+            return (SelectTemplateMasterDetail)_form.MasterDetail.CurrentView;
+        }
+
+        /// <summary>Stores the sample template under another code, version and name, as loading a template does; returns its id.</summary>
+        private static int Store(long code, string version, string name, string xml = Samples.TemplateXml)
+        {
+            var wsrt = WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes(xml.Replace(@"code=""600001""", @"code=""" + code + @"""")
+                .Replace(@"version=""01-02-2020""", @"version=""" + version + @"""").Replace(@"name=""Сведения о продукции""", @"name=""" + name + @"""")));
             using (var context = Database.Instance.CreateContext())
             {
                 var template = Template.CreateTemplate(wsrt, context);
@@ -106,88 +88,100 @@ namespace OfflineApplication.Tests.Part010
             }
         }
 
-        private static T Action<T>(string id) where T : class, IApplicationAction
-        {
-            var action = ActionsManager.Instance[id] as T;
-            Assert.NotNull(action);
-            return action;
-        }
-
         private static long NewCode()
         {
             return 610000 + Environment.TickCount % 1000 * 100 + new Random().Next(100);
+        }
+
+
+        /// <summary>Selects the row of the stored template with this id on the page.</summary>
+        private static bool Select(SelectTemplateMasterDetail page, int id)
+        {
+            return page.SetSelectedObject(page.Context.Session.Get<Template>(id));
+        }
+
+        private static int ActualTemplateOfForm(int templateId)
+        {
+            object actual = Sql("SELECT f.ACTUALTEMPLATEID FROM FORMS f JOIN TEMPLATES t ON t.FORMID = f.FORMID WHERE t.TEMPLATEID = @id", templateId);
+            return actual == DBNull.Value ? 0 : Convert.ToInt32(actual);
         }
 
         [Fact]
         public void ArchiveHidesTemplateFromActualTemplatesAndMakeActualBringsItBack()
         {
             long code = NewCode();
-            int older = Store(code, "01-02-2020");
-            int newer = Store(code, "01-02-2021");
-            int form = Convert.ToInt32(Sql("SELECT FORMID FROM TEMPLATES WHERE TEMPLATEID = @id", newer));
-            Assert.Equal(newer, Convert.ToInt32(Sql("SELECT ACTUALTEMPLATEID FROM FORMS WHERE FORMID = @id", form)));
+            string name = "Архивируемая форма " + code;
+            int older = Store(code, "01-02-2020", name);
+            int newer = Store(code, "01-02-2021", name);
+            Assert.Equal(newer, ActualTemplateOfForm(older));
 
-            _page.Select(newer);
-            var archive = Action<MarkTemplateAsArchive>("MarkTemplateAsArchive");
+            var page = ShowTemplates(name, false);
+            Assert.Equal(2, page.TableRowsCount);
+            Assert.True(Select(page, newer));
+            IApplicationAction archive = page.ToolbarActions["MarkTemplateAsArchive"];
             Assert.True(archive.CanDo);
-            Assert.False(Action<MakeTemplateActual>("MakeTemplateActual").CanDo);
+            Assert.False(page.ToolbarActions["MakeTemplateActual"].CanDo);
             archive.Do();
 
-            Assert.True(Convert.ToBoolean(Sql("SELECT ISARCHIVE FROM TEMPLATES WHERE TEMPLATEID = @id", newer)));
-            Assert.Equal(older, Convert.ToInt32(Sql("SELECT ACTUALTEMPLATEID FROM FORMS WHERE FORMID = @id", form)));
-            using (var context = Database.Instance.CreateContext())
-            {
-                Assert.Equal(older, context.GetActualTemplate(code).ActualTemplate.Id);
-            }
+            // Archived: out of the actual templates; the form's actual template is the older one.
+            Assert.Equal(1, page.TableRowsCount);
+            Assert.Equal(older, ActualTemplateOfForm(newer));
 
-            _page.Select(newer);
-            var makeActual = Action<MakeTemplateActual>("MakeTemplateActual");
+            page = ShowTemplates(name, true);
+            Assert.True(Select(page, newer));
+            IApplicationAction makeActual = page.ToolbarActions["MakeTemplateActual"];
             Assert.True(makeActual.CanDo);
             Assert.False(archive.CanDo);
             makeActual.Do();
 
-            Assert.False(Convert.ToBoolean(Sql("SELECT ISARCHIVE FROM TEMPLATES WHERE TEMPLATEID = @id", newer)));
-            Assert.Equal(newer, Convert.ToInt32(Sql("SELECT ACTUALTEMPLATEID FROM FORMS WHERE FORMID = @id", form)));
-            using (var context = Database.Instance.CreateContext())
-            {
-                Assert.Equal(newer, context.GetActualTemplate(code).ActualTemplate.Id);
-            }
+            Assert.Equal(0, page.TableRowsCount);
+            Assert.Equal(2, ShowTemplates(name, false).TableRowsCount);
+            Assert.Equal(newer, ActualTemplateOfForm(newer));
 
-            // The only template of a form archived: the form keeps no actual template; back to work, it is actual again.
-            _page.Select(older);
-            archive.Do();
-            _page.Select(newer);
-            archive.Do();
-            Assert.Equal(DBNull.Value, Sql("SELECT ACTUALTEMPLATEID FROM FORMS WHERE FORMID = @id", form));
-            _page.Select(older);
+            // Both archived: the form keeps no actual template; one back to work is actual again.
+            page = ShowTemplates(name);
+            foreach (int id in new[] { older, newer })
+            {
+                Assert.True(Select(page, id));
+                archive.Do();
+            }
+            Assert.Equal(0, ActualTemplateOfForm(older));
+            Assert.True(Select(page, older));
             makeActual.Do();
-            Assert.Equal(older, Convert.ToInt32(Sql("SELECT ACTUALTEMPLATEID FROM FORMS WHERE FORMID = @id", form)));
+            Assert.Equal(older, ActualTemplateOfForm(older));
         }
 
         [Fact]
         public void DeleteRefusesTemplatesWithReportsAndRemovesTheOthers()
         {
             long code = NewCode();
-            int used = Store(code, "01-02-2020");
-            int free = Store(code + 1, "01-02-2020");
+            string name = "Удаляемая форма " + code;
+            int used = Store(code, "01-02-2020", name);
+            int free = Store(code + 1, "01-02-2020", name);
             int freeForm = Convert.ToInt32(Sql("SELECT FORMID FROM TEMPLATES WHERE TEMPLATEID = @id", free));
             Sql("INSERT INTO REPORTS (REPORTID, TEMPLATEID) VALUES (NEXT VALUE FOR HIBERNATE_SEQUENCE, @id)", used);
 
-            var delete = Action<DeleteTemplate>("DeleteTemplate");
+            var page = ShowTemplates(name);
+            var delete = (DeleteTemplate)page.ToolbarActions["DeleteTemplate"];
             var questions = new List<string>();
             var answers = new Queue<DialogResult>();
             delete.ShowMessage = (text, caption, buttons, icon) => { questions.Add(text); return answers.Count > 0 ? answers.Dequeue() : DialogResult.OK; };
             try
             {
                 // One template with reports: refused with an error.
-                _page.Select(used);
+                Assert.True(Select(page, used));
                 Assert.True(delete.CanDo);
                 delete.Do();
                 Assert.Equal(new[] { "По данному шаблону создан отчет. Шаблон не может быть удален" }, questions);
 
-                // Several: the user is asked to leave out those with reports; cancelling deletes nothing.
+                // Both ticked: the user is asked to leave out those with reports; cancelling deletes nothing.
+                var grid = page.Controls.Find("dataGridView", true).OfType<DataGridView>().Single();
+                foreach (DataGridViewRow row in grid.Rows.Cast<DataGridViewRow>().ToList())
+                {
+                    row.Cells[0].Value = true;
+                }
+                Assert.Equal(2, page.CheckedItems.Count);
                 questions.Clear();
-                _page.Select(used, used, free);
                 answers.Enqueue(DialogResult.Cancel);
                 delete.Do();
                 Assert.Single(questions);
@@ -198,13 +192,14 @@ namespace OfflineApplication.Tests.Part010
                 answers.Enqueue(DialogResult.Yes);
                 delete.Do();
                 Assert.Equal(2, questions.Count);
-                Assert.Contains(code + 1 + " - Сведения о продукции версии 01-02-2020 будет удален", questions[1]);
+                Assert.Equal("Шаблон формы " + (code + 1) + " - " + name + " версии 01-02-2020 будет удален. Продолжить?", questions[1]);
             }
             finally
             {
                 delete.ShowMessage = MessageBox.Show;
             }
 
+            Assert.Equal(1, page.TableRowsCount);
             Assert.Equal(1, Convert.ToInt32(Sql("SELECT COUNT(*) FROM TEMPLATES WHERE TEMPLATEID = @id", used)));
             Assert.Equal(0, Convert.ToInt32(Sql("SELECT COUNT(*) FROM TEMPLATES WHERE TEMPLATEID = @id", free)));
             Assert.Equal(0, Convert.ToInt32(Sql("SELECT COUNT(*) FROM FORMS WHERE FORMID = @id", freeForm)));
@@ -213,11 +208,14 @@ namespace OfflineApplication.Tests.Part010
         [Fact]
         public void ControlsWorkbookListsEveryControlOfTheTemplate()
         {
-            int id = Store(NewCode(), "01-02-2020", Samples.TemplateXml.Replace(@"<control id=""3""", @"<control id=""3"" condition=""{[1][1][3]} |&gt;| 0"" fault=""1"""));
-            var template = _page.Select(id);
-            var export = Action<TemplateControlsExportExcel>("TemplateControlsExportExcel");
+            long code = NewCode();
+            string name = "Форма с контролями " + code;
+            int id = Store(code, "01-02-2020", name, Samples.TemplateXml.Replace(@"<control id=""3""", @"<control id=""3"" condition=""{[1][1][3]} |&gt;| 0"" fault=""1"""));
+            var page = ShowTemplates(name);
+            Assert.True(Select(page, id));
+            var export = (TemplateControlsExportExcel)page.ToolbarActions["TemplateControlsExportExcel"];
             Assert.True(export.CanDo);
-            Assert.True(ActionsManager.Instance["TemplateControlsPrintExcel"].CanDo);
+            Assert.True(page.ToolbarActions["TemplateControlsPrintExcel"].CanDo);
 
             string file = Path.Combine(Path.GetTempPath(), "controls-" + Guid.NewGuid().ToString("N") + ".xls");
             export.FormatDocument().Save(file);
@@ -232,11 +230,14 @@ namespace OfflineApplication.Tests.Part010
                 .Select(r => string.Join("|", Enumerable.Range(0, 7).Select(c => cells[r, c].StringValue)))
                 .ToList();
             Assert.Equal("Контроли формы по ОКУД 0600001||||||", rows[0]);
-            Assert.Equal("Сведения о продукции||||||", rows[1]);
-            Assert.Equal(template.WsrBody.Controls.Count, rows.Count(r => r.Contains("|да|") || r.Contains("|нет|")));
-            Assert.Contains("1|да|Экспорт не больше всего|||2|", rows);
-            Assert.Contains("2|нет|Во II квартале всего не меньше 100||(&NP = 2)|2|", rows);
-            Assert.Contains("3|да|Строки со 2-й не больше 500|{[1][1][3]} |>| 0||2|1", rows);
+            Assert.Equal(name + "||||||", rows[1]);
+            Assert.Equal("Код|Обяза-тельный|Описание|Условие|Период|Точность|Погреш-ность", rows[3]);
+            Assert.Equal(new[]
+            {
+                "1|да|Экспорт не больше всего|||2|",
+                "2|нет|Во II квартале всего не меньше 100||(&NP = 2)|2|",
+                "3|да|Строки со 2-й не больше 500|{[1][1][3]} |>| 0||2|1"
+            }, rows.Skip(4));
         }
     }
 }

@@ -218,7 +218,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions
                     throw new ApplicationException("Не найден msi файл для запуска обновления");
                 }
 
-                Process.Start(msiFiles[0]);
+                // пакет .msi открывается установщиком Windows, как его открывает оболочка Windows
+                Process.Start("msiexec", "/i \"" + msiFiles[0] + "\"");
                 Program.MainWindow.Close();
             }
             catch (Exception ex)

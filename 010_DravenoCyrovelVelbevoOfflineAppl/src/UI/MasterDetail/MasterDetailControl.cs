@@ -20,6 +20,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail
         public static readonly Dictionary<MasterDetailsPage, Func<IMasterDetailView>> PageFactories =
             new Dictionary<MasterDetailsPage, Func<IMasterDetailView>>
             {
+                { MasterDetailsPage.Reports, () => new ReportDocumentMasterDetail() },
                 {
                     MasterDetailsPage.Templates, () =>
                     {
@@ -27,7 +28,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail
                         page.SetupPage("TemplateToolbarMenu", "TemplateContextMenu", new TemplateControlsDetail());
                         return page;
                     }
-                }
+                },
+                { MasterDetailsPage.Organizations, () => new OrganizationMasterDetail() }
             };
 
         private readonly Dictionary<MasterDetailsPage, IMasterDetailView> _pages = new Dictionary<MasterDetailsPage, IMasterDetailView>();

@@ -1,7 +1,7 @@
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Program;
+using static Draveno.Cyrovel.Velbevo.OfflineApplication.Program;
 using WizardPart = Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowControls.ReportEditorPart;
 using OfflineApplication.Business.Validation;
 

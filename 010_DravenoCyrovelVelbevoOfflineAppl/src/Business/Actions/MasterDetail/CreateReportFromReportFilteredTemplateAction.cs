@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Model.DataFilters;
-using System.Security.Cryptography.X509Certificates;
-using Draveno.Cyrovel.Velbevo.Signature;
-using Draveno.Cyrovel.ApplicationCore.Entities;
-using Draveno.Cyrovel.Velbevo.OfflineApplication.Model.CertificatesManagement;
-using System.Windows.Forms;
+using System.Globalization;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDetail
 {
@@ -15,7 +11,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDeta
     /// <summary>
     /// Действие подготовки форм
     /// </summary>
-    [Model.ActionAttribute("CreateReportFromReportFilteredTemplateAction", "Создать отчёт", "Создать отчёт", typeof(Template),
+    [ActionAttribute("CreateReportFromReportFilteredTemplateAction", "Создать отчёт", "Создать отчёт", typeof(Template),
         "Draveno.Cyrovel.Velbevo.OfflineApplication.Resources.Images.Toolbar.FormCreate.png")]
     public class CreateReportFromReportFilteredTemplateAction : MasterDetailActionBase
     {
@@ -62,7 +58,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDeta
 
             // Получаем форму
             NHibernate.ICriteria templateCriteria = 
-                Data.Database.Instance.Session.CreateCriteria(typeof(OfflineApplication.Model.Template));
+                Data.Database.Instance.Session.CreateCriteria(typeof(Template));
 
             // Always true after the check above, so every restriction is applied.
             if (!String.IsNullOrEmpty(formName))
@@ -78,9 +74,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDeta
                         NHibernate.Criterion.Projections.Cast(NHibernate.NHibernateUtil.String, NHibernate.Criterion.Projections.Property("_okud")), formOkud, NHibernate.Criterion.MatchMode.Anywhere));
             }
 
-            if (!String.IsNullOrEmpty(formVersion))
+            // Version is computed from the stored VersionDt, so the filter's version is matched as that date.
+            DateTime versionDt;
+            if (DateTime.TryParseExact(formVersion, TemplateBase.VersionDtFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out versionDt))
             {
-                templateCriteria = templateCriteria.Add(NHibernate.Criterion.Restrictions.InsensitiveLike("Version", formVersion, NHibernate.Criterion.MatchMode.Anywhere));
+                templateCriteria = templateCriteria.Add(NHibernate.Criterion.Restrictions.Eq("VersionDt", versionDt));
             }
 
             // Runs a database query on every availability check, so it costs a round trip each
@@ -93,7 +91,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDeta
             {
                 // The matched template replaces the selection, so Do opens the editor for the
                 // filtered form, not for whatever row was selected.
-                SelectedObject = (OfflineApplication.Model.Template)templates[0];
+                SelectedObject = (Template)templates[0];
                 setCanDo(true);
             }
             else

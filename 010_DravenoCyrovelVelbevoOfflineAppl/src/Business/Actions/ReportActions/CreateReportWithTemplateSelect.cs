@@ -7,7 +7,6 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Helpers;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowControls;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows;
-using Draveno.Cyrovel.Velbevo.Reports.Visual.Template.Validation;
 
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActions
 {

@@ -1,14 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Draveno.Cyrovel.AppServerVelbevoClient;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
 
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActions
 {
     /// <summary>
     /// Действие "Сохранить" для открытого отчёта
     /// </summary>
-    [Model.ActionAttribute("ReportSave", "Сохранить", "Сохранить промежуточные данные", typeof(ReportDocument), true,
+    [OfflineApplication.Model.ActionAttribute("ReportSave", "Сохранить", "Сохранить промежуточные данные", typeof(ReportDocument), true,
         "Draveno.Cyrovel.Velbevo.OfflineApplication.Resources.Images.Toolbar.Save.bmp", false)]
     class ReportSave : ApplicationActionBase
     {
@@ -39,7 +40,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
                 ReportDocument doc = SelectedObjects[0] as ReportDocument;
                 if (doc != null)
                 {
-                    doc.SaveReport();
+                    // Отчёт страницы сохраняется в её контексте
+                    OfflineDbSessionContext context = Program.MainWindow.MasterDetail.CurrentView.Context;
+                    doc.SaveReport(context.Session);
+                    context.SaveChanges();
                 }
             }
             catch (Exception ex)

@@ -1,3 +1,5 @@
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using System.Collections.Generic;
 using System.Windows.Forms;

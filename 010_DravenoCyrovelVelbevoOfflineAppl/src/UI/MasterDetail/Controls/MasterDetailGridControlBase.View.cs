@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Drawing;
 using System.Windows.Forms;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDetail;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
@@ -14,6 +16,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
     /// </summary>
     public abstract partial class MasterDetailGridControlBase<TDocument, TViewModel>
     {
+        private readonly Dictionary<Icon, Image> _iconImages = new Dictionary<Icon, Image>();
         private bool _viewAttached;
         private PagingDirection _pagingDirection = PagingDirection.ToFirstPage;
 
@@ -97,6 +100,22 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
 
         private void attachFilterAndDetails()
         {
+            // Колонки иконок (ValuesAreIcons) Mono рисует только по картинке: иконка показывается картинкой
+            dataGridView.CellFormatting += (sender, e) =>
+            {
+                var icon = e.Value as Icon;
+                if (icon != null)
+                {
+                    Image image;
+                    if (!_iconImages.TryGetValue(icon, out image))
+                    {
+                        image = icon.ToBitmap();
+                        _iconImages.Add(icon, image);
+                    }
+                    e.Value = image;
+                    e.FormattingApplied = true;
+                }
+            };
             var filter = Filter as BaseFilter;
             if (filter != null)
             {

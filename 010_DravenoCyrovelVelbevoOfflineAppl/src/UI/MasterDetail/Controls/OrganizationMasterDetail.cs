@@ -613,6 +613,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                 // again raises no event, so the selection change is reported directly.
                 if (dataGridView.Rows.Count > 0 && !dataGridView.Rows[0].Cells[1].Selected)
                 {
+                    // Mono keeps the earlier selected cell when another is selected from code
+                    dataGridView.ClearSelection();
                     dataGridView.Rows[0].Cells[1].Selected = true;
                     dataGridView.Rows[0].Selected = true;
                 }
@@ -629,6 +631,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                     // Selecting through column 1 keeps the checkbox column out of the selection.
                     if (!item.Selected || !item.Cells[1].Selected)
                     {
+                        dataGridView.ClearSelection();
                         item.Cells[1].Selected = true;
                     }
                     else

@@ -21,8 +21,6 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
 
     using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Helpers;
 
-    using Action = Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ActionBase;
-
     /// <summary>
     /// Редактор отчётных документов - мастер-деталь
     /// </summary>

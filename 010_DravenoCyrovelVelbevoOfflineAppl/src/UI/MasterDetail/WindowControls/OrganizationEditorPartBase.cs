@@ -88,6 +88,21 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
 			}
 		}
 
+		/// <summary>
+		/// Mono closes a modal form as soon as a button sets its DialogResult, before the button's Click
+		/// handler runs; the save button's handler closes the form itself once the changes are saved, so
+		/// closing with OK while changes are not saved yet is cancelled here.
+		/// </summary>
+		protected override void OnParentChanged(EventArgs e)
+		{
+			base.OnParentChanged(e);
+			var form = this.ParentForm;
+			if (form != null)
+			{
+				form.FormClosing += (sender, args) => args.Cancel |= form.DialogResult == DialogResult.OK && this.IsModified;
+			}
+		}
+
 		internal abstract void OrganizeControlInPanel(AdditionalInfoField field, int rightBorder, ref int lastY);
 
 		internal abstract void textBox_Leave(object sender, EventArgs e);

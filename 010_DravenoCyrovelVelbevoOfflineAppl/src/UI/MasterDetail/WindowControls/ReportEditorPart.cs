@@ -97,7 +97,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
             // from the sample's session.
             _report.Organization = _context.Session.Merge(templateReport.Organization);
             _report.FillExtraKeysBySample(templateReport);
-            _report.Draft = templateReport.WsrBody.GetXmlBytes();
+            _report.Draft = templateReport.WsrBody.GetXmlBytes(false, false);
             _report.UpdateReportBody();
 
             _report.WsrBody.Year = _report.PeriodYear;
@@ -305,7 +305,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
                         reportDoc.RefreshExtraKeysValues();                    
                         var result1 = _isEmpty ? reportDoc.ValidateEmptyReport(_context.Session) : reportDoc.Validate(_context.Session);
 
-                        if (result1.Status != ValidationStatus.Ok)
+                        if (result1.Status != ValidationStatus.Valid)
                         {
                             UserNotifications.ShowErrorMessage(string.Format("Ошибка при сохранении отчёта:\n{0}", result1.GetErrorMessage()),
                                 "Не удалось сохранить отчёт");
@@ -496,6 +496,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
 
             _reportControl = ViewControlFactory.Instance.CreateViewControl<ReportDocumentControl>(report, new[] { typeof(OfflineDbSessionContext), typeof(bool) }, new object[] { _context, _isEmpty });
             _reportControl.Dock = DockStyle.Fill;
+            // Черновик сохраняется с интервалом из настроек редактора
+            _reportControl.AutoSaveInterval = OfflineConfiguration.Default.ReportEditorSettings.IsAutoSaveEnabled ? OfflineConfiguration.Default.ReportEditorSettings.AutoSaveInterval : TimeSpan.Zero;
             panelContent.Controls.Add(_reportControl);
             onCaptionChanged();
             updateNavigationButtons();
@@ -640,11 +642,27 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
             panelContent.Visible = false;
             _reportControl = ViewControlFactory.Instance.CreateViewControl<ReportDocumentControl>(_report, new[] { typeof(OfflineDbSessionContext), typeof(bool) }, new object[] { _context, _isEmpty });
             _reportControl.Dock = DockStyle.Fill;
+            // Черновик сохраняется с интервалом из настроек редактора
+            _reportControl.AutoSaveInterval = OfflineConfiguration.Default.ReportEditorSettings.IsAutoSaveEnabled ? OfflineConfiguration.Default.ReportEditorSettings.AutoSaveInterval : TimeSpan.Zero;
             panelContent.Controls.Add(_reportControl);
             panelContent.Visible = true;
             _reportControl.SectionChanged += onReportControlSectionChanged;
             _reportControl.ReportMainInfoChanged += reportControlReportMainInfoChanged;
             SetMenuItemsVisibility();
+        }
+
+        /// <summary>
+        /// Размеры панели заданы для крупного шрифта (AutoScaleDimensions 16x31) и масштабируются под текущий; Mono при этом
+        /// не масштабирует минимальные размеры, и те держат панель в размерах крупного шрифта: они масштабируются здесь
+        /// </summary>
+        protected override void ScaleControl(SizeF factor, BoundsSpecified specified)
+        {
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                foreach (Control control in new Control[] { this, panelContent, _captionPanel, _buttonPanel })
+                    control.MinimumSize = Size.Round(new SizeF(control.MinimumSize.Width * factor.Width, control.MinimumSize.Height * factor.Height));
+            }
+            base.ScaleControl(factor, specified);
         }
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
