@@ -104,6 +104,7 @@ namespace Aspose.Cells.Rendering
 			using (var document = new PrintDocument())
 			{
 				document.PrinterSettings.PrinterName = printerName;
+				document.DefaultPageSettings.Landscape = _pages[0].Landscape;
 				int index = 0;
 				document.QueryPageSettings += (sender, e) => e.PageSettings.Landscape = _pages[index].Landscape;
 				document.PrintPage += (sender, e) =>
@@ -117,9 +118,8 @@ namespace Aspose.Cells.Rendering
 
 		private static void Draw(Graphics graphics, Page page)
 		{
-			// Drawing is in points: device pixels scaled by dpi / 72, fonts in world units.
-			graphics.PageUnit = GraphicsUnit.Pixel;
-			graphics.ScaleTransform(graphics.DpiX / 72, graphics.DpiY / 72);
+			// Drawing and fonts are in points (Mono's printing surface draws no text under a scaled pixel transform).
+			graphics.PageUnit = GraphicsUnit.Point;
 			Worksheet sheet = page.Sheet;
 			Cells cells = sheet.Cells;
 			int minColumn = cells.MinColumn;
@@ -199,7 +199,7 @@ namespace Aspose.Cells.Rendering
 				format.FormatFlags = StringFormatFlags.NoWrap | StringFormatFlags.NoClip;
 			}
 			FontStyle fontStyle = (style.Font.IsBold ? FontStyle.Bold : 0) | (style.Font.IsItalic ? FontStyle.Italic : 0) | (style.Font.Underline != FontUnderlineType.None ? FontStyle.Underline : 0);
-			using (var font = new System.Drawing.Font(style.Font.Name, Math.Max(1, style.Font.Size) * scale, fontStyle, GraphicsUnit.World))
+			using (var font = new System.Drawing.Font(style.Font.Name, Math.Max(1, style.Font.Size) * scale, fontStyle, GraphicsUnit.Point))
 			using (var brush = new SolidBrush(style.Font.Color.IsEmpty ? Color.Black : style.Font.Color))
 			{
 				graphics.DrawString(text, font, brush, bounds, format);

@@ -355,7 +355,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.ViewControls
         private void AutoSave()
         {
             ReportDocument report = DocumentObject;
-            if (report == null || !report.IsModified || !Enabled)
+            // Без организации (ОКПО титула) отчёт не сохраняется и вручную
+            if (report == null || !report.IsModified || report.Organization == null || !Enabled)
             {
                 return;
             }

@@ -114,14 +114,18 @@ namespace OfflineApplication.Tests.Part010
                 }
             }
             var reportsPage = page = new ReportsPage();
+            MasterDetailControl.PageFactories.TryGetValue(MasterDetailsPage.Reports, out _reportsFactory);
             MasterDetailControl.PageFactories[MasterDetailsPage.Reports] = () => reportsPage;
             form.MasterDetail.ShowPage(MasterDetailsPage.Reports, null);
             return ids.Select(id => reportsPage.Context.Session.Get<ReportDocument>(id)).ToList();
         }
 
+        private static Func<IMasterDetailView> _reportsFactory;
+
         internal static void Stop(MainForm form, ReportsPage page)
         {
-            MasterDetailControl.PageFactories.Remove(MasterDetailsPage.Reports);
+            // The program's own reports page is put back for the other tests.
+            MasterDetailControl.PageFactories[MasterDetailsPage.Reports] = _reportsFactory;
             page.Context.Dispose();
             form.Dispose();
         }

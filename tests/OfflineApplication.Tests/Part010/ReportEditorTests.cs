@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Draveno.Cyrovel.Velbevo.OfflineApplication;
@@ -62,6 +63,12 @@ namespace OfflineApplication.Tests.Part010
 
         private static ReportsPage Start(out MainForm form)
         {
+            // The window menus of main windows started by earlier tests stay subscribed to the open documents (the program
+            // has one main window for its life): they are dropped before a window of this test opens a document.
+            foreach (var name in new[] { "ItemAdded", "ItemChanged", "ItemRemoved" })
+            {
+                typeof(WritableDocumentCollectionBase<IDocumentObject>).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Program.OpenDocuments, null);
+            }
             form = (MainForm)Program.Start();
             var page = new ReportsPage();
             MasterDetailControl.PageFactories.TryGetValue(MasterDetailsPage.Reports, out _reportsFactory);

@@ -88,7 +88,6 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.ThirdPartyTools
                 }
                 int defaultIndex = defaultButton == MessageBoxDefaultButton.Button3 ? 2 : defaultButton == MessageBoxDefaultButton.Button2 ? 1 : 0;
                 AcceptButton = created[System.Math.Min(defaultIndex, created.Count - 1)];
-                ActiveControl = (Control)AcceptButton;
 
                 Controls.Add(new TextBox
                 {

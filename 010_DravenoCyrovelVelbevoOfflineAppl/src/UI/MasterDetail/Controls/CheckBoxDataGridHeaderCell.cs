@@ -24,7 +24,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                 _checkAll = value;
                 if (DataGridView != null)
                 {
-                    DataGridView.InvalidateCell(this);
+                    DataGridView.Invalidate();
                 }
             }
         }
