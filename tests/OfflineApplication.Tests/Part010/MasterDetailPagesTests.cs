@@ -181,7 +181,7 @@ namespace OfflineApplication.Tests.Part010
                 host.ShowPage(MasterDetailsPage.Reports, new Dictionary<string, object> { { "Okpo", okpo } });
                 IMasterDetailView page = host.CurrentView;
                 var grid = Find<DataGridView>(page.MasterControl);
-                Assert.True(grid != null, "DBG " + page.GetType() + " " + page.MasterControl.GetType());
+
                 Assert.Equal(3, grid.Rows.Count);
                 Assert.Equal(new[] { "ООО Первая" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Organization"].Value).Distinct());
 

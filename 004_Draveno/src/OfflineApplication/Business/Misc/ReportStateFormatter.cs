@@ -27,6 +27,14 @@ namespace OfflineApplication.Business.Misc
                     return "Архивный";
                 case ReportState.UnloadToXML:
                     return "Выгружен в xml";
+                case ReportState.Rejected:
+                    return "Отклонен";
+                case ReportState.Warning:
+                    return "Принят с предупреждениями";
+                case ReportState.Completed:
+                    return "Сдан";
+                case ReportState.CompletedDifferentMethod:
+                    return "Сдан другим способом";
                 default:
                     throw new ArgumentOutOfRangeException("state");
             }

@@ -241,8 +241,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
         {
             string iconName;
 
-            // Rejected and Error share the error icon, and Archived and Warning share the archive
-            // icon. Any other state throws, so the whole row fails to build.
+            // Rejected and Error share the error icon, Archived and Warning the archive icon,
+            // Unloaded (saved to xml by the program) the sent icon and Completed (either way) the
+            // accepted icon. Any other state throws, so the whole row fails to build.
             switch (document.TargetState)
             {
                 case ReportState.Rejected:
@@ -257,11 +258,14 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                     iconName = ICO_SIGNED;
                     break;
 
+                case ReportState.Unloaded:
                 case ReportState.Sent:
                     iconName = ICO_SENT;
                     break;
 
                 case ReportState.Accepted:
+                case ReportState.Completed:
+                case ReportState.CompletedDifferentMethod:
                     iconName = ICO_ACCEPTED;
                     break;
 
