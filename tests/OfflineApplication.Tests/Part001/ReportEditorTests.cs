@@ -167,11 +167,13 @@ namespace OfflineApplication.Tests.Part001
                     loaded.ReadXml(reader);
                 }
                 sheet.Columns[2].Width = 10;
-                sheet.SetTemplateSettings(loaded.Values.Single());
+                // The file holds every template's settings saved in this run; this template's one has the new width.
+                var own = loaded.Values.Single(t => t.SectionsSettings.Any(c => c.Width == 222));
+                sheet.SetTemplateSettings(own);
                 sheet.UpdateColumnsWidth();
 
                 Assert.Equal(222, sheet.Columns[2].Width);
-                Assert.Equal("1_3", loaded.Values.Single().SectionsSettings.Single().Id);
+                Assert.Equal("1_3", own.SectionsSettings.Single().Id);
             }
         }
     }

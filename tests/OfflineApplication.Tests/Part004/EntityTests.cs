@@ -188,7 +188,8 @@ namespace OfflineApplication.Tests.Part004
                 context.SaveChanges();
 
                 var source = new OrganizationDataSource(new Dictionary<string, string> { { "Okpo", "ОКПО" }, { "ShortName", "Наименование" } }, context);
-                source.ApplyFilter("0550");
+                // (by name: the OKPOs other tests draw at random may hold any digits)
+                source.ApplyFilter("пачка");
                 Assert.Equal(101, source.TotalRowsCount);
                 Assert.Equal(100, source.GetCurrentPageData().Count);
                 Assert.True(source.NextPageAvailable);

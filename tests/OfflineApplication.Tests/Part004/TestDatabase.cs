@@ -85,8 +85,21 @@ namespace OfflineApplication.Tests.Part004
         }
     }
 
+    /// <summary>The tests on the database; before the first of them the database folder is set (the program keeps the first one it sees).</summary>
     [CollectionDefinition("Part004 database", DisableParallelization = true)]
-    public class DatabaseCollection
+    public class DatabaseCollection : ICollectionFixture<DatabaseCollection.FolderSet>
     {
+        public class FolderSet
+        {
+            public FolderSet()
+            {
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TestDatabase).TypeHandle);
+                // The embedded engine's lock files go to a folder of this run, not the machine-wide /tmp/firebird.
+                if (Environment.GetEnvironmentVariable("FIREBIRD_LOCK") == null)
+                {
+                    Environment.SetEnvironmentVariable("FIREBIRD_LOCK", Directory.CreateDirectory(Path.Combine(TestDatabase.Folder, "lock")).FullName);
+                }
+            }
+        }
     }
 }

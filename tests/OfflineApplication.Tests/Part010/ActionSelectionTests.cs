@@ -21,34 +21,6 @@ namespace OfflineApplication.Tests.Part010
     [Collection("Part004 database")]
     public class ActionSelectionTests
     {
-        /// <summary>A page that shows given templates (no database).</summary>
-        private class TemplatesPage : IMasterDetailView
-        {
-            public Control MasterControl { get; } = new Panel();
-            public IFilter Filter { get { return null; } }
-            public IDictionary<string, IApplicationAction> ToolbarActions { get; } = new Dictionary<string, IApplicationAction>();
-            public DocumentObjectBase SelectedDocument { get; set; }
-            public IList<DocumentObjectBase> CheckedItems { get; } = new List<DocumentObjectBase>();
-            public OfflineDbSessionContext Context { get { return null; } }
-            public void RefreshCollectionView() { }
-            public bool SetSelectedObject(IDocumentObject document) { return false; }
-            public event EventHandler<MasterDetailSelectionChangedEventArgs> SelectedRowChanged;
-            public event EventHandler<MasterDetailSelectionChangedEventArgs> CheckedItemsChanged;
-
-            public void Select(Template template)
-            {
-                SelectedDocument = template;
-                SelectedRowChanged(this, new MasterDetailSelectionChangedEventArgs(typeof(Template), CheckedItems.Count > 0));
-            }
-
-            public void Check(params Template[] templates)
-            {
-                CheckedItems.Clear();
-                foreach (var t in templates) CheckedItems.Add(t);
-                CheckedItemsChanged(this, new MasterDetailSelectionChangedEventArgs(typeof(Template), templates.Length > 0));
-            }
-        }
-
         private static IApplicationAction Action(string id)
         {
             return ActionsManager.Instance[id];
@@ -57,7 +29,7 @@ namespace OfflineApplication.Tests.Part010
         [Fact]
         public void CanDo_FollowsSelectedAndCheckedTemplates()
         {
-            var page = new TemplatesPage();
+            var page = new TestPage(typeof(Template));
             var templatesPage = MasterDetailControl.PageFactories[MasterDetailsPage.Templates];
             MasterDetailControl.PageFactories[MasterDetailsPage.Templates] = () => page;
             var control = new MasterDetailControl();

@@ -41,120 +41,13 @@ namespace OfflineApplication.Tests.Part010
     [Collection("Part004 database")]
     public class FilesInOutTests
     {
-        private const string TemplateXml =
-@"<?xml version=""1.0"" encoding=""utf-8""?>
-<metaForm code=""610013"" idp=""4"" idf=""13"" shifr=""13-Т"" name=""Проба файлов"" obj=""okpo"" OKUD=""610013"" version=""01-01-2024"" format-version=""1.3"">
-  <settings><sign>false</sign><validation>always</validation><notEmpty>false</notEmpty></settings>
-  <title><item field=""okpo"" name=""ОКПО"" /></title>
-  <sections>
-    <section code=""1"" name=""Отгрузка"">
-      <columns>
-        <column code=""1"" type=""B"" name=""Код строки"" />
-        <column code=""2"" type=""Z"" name=""Всего""><default-cell column=""2"" format=""N(10,2)"" inputType=""1"" /></column>
-      </columns>
-      <rows><row code=""1"" type=""F"" name=""Всего"" /></rows>
-    </section>
-  </sections>
-</metaForm>";
-
-        /// <summary>The reports page with given reports checked.</summary>
-        internal class ReportsPage : IMasterDetailView
-        {
-            public Control MasterControl { get; } = new Panel();
-            public IFilter Filter { get { return null; } }
-            public IDictionary<string, IApplicationAction> ToolbarActions { get; } = new Dictionary<string, IApplicationAction>();
-            public DocumentObjectBase SelectedDocument { get; set; }
-            public IList<DocumentObjectBase> CheckedItems { get; } = new List<DocumentObjectBase>();
-            public OfflineDbSessionContext Context { get; } = Database.Instance.CreateContext();
-            public void RefreshCollectionView() { }
-            public bool SetSelectedObject(IDocumentObject document) { return false; }
-            public event EventHandler<MasterDetailSelectionChangedEventArgs> SelectedRowChanged;
-            public event EventHandler<MasterDetailSelectionChangedEventArgs> CheckedItemsChanged;
-
-            public void Check(IEnumerable<ReportDocument> reports)
-            {
-                CheckedItems.Clear();
-                foreach (var r in reports) CheckedItems.Add(r);
-                CheckedItemsChanged(this, new MasterDetailSelectionChangedEventArgs(typeof(ReportDocument), CheckedItems.Count > 0));
-            }
-        }
-
-        private static readonly WsrtTemplate Wsrt = WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes(TemplateXml));
-
-        static FilesInOutTests()
-        {
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ProgramStartTests).TypeHandle);
-        }
-
-        /// <summary>
-        /// Starts the program with the reports page and stores saved reports of a new organization, one per quarter,
-        /// each with its own total; returns them as the page's context loaded them.
-        /// </summary>
-        internal static List<ReportDocument> Start(int count, out MainForm form, out ReportsPage page)
-        {
-            form = (MainForm)Program.Start();
-            var ids = new List<int>();
-            using (var context = Database.Instance.CreateContext())
-            {
-                var template = context.GetByTemplateCodeAndVersion(Wsrt.Code, Wsrt.Version);
-                if (template == null)
-                {
-                    template = Template.CreateTemplate(Wsrt, context);
-                    template.SetActualAndSave(context.Session);
-                }
-                var organization = new Organization { Okpo = new Random().Next(10000000, 99999999).ToString(), ShortName = "ООО Файл" };
-                organization.Save(context.Session);
-                for (int i = 1; i <= count; i++)
-                {
-                    var report = new ReportDocument(template, 2024) { Organization = organization, PeriodNumber = i };
-                    ((WsrValueContainer)report.WsrBody.FindReportObject("[1][1][2]")).Value = (100 + i) + ".5";
-                    report.SaveReport(context.Session);
-                    context.SaveChanges();
-                    ids.Add(report.Id);
-                }
-            }
-            var reportsPage = page = new ReportsPage();
-            MasterDetailControl.PageFactories.TryGetValue(MasterDetailsPage.Reports, out _reportsFactory);
-            MasterDetailControl.PageFactories[MasterDetailsPage.Reports] = () => reportsPage;
-            form.MasterDetail.ShowPage(MasterDetailsPage.Reports, null);
-            return ids.Select(id => reportsPage.Context.Session.Get<ReportDocument>(id)).ToList();
-        }
-
-        private static Func<IMasterDetailView> _reportsFactory;
-
-        internal static void Stop(MainForm form, ReportsPage page)
-        {
-            // The program's own reports page is put back for the other tests.
-            MasterDetailControl.PageFactories[MasterDetailsPage.Reports] = _reportsFactory;
-            page.Context.Dispose();
-            form.Dispose();
-        }
-
-        internal static ReportDocument Stored(ReportDocument report)
-        {
-            using (var context = Database.Instance.CreateContext())
-            {
-                return context.Session.Get<ReportDocument>(report.Id);
-            }
-        }
+        private static readonly WsrtTemplate Wsrt = TestProgram.Template(610013);
 
         private static string NewFolder()
         {
             var folder = Path.Combine(Path.GetTempPath(), "oa013-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
-        }
-
-        internal static object Call(object target, Type type, string method, params object[] args)
-        {
-            try
-            {
-                return type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
-            }
-            catch (TargetInvocationException ex)
-            {
-                throw ex.InnerException;
-            }
         }
 
         private static string Total(byte[] reportXml)
@@ -166,12 +59,12 @@ namespace OfflineApplication.Tests.Part010
         public void SavedToFolder_ReportsLoadBackWithTheirValuesAndAreMarkedUnloaded()
         {
             MainForm form;
-            ReportsPage page;
-            var reports = Start(2, out form, out page);
+            TestPage page;
+            var reports = TestProgram.StartWithReports(Wsrt.Code, 2, false, out form, out page);
             try
             {
                 var action = (SaveReportDocumentToFile)ActionsManager.Instance["SaveReportDocumentToFile"];
-                page.Check(reports);
+                page.Check(reports.ToArray());
                 Assert.True(action.CanDo);
                 string done = null;
                 ActionProgressDoneEventHandler onDone = (sender, e) => done = e.Text;
@@ -179,7 +72,7 @@ namespace OfflineApplication.Tests.Part010
                 var folder = NewFolder();
                 // The folder the user picks in the folder dialog, then the worker's run.
                 typeof(SaveReportDocumentToFile).GetField("_unloadedFolder", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(action, folder);
-                Call(action, typeof(SaveReportDocumentToFile), "UnloadToXMLFiles", null, new DoWorkEventArgs(null));
+                TestProgram.Call(action, typeof(SaveReportDocumentToFile), "UnloadToXMLFiles", null, new DoWorkEventArgs(null));
                 action.Done -= onDone;
 
                 Assert.Contains("выгружено отчётов: 2", done);
@@ -187,11 +80,11 @@ namespace OfflineApplication.Tests.Part010
                 // Each file is named by part 003 and holds its report's values.
                 Assert.Equal(new[] { "101.5", "102.5" }, reports.Select(r =>
                     Total(File.ReadAllBytes(Directory.GetFiles(folder, r.GetReportFileNameFormatted(false) + "__*.xml").Single()))));
-                Assert.All(reports, r => Assert.Equal(ReportState.Unloaded, Stored(r).TargetState));
+                Assert.All(reports, r => Assert.Equal(ReportState.Unloaded, TestProgram.Stored(r).TargetState));
             }
             finally
             {
-                Stop(form, page);
+                TestProgram.Stop(form, page);
             }
         }
 
@@ -199,8 +92,8 @@ namespace OfflineApplication.Tests.Part010
         public void ReportsArchive_HoldsEverySignedReportAndThePackageDescription()
         {
             MainForm form;
-            ReportsPage page;
-            var reports = Start(2, out form, out page);
+            TestPage page;
+            var reports = TestProgram.StartWithReports(Wsrt.Code, 2, false, out form, out page);
             try
             {
                 foreach (var report in reports)
@@ -234,7 +127,7 @@ namespace OfflineApplication.Tests.Part010
             }
             finally
             {
-                Stop(form, page);
+                TestProgram.Stop(form, page);
             }
         }
 
@@ -255,8 +148,8 @@ namespace OfflineApplication.Tests.Part010
         public void SavedByTemplates_ZipHoldsTheCompletedReportsOfTheChosenPeriodAndTheirRespondents()
         {
             MainForm form;
-            ReportsPage page;
-            var reports = Start(2, out form, out page);
+            TestPage page;
+            var reports = TestProgram.StartWithReports(Wsrt.Code, 2, false, out form, out page);
             try
             {
                 foreach (var report in reports)
@@ -278,14 +171,14 @@ namespace OfflineApplication.Tests.Part010
                     new TemplateDataToUnload { Id = reports[0].TemplateId, Code = Wsrt.Code, Okud = Wsrt.Okud.ToString(), Year = "2024", PeriodNumber = "1", PeriodType = WsrtPeriodType.Quarterly }
                 };
                 field("_selectedTemplates").SetValue(action, templates);
-                field("_selectedReports").SetValue(action, Call(action, type, "GetReportDocumentsForUnload", templates));
+                field("_selectedReports").SetValue(action, TestProgram.Call(action, type, "GetReportDocumentsForUnload", templates));
                 field("_unloadedFolder").SetValue(action, folder);
-                field("_unloadZipFileName").SetValue(action, Call(action, type, "CreateResultFileName", folder));
+                field("_unloadZipFileName").SetValue(action, TestProgram.Call(action, type, "CreateResultFileName", folder));
                 field("_unloadSuperSecretZipFileName").SetValue(action, null);
                 string done = null;
                 ActionProgressDoneEventHandler onDone = (sender, e) => done = e.Text;
                 ((IProgressAction)action).Done += onDone;
-                Call(action, type, "UnloadToFiles", null, new DoWorkEventArgs(null));
+                TestProgram.Call(action, type, "UnloadToFiles", null, new DoWorkEventArgs(null));
                 ((IProgressAction)action).Done -= onDone;
 
                 Assert.Contains("- выгружено отчётов: 1", done);
@@ -299,7 +192,7 @@ namespace OfflineApplication.Tests.Part010
             finally
             {
                 OfflineConfiguration.Default.TogsNumber = string.Empty;
-                Stop(form, page);
+                TestProgram.Stop(form, page);
             }
         }
 
@@ -342,8 +235,8 @@ namespace OfflineApplication.Tests.Part010
         public void SignedReceiptZip_AttachesToItsReport_AndIsRefusedOnceAByteIsChanged()
         {
             MainForm form;
-            ReportsPage page;
-            var report = Start(1, out form, out page).Single();
+            TestPage page;
+            var report = TestProgram.StartWithReports(Wsrt.Code, 1, false, out form, out page).Single();
             try
             {
                 var folder = NewFolder();
@@ -352,25 +245,25 @@ namespace OfflineApplication.Tests.Part010
                 var action = ActionsManager.Instance["LoadNotificationsFromFile"];
 
                 // The files the user picks in the open dialog, then the worker's run.
-                var result = (string)Call(action, action.GetType(), "Run", new List<string> { changed });
+                var result = (string)TestProgram.Call(action, action.GetType(), "Run", new List<string> { changed });
                 Assert.Contains("Некорректная ЭП квитанции!", result);
                 Assert.StartsWith("Обработано 1, из них загружено 0", result);
-                Assert.Equal(ReportState.Saved, Stored(report).TargetState);
+                Assert.Equal(ReportState.Saved, TestProgram.Stored(report).TargetState);
 
-                result = (string)Call(action, action.GetType(), "Run", new List<string> { good });
+                result = (string)TestProgram.Call(action, action.GetType(), "Run", new List<string> { good });
                 Assert.StartsWith("Обработано 1, из них загружено 1", result);
-                var stored = Stored(report);
+                var stored = TestProgram.Stored(report);
                 Assert.Equal(ReportState.Sent, stored.TargetState);
                 Assert.Equal("Отчёт принят", stored.LastNotification.TextBody);
                 Assert.Equal(ReportNotificationType.Notification, stored.LastNotification.Type);
 
                 // The same package again is not attached twice.
-                result = (string)Call(action, action.GetType(), "Run", new List<string> { good });
+                result = (string)TestProgram.Call(action, action.GetType(), "Run", new List<string> { good });
                 Assert.Contains("уже загружено", result);
             }
             finally
             {
-                Stop(form, page);
+                TestProgram.Stop(form, page);
             }
         }
 
@@ -378,8 +271,8 @@ namespace OfflineApplication.Tests.Part010
         public void ProtocolXml_MarksItsReportCorrectOrNotCorrect()
         {
             MainForm form;
-            ReportsPage page;
-            var reports = Start(2, out form, out page);
+            TestPage page;
+            var reports = TestProgram.StartWithReports(Wsrt.Code, 2, false, out form, out page);
             try
             {
                 var folder = NewFolder();
@@ -402,11 +295,11 @@ namespace OfflineApplication.Tests.Part010
                 var argument = Activator.CreateInstance(action.GetType().GetNestedType("LoadProtocolsFromXmlContext", BindingFlags.NonPublic));
                 argument.GetType().GetProperty("ProtocolFilesPaths").SetValue(argument, files.ToArray());
 
-                var result = (string)Call(action, action.GetType(), "Run", argument);
+                var result = (string)TestProgram.Call(action, action.GetType(), "Run", argument);
 
                 Assert.Contains("Файл \"other\" не является протоколом.", result);
                 Assert.Contains("Обработано 3 файл(-а/ов), из них загружено 2.", result);
-                Assert.Equal(new[] { ReportState.Correct, ReportState.NotCorrect }, reports.Select(r => Stored(r).TargetState).ToArray());
+                Assert.Equal(new[] { ReportState.Correct, ReportState.NotCorrect }, reports.Select(r => TestProgram.Stored(r).TargetState).ToArray());
                 using (var context = Database.Instance.CreateContext())
                 {
                     var protocol = context.Session.Get<ReportDocument>(reports[1].Id).Protocols.Single();
@@ -416,7 +309,7 @@ namespace OfflineApplication.Tests.Part010
             }
             finally
             {
-                Stop(form, page);
+                TestProgram.Stop(form, page);
             }
         }
 
@@ -436,7 +329,7 @@ namespace OfflineApplication.Tests.Part010
             {
                 using (var progress = new ActionProgressFormWithOpenFolders(new SaveReportDocumentToFile()) { PathOpenFolderWithFile = file })
                 {
-                    Call(progress, typeof(ActionProgressFormWithOpenFolders), "buttonOpenFolder_Click", progress, EventArgs.Empty);
+                    TestProgram.Call(progress, typeof(ActionProgressFormWithOpenFolders), "buttonOpenFolder_Click", progress, EventArgs.Empty);
                 }
                 for (int i = 0; i < 100 && !File.Exists(record); i++)
                 {

@@ -46,12 +46,6 @@ namespace OfflineApplication.Tests.Part010
   </controls>
 </metaForm>";
 
-        static MasterDetailPagesTests()
-        {
-            // The same temp application-data folder as the program start tests.
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ProgramStartTests).TypeHandle);
-        }
-
         /// <summary>Stores templates named prefix + number, each of its own form.</summary>
         private static List<Template> SeedTemplates(string prefix, int firstCode, int count)
         {
@@ -91,9 +85,9 @@ namespace OfflineApplication.Tests.Part010
         [Fact]
         public void TemplatesPage_ListsRows_FilterNarrows_PagingMoves_DetailShowsControlsOfSelected()
         {
-            var form = (MainForm)Program.Start();
+            var form = TestProgram.Start();
             List<Template> seeded = SeedTemplates("Страничная форма", 7100001, 12);
-            using (form)
+            try
             {
                 form.Show();
                 MasterDetailControl host = form.MasterDetail;
@@ -141,6 +135,10 @@ namespace OfflineApplication.Tests.Part010
                 Assert.True(page.TableRowsCount >= 12);
                 Assert.Empty(filter.GetFilterRestrictions());
             }
+            finally
+            {
+                TestProgram.Stop(form);
+            }
         }
 
         /// <summary>Two organizations; three drafts of the first template for the first one (the third archived), one of the second for the second.</summary>
@@ -170,11 +168,11 @@ namespace OfflineApplication.Tests.Part010
         [Fact]
         public void ReportsPage_FiltersByOrganization_ToolbarFollowsSelection_MoveToReportsOfFormFiltersByForm()
         {
-            var form = (MainForm)Program.Start();
+            var form = TestProgram.Start();
             List<Template> templates = SeedTemplates("Отчётная форма", 7200001, 2);
             string okpo;
             List<ReportDocument> reports = SeedReports(templates, out okpo);
-            using (form)
+            try
             {
                 form.Show();
                 MasterDetailControl host = form.MasterDetail;
@@ -216,12 +214,16 @@ namespace OfflineApplication.Tests.Part010
                     Assert.Equal("ООО Вторая", grid.Rows[0].Cells["Organization"].Value);
                 }
             }
+            finally
+            {
+                TestProgram.Stop(form);
+            }
         }
 
         [Fact]
         public void OrganizationsPage_FilterNarrowsToNamedOrganizations_SelectionEnablesEditAndDelete()
         {
-            var form = (MainForm)Program.Start();
+            var form = TestProgram.Start();
             string prefix = "Страничная организация " + new Random().Next(1000, 9999);
             var seeded = new List<Organization>();
             using (OfflineDbSessionContext context = Database.Instance.CreateContext())
@@ -234,7 +236,7 @@ namespace OfflineApplication.Tests.Part010
                 }
                 context.SaveChanges();
             }
-            using (form)
+            try
             {
                 form.Show();
                 form.MasterDetail.ShowPage(MasterDetailsPage.Organizations, new Dictionary<string, object> { { "ShortName", prefix.ToUpper() } });
@@ -248,6 +250,10 @@ namespace OfflineApplication.Tests.Part010
                 Assert.Equal(seeded[2].Id, page.SelectedDocument.Id);
                 Assert.True(page.ToolbarActions["EditOrganizationAction"].CanDo);
                 Assert.True(page.ToolbarActions["DeleteOrganizationAction"].CanDo);
+            }
+            finally
+            {
+                TestProgram.Stop(form);
             }
         }
 

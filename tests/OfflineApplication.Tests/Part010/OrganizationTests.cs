@@ -83,7 +83,7 @@ namespace OfflineApplication.Tests.Part010
         public void EditorPart_CreatesThenEditsOrganizationWithFieldsAndMultiValueField()
         {
             TestDatabase.Context().Dispose();
-            var main = (System.Windows.Forms.Form)Program.Start();
+            var main = TestProgram.Start();
             try
             {
                 Program.MainWindow.NavigateTo(MasterDetailsPage.Organizations, null);
@@ -132,8 +132,7 @@ namespace OfflineApplication.Tests.Part010
             }
             finally
             {
-                main.Close();
-                main.Dispose();
+                TestProgram.Stop(main);
             }
         }
 

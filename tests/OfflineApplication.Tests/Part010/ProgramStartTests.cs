@@ -13,39 +13,16 @@ using Xunit;
 namespace OfflineApplication.Tests.Part010
 {
     /// <summary>
-    /// The program's start path on the embedded database in a temp folder (application data is
-    /// XDG_CONFIG_HOME on Mono); shares the database collection with the part 004 tests.
+    /// The program's start path on the embedded database in a temp folder (see TestProgram); shares the database
+    /// collection with the part 004 tests.
     /// </summary>
     [Collection("Part004 database")]
     public class ProgramStartTests
     {
-        static ProgramStartTests()
-        {
-            // The part 004 tests' database folder where they are built in, else a folder of this run.
-            var partDatabase = Type.GetType("OfflineApplication.Tests.Part004.TestDatabase");
-            if (partDatabase != null)
-            {
-                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(partDatabase.TypeHandle);
-            }
-            else
-            {
-                var folder = Path.Combine(Path.GetTempPath(), "oa010-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(folder);
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
-            }
-            // The embedded engine's lock files go to a folder of this run, not the machine-wide /tmp/firebird.
-            if (Environment.GetEnvironmentVariable("FIREBIRD_LOCK") == null)
-            {
-                var locks = Path.Combine(Path.GetTempPath(), "oa010-lock-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(locks);
-                Environment.SetEnvironmentVariable("FIREBIRD_LOCK", locks);
-            }
-        }
-
         [Fact]
         public void Start_CreatesDatabaseAndMainWindowWithEveryActionInItsMenu()
         {
-            var form = (MainForm)Program.Start();
+            var form = TestProgram.Start();
             try
             {
                 string connection = new FbClientInitializer().ConnectionString;
@@ -69,8 +46,7 @@ namespace OfflineApplication.Tests.Part010
             }
             finally
             {
-                form.Close();
-                form.Dispose();
+                TestProgram.Stop(form);
             }
         }
 

@@ -33,66 +33,18 @@ namespace OfflineApplication.Tests.Part010
     [Collection("Part004 database")]
     public class ReportEditorTests
     {
-        /// <summary>The reports page with a selected row.</summary>
-        private class ReportsPage : IMasterDetailView
+        private static TestPage Start(out MainForm form)
         {
-            public Control MasterControl { get; } = new Panel();
-            public IFilter Filter { get { return null; } }
-            public IDictionary<string, IApplicationAction> ToolbarActions { get; } = new Dictionary<string, IApplicationAction>();
-            public DocumentObjectBase SelectedDocument { get; set; }
-            public IList<DocumentObjectBase> CheckedItems { get; } = new List<DocumentObjectBase>();
-            public OfflineDbSessionContext Context { get; } = Database.Instance.CreateContext();
-            public void RefreshCollectionView() { }
-            public bool SetSelectedObject(IDocumentObject document) { return false; }
-            public event EventHandler<MasterDetailSelectionChangedEventArgs> SelectedRowChanged;
-            public event EventHandler<MasterDetailSelectionChangedEventArgs> CheckedItemsChanged { add { } remove { } }
-
-            public void Select(DocumentObjectBase document)
-            {
-                SelectedDocument = document;
-                SelectedRowChanged(this, new MasterDetailSelectionChangedEventArgs(document.GetType(), false));
-            }
-        }
-
-        private static Func<IMasterDetailView> _reportsFactory;
-
-        static ReportEditorTests()
-        {
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ProgramStartTests).TypeHandle);
-        }
-
-        private static ReportsPage Start(out MainForm form)
-        {
-            // The window menus of main windows started by earlier tests stay subscribed to the open documents (the program
-            // has one main window for its life): they are dropped before a window of this test opens a document.
-            foreach (var name in new[] { "ItemAdded", "ItemChanged", "ItemRemoved" })
-            {
-                typeof(WritableDocumentCollectionBase<IDocumentObject>).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Program.OpenDocuments, null);
-            }
-            form = (MainForm)Program.Start();
-            var page = new ReportsPage();
-            MasterDetailControl.PageFactories.TryGetValue(MasterDetailsPage.Reports, out _reportsFactory);
-            MasterDetailControl.PageFactories[MasterDetailsPage.Reports] = () => page;
-            form.MasterDetail.ShowPage(MasterDetailsPage.Reports, null);
+            var page = new TestPage(typeof(ReportDocument));
+            form = TestProgram.Start(page);
             return page;
-        }
-
-        private static void Stop(MainForm form, ReportsPage page)
-        {
-            MasterDetailControl.PageFactories.Remove(MasterDetailsPage.Reports);
-            if (_reportsFactory != null)
-            {
-                MasterDetailControl.PageFactories[MasterDetailsPage.Reports] = _reportsFactory;
-            }
-            page.Context.Dispose();
-            form.Dispose();
         }
 
         /// <summary>
         /// Runs the action on the page's selection; while its modal editor is open, drives it and closes it. Any other
         /// window (a message box) is closed unanswered and its caption returned.
         /// </summary>
-        private static List<string> Run(ReportsPage page, DocumentObjectBase selected, string actionId, Action<ReportEditorPart, ReportDocumentControl> drive)
+        private static List<string> Run(TestPage page, DocumentObjectBase selected, string actionId, Action<ReportEditorPart, ReportDocumentControl> drive)
         {
             if (selected != null)
             {
@@ -284,7 +236,7 @@ namespace OfflineApplication.Tests.Part010
             }
             finally
             {
-                Stop(form, page);
+                TestProgram.Stop(form, page);
             }
         }
 
@@ -329,7 +281,7 @@ namespace OfflineApplication.Tests.Part010
             }
             finally
             {
-                Stop(form, page);
+                TestProgram.Stop(form, page);
             }
         }
 
@@ -369,7 +321,7 @@ namespace OfflineApplication.Tests.Part010
             }
             finally
             {
-                Stop(form, page);
+                TestProgram.Stop(form, page);
             }
         }
 
@@ -428,7 +380,7 @@ namespace OfflineApplication.Tests.Part010
             {
                 settings.IsAutoSaveEnabled = oldEnabled;
                 settings.AutoSaveInterval = oldInterval;
-                Stop(form, page);
+                TestProgram.Stop(form, page);
             }
         }
     }

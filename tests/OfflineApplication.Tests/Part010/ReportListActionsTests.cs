@@ -28,56 +28,6 @@ namespace OfflineApplication.Tests.Part010
     [Collection("Part004 database")]
     public class ReportListActionsTests
     {
-        private const string TemplateXml =
-@"<?xml version=""1.0"" encoding=""utf-8""?>
-<metaForm code=""610012"" idp=""4"" idf=""12"" shifr=""12-Т"" name=""Проба списка"" obj=""okpo"" OKUD=""610012"" version=""01-01-2024"" format-version=""1.3"">
-  <settings><sign>false</sign><validation>always</validation><notEmpty>false</notEmpty></settings>
-  <title><item field=""okpo"" name=""ОКПО"" /></title>
-  <sections>
-    <section code=""1"" name=""Отгрузка"">
-      <columns>
-        <column code=""1"" type=""B"" name=""Код строки"" />
-        <column code=""2"" type=""Z"" name=""Всего""><default-cell column=""2"" format=""N(10,2)"" inputType=""1"" /></column>
-      </columns>
-      <rows><row code=""1"" type=""F"" name=""Всего"" /></rows>
-    </section>
-  </sections>
-</metaForm>";
-
-        /// <summary>The reports page: given reports, selected or checked as a user does.</summary>
-        private class ReportsPage : IMasterDetailView
-        {
-            public ReportsPage(OfflineDbSessionContext context)
-            {
-                Context = context;
-            }
-
-            public Control MasterControl { get; } = new Panel();
-            public IFilter Filter { get { return null; } }
-            public IDictionary<string, IApplicationAction> ToolbarActions { get; } = new Dictionary<string, IApplicationAction>();
-            public DocumentObjectBase SelectedDocument { get; set; }
-            public IList<DocumentObjectBase> CheckedItems { get; } = new List<DocumentObjectBase>();
-            public OfflineDbSessionContext Context { get; private set; }
-            public int Refreshed { get; private set; }
-            public void RefreshCollectionView() { Refreshed++; }
-            public bool SetSelectedObject(IDocumentObject document) { return false; }
-            public event EventHandler<MasterDetailSelectionChangedEventArgs> SelectedRowChanged;
-            public event EventHandler<MasterDetailSelectionChangedEventArgs> CheckedItemsChanged;
-
-            public void Select(ReportDocument report)
-            {
-                SelectedDocument = report;
-                SelectedRowChanged(this, new MasterDetailSelectionChangedEventArgs(typeof(ReportDocument), CheckedItems.Count > 0));
-            }
-
-            public void Check(params ReportDocument[] reports)
-            {
-                CheckedItems.Clear();
-                foreach (var r in reports) CheckedItems.Add(r);
-                CheckedItemsChanged(this, new MasterDetailSelectionChangedEventArgs(typeof(ReportDocument), reports.Length > 0));
-            }
-        }
-
         /// <summary>The export action with the workbook written to a given file instead of the file dialog's.</summary>
         [Action("ReportDocumentExportExcelToFile", "", "", typeof(ReportDocument))]
         private class ExportToFile : ReportDocumentExportExcel
@@ -88,77 +38,12 @@ namespace OfflineApplication.Tests.Part010
             }
         }
 
-        /// <summary>The program's own reports page, put back after each test.</summary>
-        private static Func<IMasterDetailView> _reportsFactory;
-
-        static ReportListActionsTests()
-        {
-            // The same temp application-data folder as the program start tests.
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ProgramStartTests).TypeHandle);
-        }
-
-        /// <summary>
-        /// Starts the program with the reports page on its own context and stores drafts of one organization, one per
-        /// quarter, made by the code; returns them as the page's context loaded them.
-        /// </summary>
-        private static List<ReportDocument> Start(int count, out MainForm form, out ReportsPage page)
-        {
-            form = (MainForm)Program.Start();
-            var ids = new List<int>();
-            using (var context = Database.Instance.CreateContext())
-            {
-                var wsrt = WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes(TemplateXml));
-                var template = context.GetByTemplateCodeAndVersion(wsrt.Code, wsrt.Version);
-                if (template == null)
-                {
-                    template = Template.CreateTemplate(wsrt, context);
-                    template.SetActualAndSave(context.Session);
-                }
-                var organization = new Organization { Okpo = new Random().Next(10000000, 99999999).ToString(), ShortName = "ООО Ромашка" };
-                organization.Save(context.Session);
-                for (int i = 1; i <= count; i++)
-                {
-                    var report = new ReportDocument(template, 2024) { Organization = organization, PeriodNumber = i };
-                    ((WsrValueContainer)report.WsrBody.FindReportObject("[1][1][2]")).Value = (100 + i) + ".5";
-                    report.SaveDraft(context.Session);
-                    context.SaveChanges();
-                    ids.Add(report.Id);
-                }
-            }
-
-            var reportsPage = page = new ReportsPage(Database.Instance.CreateContext());
-            MasterDetailControl.PageFactories.TryGetValue(MasterDetailsPage.Reports, out _reportsFactory);
-            MasterDetailControl.PageFactories[MasterDetailsPage.Reports] = () => reportsPage;
-            form.MasterDetail.ShowPage(MasterDetailsPage.Reports, null);
-            return ids.Select(id => reportsPage.Context.Session.Get<ReportDocument>(id)).ToList();
-        }
-
-        private static void Stop(MainForm form, ReportsPage page)
-        {
-            MasterDetailControl.PageFactories.Remove(MasterDetailsPage.Reports);
-            if (_reportsFactory != null)
-            {
-                MasterDetailControl.PageFactories[MasterDetailsPage.Reports] = _reportsFactory;
-            }
-            page.Context.Dispose();
-            form.Dispose();
-        }
-
-        /// <summary>The report as stored, read in a fresh context.</summary>
-        private static ReportDocument Stored(ReportDocument report)
-        {
-            using (var context = Database.Instance.CreateContext())
-            {
-                return context.Session.Get<ReportDocument>(report.Id);
-            }
-        }
-
         [Fact]
         public void ArchiveTakesEveryCheckedReportAndReturnToWorkRestoresOnlyArchivedOnes()
         {
             MainForm form;
-            ReportsPage page;
-            var reports = Start(3, out form, out page);
+            TestPage page;
+            var reports = TestProgram.StartWithReports(610012, 3, true, out form, out page);
             try
             {
                 var archive = ActionsManager.Instance["ReportDocumentMarkAsObsolete"];
@@ -170,7 +55,7 @@ namespace OfflineApplication.Tests.Part010
                 Assert.True(archive.CanDo);
                 Assert.False(returnToWork.CanDo);
                 archive.Do();
-                Assert.Equal(new[] { ReportState.Obsolete, ReportState.Obsolete, ReportState.Saved }, reports.Select(r => Stored(r).TargetState).ToArray());
+                Assert.Equal(new[] { ReportState.Obsolete, ReportState.Obsolete, ReportState.Saved }, reports.Select(r => TestProgram.Stored(r).TargetState).ToArray());
                 Assert.Equal(2, page.Refreshed);
 
                 // Archived reports are not offered again; a draft is not returned to work.
@@ -183,7 +68,7 @@ namespace OfflineApplication.Tests.Part010
                 page.Check(reports[0], reports[2]);
                 Assert.True(returnToWork.CanDo);
                 returnToWork.Do();
-                var stored = reports.Select(Stored).ToList();
+                var stored = reports.Select(TestProgram.Stored).ToList();
                 Assert.Equal(new[] { ReportState.Saved, ReportState.Obsolete, ReportState.Saved }, stored.Select(r => r.TargetState).ToArray());
                 Assert.Equal(ReportState.Obsolete, stored[0].PreviousState);
                 Assert.Equal(ReportState.Unknown, stored[2].PreviousState);
@@ -193,11 +78,11 @@ namespace OfflineApplication.Tests.Part010
                 page.Select(reports[1]);
                 Assert.True(returnToWork.CanDo);
                 returnToWork.Do();
-                Assert.Equal(ReportState.Saved, Stored(reports[1]).TargetState);
+                Assert.Equal(ReportState.Saved, TestProgram.Stored(reports[1]).TargetState);
             }
             finally
             {
-                Stop(form, page);
+                TestProgram.Stop(form, page);
             }
         }
 
@@ -205,8 +90,8 @@ namespace OfflineApplication.Tests.Part010
         public void GroupEditWritesThePackageNumberToEveryCheckedReport()
         {
             MainForm form;
-            ReportsPage page;
-            var reports = Start(3, out form, out page);
+            TestPage page;
+            var reports = TestProgram.StartWithReports(610012, 3, true, out form, out page);
             try
             {
                 page.Check(reports[0], reports[2]);
@@ -219,11 +104,11 @@ namespace OfflineApplication.Tests.Part010
                     dialog.PackageNum = "П-17";
                     Assert.True(dialog.SaveReports());
                 }
-                Assert.Equal(new[] { "П-17", null, "П-17" }, reports.Select(r => Stored(r).PackageNum));
+                Assert.Equal(new[] { "П-17", null, "П-17" }, reports.Select(r => TestProgram.Stored(r).PackageNum));
             }
             finally
             {
-                Stop(form, page);
+                TestProgram.Stop(form, page);
             }
         }
 
@@ -231,8 +116,8 @@ namespace OfflineApplication.Tests.Part010
         public void ExportedWorkbookHoldsTheStoredReportsValues()
         {
             MainForm form;
-            ReportsPage page;
-            var reports = Start(2, out form, out page);
+            TestPage page;
+            var reports = TestProgram.StartWithReports(610012, 2, true, out form, out page);
             var file = Path.Combine(Path.GetTempPath(), "oa010-export-" + Guid.NewGuid().ToString("N") + ".xls");
             try
             {
@@ -265,7 +150,7 @@ namespace OfflineApplication.Tests.Part010
             finally
             {
                 File.Delete(file);
-                Stop(form, page);
+                TestProgram.Stop(form, page);
             }
         }
 
@@ -276,8 +161,8 @@ namespace OfflineApplication.Tests.Part010
         public void LastNotificationIsPrintedOnAsManyPagesAsItsTextNeeds()
         {
             MainForm form;
-            ReportsPage page;
-            var reports = Start(2, out form, out page);
+            TestPage page;
+            var reports = TestProgram.StartWithReports(610012, 2, true, out form, out page);
             var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
             var before = Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
             try
@@ -306,7 +191,7 @@ namespace OfflineApplication.Tests.Part010
             }
             finally
             {
-                Stop(form, page);
+                TestProgram.Stop(form, page);
             }
         }
     }

@@ -1,4 +1,3 @@
-extern alias server;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -6,7 +5,6 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -21,7 +19,6 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.IntegrationClient.OnlineIntegra
 using Draveno.Cyrovel.Velbevo.OfflineApplication.IntegrationClient.PublicOnlineIntegrationService;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows;
-using ReportingServer = server::IntegrationServer.ReportingServer;
 using Xunit;
 
 namespace OfflineApplication.Tests.Part010
@@ -32,29 +29,12 @@ namespace OfflineApplication.Tests.Part010
     /// dialogs: the login, password and picks a user would give are handed to the code the dialogs lead to.
     /// </summary>
     [Collection("Part004 database")]
-    public class ReportingServerJobsTests : IDisposable
+    public class ReportingServerJobsTests : Part014.TestServer
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "oa014-" + Guid.NewGuid().ToString("N"));
-        private readonly ReportingServer _server;
-        private readonly string _url;
         private readonly string[] _urls;
-
-        static ReportingServerJobsTests()
-        {
-            RuntimeHelpers.RunClassConstructor(typeof(ProgramStartTests).TypeHandle);
-        }
 
         public ReportingServerJobsTests()
         {
-            _server = new ReportingServer(_folder);
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _server.Start(port);
-            _url = "http://127.0.0.1:" + port;
-            File.WriteAllLines(Path.Combine(_folder, "users.txt"), new[] { "resp:secret" });
-
             var config = OfflineConfiguration.Default;
             _urls = new[] { config.SecureServiceUrl, config.UnsecureServiceUrl, config.UnsecureOnlineAppUrl };
             config.SecureServiceUrl = _url + "/secure";
@@ -62,14 +42,13 @@ namespace OfflineApplication.Tests.Part010
             config.UnsecureOnlineAppUrl = _url;
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             var config = OfflineConfiguration.Default;
             config.SecureServiceUrl = _urls[0];
             config.UnsecureServiceUrl = _urls[1];
             config.UnsecureOnlineAppUrl = _urls[2];
-            _server.Dispose();
-            Directory.Delete(_folder, true);
+            base.Dispose();
         }
 
         /// <summary>A file of the sample folder that the README's server command serves.</summary>
@@ -109,7 +88,7 @@ namespace OfflineApplication.Tests.Part010
             {
                 ServiceUri = OfflineConfiguration.Default.UnsecureServiceUrl;
                 TemplatesInfo = DownloadTemplateInfo(TemplatesToGetMode.Actual, form);
-                DownLoadedIds = (Dictionary<Guid, LoadTemplateInfo>)FilesInOutTests.Call(this, typeof(ImportTemplatesFromInternet), "RequestUser", new object[] { TemplatesInfo });
+                DownLoadedIds = (Dictionary<Guid, LoadTemplateInfo>)TestProgram.Call(this, typeof(ImportTemplatesFromInternet), "RequestUser", new object[] { TemplatesInfo });
                 return DownLoadedIds.Count;
             }
 
@@ -129,7 +108,9 @@ namespace OfflineApplication.Tests.Part010
         {
             string served = Path.Combine(_folder, "templates", "600002.xml");
             File.Copy(Sample("templates/600002.xml"), served);
-            var form = Program.Start();
+            // A whole second: the database keeps the time to 0.1 ms.
+            File.SetLastWriteTime(served, DateTime.Today.AddHours(9));
+            var form = TestProgram.Start();
             try
             {
                 var import = new Import();
@@ -175,7 +156,7 @@ namespace OfflineApplication.Tests.Part010
             }
             finally
             {
-                form.Dispose();
+                TestProgram.Stop(form);
             }
         }
 
@@ -187,7 +168,7 @@ namespace OfflineApplication.Tests.Part010
             ActionProgressStepEventHandler onError = (sender, e) => log.Add(e.Text);
             ((IProgressAction)send).Error += onError;
             SetField(send, "_integrationService", Client(password));
-            FilesInOutTests.Call(send, send.GetType(), "createPacketsAndSendThem", null, new DoWorkEventArgs(null));
+            TestProgram.Call(send, send.GetType(), "createPacketsAndSendThem", null, new DoWorkEventArgs(null));
             ((IProgressAction)send).Error -= onError;
             return log;
         }
@@ -209,7 +190,7 @@ namespace OfflineApplication.Tests.Part010
             SetField(load, "_integrationService", Client(password));
             ActionProgressStepEventHandler onError = (sender, e) => errors.AppendLine(e.Text);
             load.Error += onError;
-            var result = (string)FilesInOutTests.Call(load, typeof(LoadNotificationsFromInternet), "Run", identifications);
+            var result = (string)TestProgram.Call(load, typeof(LoadNotificationsFromInternet), "Run", identifications);
             load.Error -= onError;
             return result + Environment.NewLine + errors;
         }
@@ -218,8 +199,8 @@ namespace OfflineApplication.Tests.Part010
         public void Report_RefusedWithWrongPassword_ThenSentAndItsNotificationLoadedBackOnce()
         {
             MainForm form;
-            FilesInOutTests.ReportsPage page;
-            var report = FilesInOutTests.Start(1, out form, out page).Single();
+            TestPage page;
+            var report = TestProgram.StartWithReports(610013, 1, false, out form, out page).Single();
             try
             {
                 report.ChangeState(ReportState.Signed);
@@ -229,12 +210,12 @@ namespace OfflineApplication.Tests.Part010
 
                 var refused = Send("wrong");
                 Assert.Contains(refused, m => m.Contains("Неверное имя пользователя или пароль"));
-                Assert.Equal(ReportState.Signed, FilesInOutTests.Stored(report).TargetState);
+                Assert.Equal(ReportState.Signed, TestProgram.Stored(report).TargetState);
                 Assert.Empty(Directory.GetFiles(Path.Combine(_folder, "packages")));
 
                 var sent = Send("secret");
                 Assert.Contains(sent, m => m.StartsWith("Загрузка отчёта") && m.EndsWith("удалась"));
-                var stored = FilesInOutTests.Stored(report);
+                var stored = TestProgram.Stored(report);
                 Assert.Equal(ReportState.Sent, stored.TargetState);
                 Assert.True(Directory.Exists(Path.Combine(_folder, "reports", stored.SsoId.ToString())));
                 Assert.Null(stored.LastNotification);
@@ -242,7 +223,7 @@ namespace OfflineApplication.Tests.Part010
                 Assert.Contains("Неверное имя пользователя или пароль", LoadNotifications(new[] { stored }, "wrong"));
                 string result = LoadNotifications(new[] { stored }, "secret");
                 Assert.StartsWith("Получено уведомлений 1, из них загружено 1", result);
-                stored = FilesInOutTests.Stored(report);
+                stored = TestProgram.Stored(report);
                 Assert.Equal("Отчёт " + report.ReportFileName + " принят", stored.LastNotification.TextBody.Split(new[] { " " + DateTime.Today.ToString("dd.MM.yyyy") }, StringSplitOptions.None)[0]);
                 Assert.Equal(ReportNotificationType.Notification, stored.LastNotification.Type);
                 Assert.NotEqual(Guid.Empty, stored.LastNotification.SsoId);
@@ -250,11 +231,11 @@ namespace OfflineApplication.Tests.Part010
 
                 // Asked again: the notification already loaded is not attached twice.
                 Assert.StartsWith("Получено уведомлений 1, из них загружено 0", LoadNotifications(new[] { stored }, "secret"));
-                Assert.Single(FilesInOutTests.Stored(report).Notifications);
+                Assert.Single(TestProgram.Stored(report).Notifications);
             }
             finally
             {
-                FilesInOutTests.Stop(form, page);
+                TestProgram.Stop(form, page);
             }
         }
 

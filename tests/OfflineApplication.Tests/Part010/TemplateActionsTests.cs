@@ -31,21 +31,15 @@ namespace OfflineApplication.Tests.Part010
     {
         private readonly MainForm _form;
 
-        static TemplateActionsTests()
-        {
-            // The same temp application-data folder as the program start tests.
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ProgramStartTests).TypeHandle);
-        }
-
         public TemplateActionsTests()
         {
-            _form = (MainForm)Program.Start();
+            _form = TestProgram.Start();
             _form.Show();
         }
 
         public void Dispose()
         {
-            _form.Dispose();
+            TestProgram.Stop(_form);
         }
 
         /// <summary>The templates page with the templates of this name (and this status, when given).</summary>

@@ -19,30 +19,8 @@ using Xunit;
 namespace OfflineApplication.Tests.Part014
 {
     /// <summary>The program's client against the server stand-in started on a free local port.</summary>
-    public class IntegrationServerTests : IDisposable
+    public class IntegrationServerTests : TestServer
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "IntegrationServer_" + Guid.NewGuid().ToString("N"));
-        private readonly ReportingServer _server;
-        private readonly string _url;
-
-        public IntegrationServerTests()
-        {
-            _server = new ReportingServer(_folder);
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _server.Start(port);
-            _url = "http://127.0.0.1:" + port;
-            File.WriteAllLines(Path.Combine(_folder, "users.txt"), new[] { "resp:secret" });
-        }
-
-        public void Dispose()
-        {
-            _server.Dispose();
-            Directory.Delete(_folder, true);
-        }
-
         private IOnlineIntegration Client(bool secure, string password = null)
         {
             var client = OnlineIntegrationServiceFactory.Default.GetOnlineIntegraionService(
