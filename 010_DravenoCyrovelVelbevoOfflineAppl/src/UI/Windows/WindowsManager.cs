@@ -125,6 +125,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows
             Id = ++_lastId;
             _content = content;
             Size = new Size(900, 650);
+            var minimum = content.ContentControl.MinimumSize;
+            ClientSize = new Size(Math.Max(ClientSize.Width, minimum.Width), Math.Max(ClientSize.Height, minimum.Height));
             StartPosition = FormStartPosition.CenterParent;
             ShowInTaskbar = false;
             content.ContentControl.Dock = DockStyle.Fill;

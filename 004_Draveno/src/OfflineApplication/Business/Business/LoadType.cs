@@ -23,12 +23,20 @@ namespace OfflineApplication.Business.Business
         OldVersionTemplate,
 
         // Имена, под которыми типы загрузки известны вызывающему коду.
+        // Подписи повторены: имя значения с несколькими именами может прийти любым из них.
+        [EnumCaption("Загрузка новой формы в систему")]
         New = NewFormTemplate,
+        [EnumCaption("Загрузка новой формы в систему")]
         NewTemplate = NewFormTemplate,
+        [EnumCaption("Обновление шаблона формы")]
         NewVersionTemplate = UpdateTemplate,
+        [EnumCaption("Обновление шаблона формы")]
         Replace = UpdateTemplate,
+        [EnumCaption("Перезапись шаблона формы")]
         Update = OverwriteTemplate,
+        [EnumCaption("Перезапись шаблона формы")]
         Replacement = OverwriteTemplate,
+        [EnumCaption("Добавление ранее пропущенной версии")]
         Archive = OldVersionTemplate
     }
 }
