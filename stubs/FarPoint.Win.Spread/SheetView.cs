@@ -405,49 +405,98 @@ namespace FarPoint.Win.Spread
     }
 
     /// <summary>
-    /// Строки области.
+    /// Строки или столбцы области: вставка, удаление и перенумерация.
     /// </summary>
-    public class Rows : IEnumerable
+    public abstract class Lines<T> : IEnumerable
     {
-        private readonly Area _area;
+        internal readonly Area Area;
+        private readonly List<T> _list;
 
-        internal Rows(Area area)
+        internal Lines(Area area, List<T> list)
         {
-            _area = area;
+            Area = area;
+            _list = list;
         }
 
         public int Count
         {
-            get { return _area.RowList.Count; }
+            get { return _list.Count; }
         }
 
-        public Row this[int index]
+        public T this[int index]
         {
-            get { return _area.RowList[index]; }
+            get { return _list[index]; }
         }
 
         /// <summary>
-        /// Вставляет count пустых строк перед строкой row.
+        /// Вставляет count пустых линий перед линией index.
         /// </summary>
-        public void Add(int row, int count)
+        public void Add(int index, int count)
         {
-            var list = _area.RowList;
             for (int i = 0; i < count; i++)
             {
-                list.Insert(row + i, new Row(_area.Sheet, list));
+                _list.Insert(index + i, Create(_list));
             }
             Renumber();
         }
 
-        public void Remove(int row, int count)
+        public void Remove(int index, int count)
         {
-            var list = _area.RowList;
-            for (int i = row; i < row + count; i++)
+            for (int i = index; i < index + count; i++)
             {
-                list[i].Index = -1;
+                Forget(_list[i]);
             }
-            list.RemoveRange(row, count);
+            _list.RemoveRange(index, count);
             Renumber();
+        }
+
+        internal void Resize(int count)
+        {
+            if (count > Count)
+            {
+                Add(Count, count - Count);
+            }
+            else if (count < Count)
+            {
+                Remove(count, Count - count);
+            }
+        }
+
+        internal abstract T Create(List<T> list);
+
+        internal abstract void SetIndex(T line, int index);
+
+        /// <summary>
+        /// Отсоединяет удаляемую линию от листа.
+        /// </summary>
+        internal virtual void Forget(T line)
+        {
+            SetIndex(line, -1);
+        }
+
+        private void Renumber()
+        {
+            for (int i = 0; i < _list.Count; i++)
+            {
+                SetIndex(_list[i], i);
+            }
+            Area.Sheet.ViewChanged(true);
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return _list.ToArray().GetEnumerator();
+        }
+    }
+
+    /// <summary>
+    /// Строки области.
+    /// </summary>
+    public class Rows : Lines<Row>
+    {
+        internal Rows(Area area)
+            : base(area, area.RowList)
+        {
         }
 
         public void Clear()
@@ -455,104 +504,41 @@ namespace FarPoint.Win.Spread
             Remove(0, Count);
         }
 
-        internal void Resize(int count)
+        internal override Row Create(List<Row> list)
         {
-            if (count > Count)
-            {
-                Add(Count, count - Count);
-            }
-            else if (count < Count)
-            {
-                Remove(count, Count - count);
-            }
+            return new Row(Area.Sheet, list);
         }
 
-        private void Renumber()
+        internal override void SetIndex(Row line, int index)
         {
-            for (int i = 0; i < _area.RowList.Count; i++)
-            {
-                _area.RowList[i].Index = i;
-            }
-            _area.Sheet.ViewChanged(true);
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return _area.RowList.ToArray().GetEnumerator();
+            line.Index = index;
         }
     }
 
     /// <summary>
     /// Столбцы области.
     /// </summary>
-    public class Columns : IEnumerable
+    public class Columns : Lines<Column>
     {
-        private readonly Area _area;
-
         internal Columns(Area area)
+            : base(area, area.ColumnList)
         {
-            _area = area;
         }
 
-        public int Count
+        internal override Column Create(List<Column> list)
         {
-            get { return _area.ColumnList.Count; }
+            return new Column(Area.Sheet, list, list == Area.Sheet.HeaderColumnList);
         }
 
-        public Column this[int index]
+        internal override void SetIndex(Column line, int index)
         {
-            get { return _area.ColumnList[index]; }
+            line.Index = index;
         }
 
-        /// <summary>
-        /// Вставляет count пустых столбцов перед столбцом column.
-        /// </summary>
-        public void Add(int column, int count)
+        internal override void Forget(Column line)
         {
-            var list = _area.ColumnList;
-            for (int i = 0; i < count; i++)
-            {
-                list.Insert(column + i, new Column(_area.Sheet, list, list == _area.Sheet.HeaderColumnList));
-            }
-            Renumber();
-        }
-
-        public void Remove(int column, int count)
-        {
-            var list = _area.ColumnList;
-            for (int i = column; i < column + count; i++)
-            {
-                list[i].Index = -1;
-                _area.Sheet.ForgetColumn(list[i]);
-            }
-            list.RemoveRange(column, count);
-            Renumber();
-        }
-
-        internal void Resize(int count)
-        {
-            if (count > Count)
-            {
-                Add(Count, count - Count);
-            }
-            else if (count < Count)
-            {
-                Remove(count, Count - count);
-            }
-        }
-
-        private void Renumber()
-        {
-            for (int i = 0; i < _area.ColumnList.Count; i++)
-            {
-                _area.ColumnList[i].Index = i;
-            }
-            _area.Sheet.ViewChanged(true);
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return _area.ColumnList.ToArray().GetEnumerator();
+            base.Forget(line);
+            Area.Sheet.ForgetColumn(line);
         }
     }
 
