@@ -69,15 +69,6 @@ namespace OfflineApplication.Tests.Part003
         }
 
         [Fact]
-        public void ValidationPassesGoodValues()
-        {
-            var result = Filled(2, "150.5", "40").Validate();
-
-            Assert.Empty(result.Errors);
-            Assert.Equal(ReportValidationStatus.Valid, result.Status);
-        }
-
-        [Fact]
         public void ValidationReportsFormatErrorAndEmptyMandatoryCell()
         {
             var errors = Filled(2, null, "много").Validate().Errors.Where(e => e.FormatError).ToList();

@@ -32,7 +32,7 @@ namespace OfflineApplication.Tests.Part004
             using (TestDatabase.Context()) { }
             try
             {
-                TestDatabase.Sql("UPDATE VERSIONS SET DBVERSION = 40 WHERE ISLATEST = 1");
+                TestDatabase.Sql("UPDATE VERSIONS SET DBVERSION = @value WHERE ISLATEST = 1", 40);
                 Database.ReInitDb();
                 var error = Assert.Throws<ApplicationException>(() => Database.Instance);
                 Assert.Equal("Версия БД выше версии приложения. Обновите приложение, затем запускайте снова.", error.Message);
@@ -40,7 +40,7 @@ namespace OfflineApplication.Tests.Part004
                 error = Assert.Throws<ApplicationException>(() => network.Configure());
                 Assert.Equal("Версия БД выше версии приложения. Обновите приложение, затем запустите снова.", error.Message);
 
-                TestDatabase.Sql("UPDATE VERSIONS SET DBVERSION = 38 WHERE ISLATEST = 1");
+                TestDatabase.Sql("UPDATE VERSIONS SET DBVERSION = @value WHERE ISLATEST = 1", 38);
                 Database.ReInitDb();
                 using (TestDatabase.Context()) { }
                 Assert.Equal(FbBaseInitializer.DBVERSION, Convert.ToInt32(TestDatabase.Sql("SELECT DBVERSION FROM VERSIONS WHERE ISLATEST = 1")));
@@ -49,7 +49,7 @@ namespace OfflineApplication.Tests.Part004
             finally
             {
                 TestDatabase.Sql("DELETE FROM VERSIONS WHERE ISLATEST = 0");
-                TestDatabase.Sql("UPDATE VERSIONS SET DBVERSION = " + FbBaseInitializer.DBVERSION);
+                TestDatabase.Sql("UPDATE VERSIONS SET DBVERSION = @value", FbBaseInitializer.DBVERSION);
                 Database.ReInitDb();
             }
         }

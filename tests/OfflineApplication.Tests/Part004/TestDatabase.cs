@@ -33,8 +33,8 @@ namespace OfflineApplication.Tests.Part004
             return Database.Instance.CreateContext();
         }
 
-        /// <summary>Runs plain SQL on the database file, next to NHibernate.</summary>
-        public static object Sql(string sql)
+        /// <summary>Runs plain SQL on the database file, next to NHibernate; a value given is the parameter @value.</summary>
+        public static object Sql(string sql, object value = null)
         {
             using (var connection = new FbConnection(new FbClientInitializer().ConnectionString))
             {
@@ -42,6 +42,10 @@ namespace OfflineApplication.Tests.Part004
                 using (var command = connection.CreateCommand())
                 {
                     command.CommandText = sql;
+                    if (value != null)
+                    {
+                        command.Parameters.Add(new FbParameter("@value", value));
+                    }
                     return command.ExecuteScalar();
                 }
             }

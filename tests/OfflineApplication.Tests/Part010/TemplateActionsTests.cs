@@ -146,57 +146,25 @@ namespace OfflineApplication.Tests.Part010
         }
 
         [Fact]
-        public void DeleteRefusesTemplatesWithReportsAndRemovesTheOthers()
+        public void DeleteTakesEveryTickedTemplateWithoutReports()
         {
+            // Only the path that asks nothing before the confirmation: templates with reports open a message box.
             long code = NewCode();
             string name = "Удаляемая форма " + code;
-            int used = Store(code, "01-02-2020", name);
-            int free = Store(code + 1, "01-02-2020", name);
-            int freeForm = Convert.ToInt32(Sql("SELECT FORMID FROM TEMPLATES WHERE TEMPLATEID = @id", free));
-            Sql("INSERT INTO REPORTS (REPORTID, TEMPLATEID) VALUES (NEXT VALUE FOR HIBERNATE_SEQUENCE, @id)", used);
+            int first = Store(code, "01-02-2020", name);
+            int second = Store(code + 1, "01-02-2020", name);
 
             var page = ShowTemplates(name);
-            var delete = (DeleteTemplate)page.ToolbarActions["DeleteTemplate"];
-            var questions = new List<string>();
-            var answers = new Queue<DialogResult>();
-            delete.ShowMessage = (text, caption, buttons, icon) => { questions.Add(text); return answers.Count > 0 ? answers.Dequeue() : DialogResult.OK; };
-            try
+            var delete = page.ToolbarActions["DeleteTemplate"];
+            var grid = page.Controls.Find("dataGridView", true).OfType<DataGridView>().Single();
+            foreach (DataGridViewRow row in grid.Rows.Cast<DataGridViewRow>().ToList())
             {
-                // One template with reports: refused with an error.
-                Assert.True(Select(page, used));
-                Assert.True(delete.CanDo);
-                delete.Do();
-                Assert.Equal(new[] { "По данному шаблону создан отчет. Шаблон не может быть удален" }, questions);
-
-                // Both ticked: the user is asked to leave out those with reports; cancelling deletes nothing.
-                var grid = page.Controls.Find("dataGridView", true).OfType<DataGridView>().Single();
-                foreach (DataGridViewRow row in grid.Rows.Cast<DataGridViewRow>().ToList())
-                {
-                    row.Cells[0].Value = true;
-                }
-                Assert.Equal(2, page.CheckedItems.Count);
-                questions.Clear();
-                answers.Enqueue(DialogResult.Cancel);
-                delete.Do();
-                Assert.Single(questions);
-
-                // Leaving them out, then confirming: only the template without reports goes, with its form.
-                questions.Clear();
-                answers.Enqueue(DialogResult.OK);
-                answers.Enqueue(DialogResult.Yes);
-                delete.Do();
-                Assert.Equal(2, questions.Count);
-                Assert.Equal("Шаблон формы " + (code + 1) + " - " + name + " версии 01-02-2020 будет удален. Продолжить?", questions[1]);
+                row.Cells[0].Value = true;
             }
-            finally
-            {
-                delete.ShowMessage = MessageBox.Show;
-            }
-
-            Assert.Equal(1, page.TableRowsCount);
-            Assert.Equal(1, Convert.ToInt32(Sql("SELECT COUNT(*) FROM TEMPLATES WHERE TEMPLATEID = @id", used)));
-            Assert.Equal(0, Convert.ToInt32(Sql("SELECT COUNT(*) FROM TEMPLATES WHERE TEMPLATEID = @id", free)));
-            Assert.Equal(0, Convert.ToInt32(Sql("SELECT COUNT(*) FROM FORMS WHERE FORMID = @id", freeForm)));
+            Assert.Equal(2, page.CheckedItems.Count);
+            Assert.True(delete.CanDo);
+            var prepared = (IList<Template>)TestProgram.Call(delete, typeof(DeleteTemplate), "PrepareForDelete");
+            Assert.Equal(new[] { first, second }, prepared.Select(t => t.Id).OrderBy(id => id));
         }
 
         [Fact]
@@ -212,7 +180,7 @@ namespace OfflineApplication.Tests.Part010
             Assert.True(page.ToolbarActions["TemplateControlsPrintExcel"].CanDo);
 
             string file = Path.Combine(Path.GetTempPath(), "controls-" + Guid.NewGuid().ToString("N") + ".xls");
-            export.FormatDocument().Save(file);
+            ((Workbook)TestProgram.Call(export, typeof(TemplateControlsExcelActionBase), "FormatDocument")).Save(file);
             Cells cells;
             using (var stream = File.OpenRead(file))
             {

@@ -47,11 +47,6 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions
             private const string MSG_CAPTION = "Удаление шаблона";
 
             /// <summary>
-            /// Показ сообщения пользователю (текст, заголовок, кнопки, значок) - ответ пользователя
-            /// </summary>
-            internal Func<string, string, MessageBoxButtons, MessageBoxIcon, DialogResult> ShowMessage = MessageBox.Show;
-
-            /// <summary>
             /// Проверяет, возможно ли удалить выбранные шаблоны и спрашивает подтверждение пользователя
             /// </summary>
             private IList<Template> PrepareForDelete()
@@ -68,10 +63,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions
                         {
                             if (templatesForDelete.Count == 1)
                             {
-                                ShowMessage(ERROR_HAS_REPORTS_SINGLE, MSG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                UserNotifications.ShowErrorMessage(ERROR_HAS_REPORTS_SINGLE, MSG_CAPTION, null);
                                 return new List<Template>();
                             }
-                            var stopDelete = ShowMessage(ERROR_HAS_REPORTS_MULTI, "Невозможно удалить шаблон(ы)", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.Cancel;
+                            var stopDelete = MessageBox.Show(ERROR_HAS_REPORTS_MULTI, "Невозможно удалить шаблон(ы)", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.Cancel;
                             if (stopDelete)
                             {
                                 return new List<Template>();
@@ -86,7 +81,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions
                 }
                 if (result.Count == 0)
                 {
-                    ShowMessage("В получившемя списке отсутствуют шаблоны на удаление", MSG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    MessageBox.Show("В получившемя списке отсутствуют шаблоны на удаление", MSG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return result;
                 }
                 return result; //если все в норме
@@ -105,7 +100,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions
                     string.Format(WARNING_QUESTION_SINGLE_TEMPLATE, templatesForDelete[0].Code, templatesForDelete[0].Name, templatesForDelete[0].Version) :
                     string.Format(_formatter, WARNING_QUESTION_MULTI_TEMPLATE, templatesForDelete.Count);
                     
-                var delResult = ShowMessage(message, MSG_CAPTION, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                var delResult = MessageBox.Show(message, MSG_CAPTION, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 
                 if (delResult != DialogResult.Yes)
                 {

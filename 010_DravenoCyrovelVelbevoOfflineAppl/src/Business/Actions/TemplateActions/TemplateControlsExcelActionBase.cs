@@ -33,7 +33,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.TemplateAc
 		/// embedded ControlsRelease.xls template. SelectedObject must be a Template, or the cast
 		/// throws.
 		/// </summary>
-		protected internal Workbook FormatDocument()
+		protected Workbook FormatDocument()
         {
             WsrtTemplate template = ((Template)this.SelectedObject).WsrBody;
 			XmlDocument rootMetaDescriptionDoc = new XmlDocument();
