@@ -263,8 +263,9 @@ namespace OfflineApplication.Tests.Part010
             List<string> toolbar = MenuXml.ReadMenuStructure("ReportToolbarMenu").Items.Select(i => i.Action).ToList();
             Assert.Equal(toolbar.Count, toolbar.Distinct().Count());
             Assert.All(toolbar, a => Assert.NotNull(ActionsManager.Instance[a]));
+            // ReportSave has no place in today's program (README), so it is on no menu.
             foreach (IApplicationAction action in ActionsManager.Instance.GetAllActions()
-                .Where(a => a.ActionAttribute.ObjectType == typeof(ReportDocument)))
+                .Where(a => a.ActionAttribute.ObjectType == typeof(ReportDocument) && a.ActionAttribute.Name != "ReportSave"))
             {
                 Assert.Contains(action.ActionAttribute.Name, toolbar, StringComparer.OrdinalIgnoreCase);
             }
