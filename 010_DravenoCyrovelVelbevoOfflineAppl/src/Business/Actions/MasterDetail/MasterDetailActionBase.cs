@@ -46,6 +46,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDeta
     public abstract class MasterDetailActionBase : IApplicationAction
     {
         private readonly ActionAttribute _actionAttribute;
+        private bool _canDo;
 
         protected MasterDetailActionBase()
         {
@@ -53,9 +54,21 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDeta
         }
 
         /// <summary>
-        /// Может ли быть выполнено действие
+        /// Может ли быть выполнено действие; при изменении вызывается CanDoChanged
         /// </summary>
-        public bool CanDo { get; protected set; }
+        public bool CanDo
+        {
+            get { return _canDo; }
+            protected set
+            {
+                if (_canDo == value)
+                {
+                    return;
+                }
+                _canDo = value;
+                onCanDoChanged();
+            }
+        }
 
         /// <summary>
         /// Атрибут действия
@@ -138,12 +151,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDeta
         /// </summary>
         protected void SetCanDo(bool canDo)
         {
-            if (CanDo == canDo)
-            {
-                return;
-            }
             CanDo = canDo;
-            onCanDoChanged();
         }
 
         /// <summary>
