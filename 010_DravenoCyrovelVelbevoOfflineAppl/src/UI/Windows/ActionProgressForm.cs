@@ -81,6 +81,14 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows
             _closeButton.Enabled = IsClosable;
         }
 
+        /// <summary>
+        /// Добавляет текст действия в журнал целиком: каждую его строку отдельным пунктом
+        /// </summary>
+        private void addToLog(string text)
+        {
+            _log.Items.AddRange(text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None));
+        }
+
         protected virtual void onActionStep(object sender, ActionProgressStepEventArgs e)
         {
             if (InvokeRequired)
@@ -90,7 +98,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows
             }
             _progressBar.Value = Math.Max(0, Math.Min(100, (int)(e.Progress * 100)));
             _label.Text = e.Text;
-            _log.Items.Add(e.Text);
+            addToLog(e.Text);
         }
 
         protected virtual void onActionError(object sender, ActionProgressStepEventArgs e)
@@ -101,7 +109,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows
                 return;
             }
             _progressBar.Value = Math.Max(0, Math.Min(100, (int)(e.Progress * 100)));
-            _log.Items.Add("Ошибка: " + e.Text);
+            addToLog(e.Text);
         }
 
         protected virtual void onActionDone(object sender, ActionProgressDoneEventArgs e)
@@ -114,7 +122,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows
             _isDone = true;
             _progressBar.Value = 100;
             _label.Text = e.Text;
-            _log.Items.Add(e.Text);
+            addToLog(e.Text);
             _closeButton.Enabled = true;
         }
 
