@@ -42,7 +42,8 @@ namespace OfflineApplication.Tests.Part010
 
         /// <summary>
         /// Runs the action on the page's selection; while its modal editor is open, drives it and closes it. Any other
-        /// window (a message box) is closed unanswered and its caption returned.
+        /// window (a message box) is closed unanswered and its caption and texts returned (Mono's message box draws its
+        /// text, kept in its msgbox_text field).
         /// </summary>
         private static List<string> Run(TestPage page, DocumentObjectBase selected, string actionId, Action<ReportEditorPart, ReportDocumentControl> drive)
         {
@@ -76,7 +77,8 @@ namespace OfflineApplication.Tests.Part010
                     }
                     else if (managed == null && !(window is MainForm) && window.Visible)
                     {
-                        dialogs.Add(window.Text + ": " + string.Join(" ", FindAll<Control>(window).Select(c => c.Text)));
+                        var message = window.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                        dialogs.Add(window.Text + ": " + (message != null ? message.GetValue(window) + " " : "") + string.Join(" ", FindAll<Control>(window).Select(c => c.Text)));
                         window.Close();
                     }
                 }
@@ -326,7 +328,7 @@ namespace OfflineApplication.Tests.Part010
         }
 
         [Fact]
-        public void EditorSavesDraftOnTheSettingsInterval_ReportValidateAndReportSaveWorkOnThePageSelection()
+        public void EditorSavesDraftOnTheSettingsInterval()
         {
             Organization organization;
             var template = StoreTemplate(out organization);
@@ -364,22 +366,42 @@ namespace OfflineApplication.Tests.Part010
                 });
                 Assert.NotNull(draft);
                 Assert.Equal("77", Value(ReportDocument.CreateFromFile("draft.xml", draft, page.Context, false), "[1][1][3]"));
-
-                // The older actions on the selected row: the check reports the broken control, the save stores the edit.
-                var dialogs = Run(page, selected, "ReportValidate", null);
-                Assert.Single(dialogs);
-                var validation = Program.GetSelectedObjects(SelectedObjectLayer.Message).OfType<ReportDocumentValidation>().Single();
-                Assert.NotEmpty(validation.ValidationXml.DocumentElement.SelectNodes("control"));
-                ((WsrValueContainer)selected.WsrBody.FindReportObject("[1][2][3]")).Value = "5";
-                page.Select(selected);
-                Run(page, selected, "ReportSave", null);
-                Assert.False(selected.IsModified);
-                Assert.Equal("5", Value(Reports(template).Single(), "[1][2][3]"));
             }
             finally
             {
                 settings.IsAutoSaveEnabled = oldEnabled;
                 settings.AutoSaveInterval = oldInterval;
+                TestProgram.Stop(form, page);
+            }
+        }
+
+        [Fact]
+        public void ReportValidateOnTheSelectedRowReportsABrokenControlAndPassesAGoodReport()
+        {
+            Organization organization;
+            var template = StoreTemplate(out organization);
+            var ids = new List<int>();
+            using (var context = Database.Instance.CreateContext())
+            {
+                foreach (var export in new[] { "50", "5" })
+                {
+                    // The export is larger than the total (40) in the first report: control 1 fails.
+                    var report = TestDatabase.NewReport(context.Session.Get<Template>(template.Id), context.Session.Get<Organization>(organization.Id), 2022 + ids.Count, 1, "40");
+                    ((WsrValueContainer)report.WsrBody.FindReportObject("[1][2][3]")).Value = export;
+                    report.SaveReport(context.Session);
+                    context.SaveChanges();
+                    ids.Add(report.Id);
+                }
+            }
+            MainForm form;
+            var page = Start(out form);
+            try
+            {
+                Assert.Contains("При прохождении контролей обнаружены ошибки", Run(page, page.Context.Session.Get<ReportDocument>(ids[0]), "ReportValidate", null).Single());
+                Assert.Contains("Контроли прошли успешно", Run(page, page.Context.Session.Get<ReportDocument>(ids[1]), "ReportValidate", null).Single());
+            }
+            finally
+            {
                 TestProgram.Stop(form, page);
             }
         }

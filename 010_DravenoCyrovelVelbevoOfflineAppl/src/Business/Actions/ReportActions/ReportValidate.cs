@@ -38,9 +38,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
                     XmlNodeList nodes = validationDoc.ValidationXml.DocumentElement.SelectNodes( "control" );
                     foreach( XmlElement controlNode in nodes )
                     {
-                        // One mandatory control with the value "да" is enough to report failure,
+                        // One mandatory control (marked "+" by the validation result) is enough to report failure,
                         // so the loop stops there; non-mandatory controls never affect the result.
-                        if( controlNode.GetAttribute( "isMandatory" ) == "да" )
+                        if( controlNode.GetAttribute( "isMandatory" ) == "+" )
                         {
                             isSuccess = false;
                             break;
