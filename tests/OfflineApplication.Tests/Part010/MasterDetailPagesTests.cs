@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -165,19 +167,26 @@ namespace OfflineApplication.Tests.Part010
             return result;
         }
 
+        /// <summary>Stores the reports of SeedReports and shows the program's reports page filtered by the first organization (its three reports).</summary>
+        private static IMasterDetailView ShowReportsPage(MainForm form, List<Template> templates, out List<ReportDocument> reports)
+        {
+            string okpo;
+            reports = SeedReports(templates, out okpo);
+            form.Show();
+            form.MasterDetail.ShowPage(MasterDetailsPage.Reports, new Dictionary<string, object> { { "Okpo", okpo } });
+            return form.MasterDetail.CurrentView;
+        }
+
         [Fact]
         public void ReportsPage_FiltersByOrganization_ToolbarFollowsSelection_MoveToReportsOfFormFiltersByForm()
         {
             var form = TestProgram.Start();
             List<Template> templates = SeedTemplates("Отчётная форма", 7200001, 2);
-            string okpo;
-            List<ReportDocument> reports = SeedReports(templates, out okpo);
             try
             {
-                form.Show();
+                List<ReportDocument> reports;
+                IMasterDetailView page = ShowReportsPage(form, templates, out reports);
                 MasterDetailControl host = form.MasterDetail;
-                host.ShowPage(MasterDetailsPage.Reports, new Dictionary<string, object> { { "Okpo", okpo } });
-                IMasterDetailView page = host.CurrentView;
                 var grid = Find<DataGridView>(page.MasterControl);
 
                 Assert.Equal(3, grid.Rows.Count);
@@ -213,6 +222,45 @@ namespace OfflineApplication.Tests.Part010
                     Assert.Equal(1, grid.Rows.Count);
                     Assert.Equal("ООО Вторая", grid.Rows[0].Cells["Organization"].Value);
                 }
+            }
+            finally
+            {
+                TestProgram.Stop(form);
+            }
+        }
+
+        [Fact]
+        public void ReportsPage_RowsTickedByClicks_AreTheCheckedReportsAtOnce_HeaderBoxTicksAll()
+        {
+            var form = TestProgram.Start();
+            List<Template> templates = SeedTemplates("Отмечаемая форма", 7300001, 2);
+            try
+            {
+                List<ReportDocument> reports;
+                IMasterDetailView page = ShowReportsPage(form, templates, out reports);
+                var grid = Find<DataGridView>(page.MasterControl);
+                // A left click in the middle of the tick box of a row (-1: the column header), as the user makes it.
+                Action<int> click = row =>
+                {
+                    Rectangle box = grid.GetCellDisplayRectangle(0, row, false);
+                    var at = new MouseEventArgs(MouseButtons.Left, 1, box.X + box.Width / 2, box.Y + box.Height / 2, 0);
+                    TestProgram.Call(grid, typeof(DataGridView), "OnMouseDown", at);
+                    TestProgram.Call(grid, typeof(DataGridView), "OnMouseUp", at);
+                    TestProgram.Call(grid, typeof(DataGridView), "OnMouseClick", at);
+                };
+                Func<int, int> rowId = row => (int)((DataRowView)grid.Rows[row].DataBoundItem)["ObjectID"];
+                Func<int[]> checkedIds = () => page.CheckedItems.Select(d => d.Id).OrderBy(id => id).ToArray();
+
+                // The row ticked last is checked at once, with no click on another row.
+                click(0);
+                click(2);
+                Assert.Equal(new[] { rowId(0), rowId(2) }.OrderBy(id => id), checkedIds());
+
+                click(-1);
+                Assert.Equal(reports.Take(3).Select(r => r.Id).OrderBy(id => id), checkedIds());
+                Assert.Equal(3, grid.Rows.Cast<DataGridViewRow>().Count(r => (bool)r.Cells[0].Value));
+                click(-1);
+                Assert.Empty(page.CheckedItems);
             }
             finally
             {

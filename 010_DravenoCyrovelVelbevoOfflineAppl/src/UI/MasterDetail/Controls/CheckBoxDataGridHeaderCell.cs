@@ -4,8 +4,8 @@ using System.Windows.Forms;
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
 {
     /// <summary>
-    /// Заголовок колонки отметок с флажком "отметить все": нажатие переключает флажок,
-    /// отметку строк по нему ставит обработчик нажатия на заголовок колонки
+    /// Заголовок колонки отметок с флажком "отметить все": флажок переключает и отметку строк
+    /// по нему ставит обработчик нажатия на заголовок колонки
     /// </summary>
     public class CheckBoxDataGridHeaderCell : DataGridViewColumnHeaderCell
     {
@@ -27,15 +27,6 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                     DataGridView.Invalidate();
                 }
             }
-        }
-
-        protected override void OnMouseDown(DataGridViewCellMouseEventArgs e)
-        {
-            if (e.Button == MouseButtons.Left)
-            {
-                CheckAll = !CheckAll;
-            }
-            base.OnMouseDown(e);
         }
 
         protected override void Paint(Graphics graphics, Rectangle clipBounds, Rectangle cellBounds, int rowIndex,

@@ -46,6 +46,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
             this.dataGridView.CellValueChanged += new DataGridViewCellEventHandler(this.OnDataGridViewCellValueChanged);
             this.dataGridView.ColumnHeaderMouseClick += new DataGridViewCellMouseEventHandler(this.dataGridView_ColumnHeaderMouseClick);
             this.dataGridView.CurrentCellDirtyStateChanged += new System.EventHandler(this.onDataGridViewCurrentCellDirtyStateChanged);
+            this.dataGridView.CellContentClick += new DataGridViewCellEventHandler(this.onDataGridViewCellContentClick);
             this.dataGridView.RowPostPaint += new DataGridViewRowPostPaintEventHandler(this.DataGridViewRowPostPaint);
             this.dataGridView.SelectionChanged += new System.EventHandler(this.OnDataGridViewSelectionChanged);
             this.dataGridView.KeyUp += new KeyEventHandler(this.DataGridView_KeyUp);

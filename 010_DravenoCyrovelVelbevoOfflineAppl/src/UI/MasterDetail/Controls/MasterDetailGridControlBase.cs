@@ -695,12 +695,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
             if ((bool)row["IsSelected"])
             {
                 _selectedIds.Add((int) row["ObjectId"]);
-                // Ticking the last unticked id across all pages turns the header on. The refresh
-                // re-syncs rows and header.
+                // Ticking the last unticked id across all pages turns the header on. The header
+                // repaints itself; the grid is not reloaded while the click is being handled.
                 if (!_customHeader.CheckAll && _selectedIds.Count == LoadIds().Count)
                 {
                     _customHeader.CheckAll = !_customHeader.CheckAll;
-                    RefreshCollectionView();
                 }
             }
             else
@@ -711,7 +710,6 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                 if (_customHeader.CheckAll)
                 {
                     _customHeader.CheckAll = !_customHeader.CheckAll;
-                    RefreshCollectionView();
                 }
             }
         }
@@ -761,8 +759,21 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
         private void onDataGridViewCurrentCellDirtyStateChanged(object sender, EventArgs e)
         {
             // Commits the checkbox as soon as it is clicked, so CellValueChanged fires at once
-            // rather than when the cell loses focus.
+            // rather than when the cell loses focus (Mono raises no such event for the checkbox:
+            // onDataGridViewCellContentClick commits it there).
             dataGridView.CommitEdit(DataGridViewDataErrorContexts.Commit);
+        }
+
+        /// <summary>
+        /// Отметка флажка строки фиксируется сразу по щелчку (Mono не поднимает для флажка CurrentCellDirtyStateChanged):
+        /// выделение следует за каждой отметкой
+        /// </summary>
+        private void onDataGridViewCellContentClick(object sender, DataGridViewCellEventArgs e)
+        {
+            if (e.ColumnIndex == 0)
+            {
+                dataGridView.EndEdit();
+            }
         }
 
         /// <summary>
@@ -794,9 +805,14 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
             {
                 // Commits any pending checkbox edit before the column values are overwritten.
                 dataGridView.EndEdit();
+                // A left click on the header box toggles it; every visible row then takes its state.
+                if (e.Button == MouseButtons.Left)
+                {
+                    _customHeader.CheckAll = !_customHeader.CheckAll;
+                }
                 // Unhooked while every row is rewritten. Otherwise each row change would run
-                // CheckCustomHeaderAndUpdateSelectedItems, editing _selectedIds and possibly
-                // refreshing once per row.
+                // CheckCustomHeaderAndUpdateSelectedItems, editing _selectedIds and the header
+                // once per row.
                 dataGridView.CellValueChanged -= OnDataGridViewCellValueChanged;
                 for (int i = 0; i < dataGridView.Rows.Count; i++)
                 {

@@ -633,6 +633,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                     {
                         dataGridView.ClearSelection();
                         item.Cells[1].Selected = true;
+                        // Mono raises SelectionChanged for a row selected from code, not for a cell
+                        item.Selected = true;
                     }
                     else
                     {
