@@ -137,6 +137,32 @@ namespace OfflineApplication.Tests.Part010
         }
 
         [Fact]
+        public void OrganizationsPage_CellEditedInTheList_IsSavedAndTheListGoesOn()
+        {
+            TestDatabase.Context().Dispose();
+            Create("12345401", "Правка в списке", org => { });
+            var main = TestProgram.Start();
+            try
+            {
+                main.Show();
+                main.MasterDetail.ShowPage(MasterDetailsPage.Organizations, new Dictionary<string, object> { { "Okpo", "12345401" } });
+                var grid = (DataGridView)Find(main.MasterDetail.CurrentView.MasterControl, "dataGridView");
+
+                // F2, typing and Enter in a cell: the page saves the value as the grid ends the edit
+                grid.CurrentCell = grid.Rows[0].Cells["MailAddress"];
+                Assert.True(grid.BeginEdit(true));
+                grid.EditingControl.Text = "новый адрес";
+                Assert.True(grid.EndEdit());
+                Assert.Equal("новый адрес", Snapshot("12345401")["MailAddress"]);
+                Assert.Equal("новый адрес", grid.Rows.Cast<DataGridViewRow>().Single().Cells["MailAddress"].Value);
+            }
+            finally
+            {
+                TestProgram.Stop(main);
+            }
+        }
+
+        [Fact]
         public void Okato_NotFittingStatisticsOfficeNumber_IsRefusedWithTheCodesMessage()
         {
             // the office number's first two digits, or the fixed prefixes of offices 13, 72/74 and 100

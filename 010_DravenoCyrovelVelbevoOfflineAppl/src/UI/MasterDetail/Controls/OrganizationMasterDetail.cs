@@ -160,6 +160,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
         private void OnOrganizationActionBeforeDo(object sender, CancelEventArgs e)
         {
             bool canceled;
+            // A cell still in edit (Mono starts one with a click on the current cell, so a
+            // double-click leaves one open) is ended first: its value is saved here, not again
+            // later over the action's changes.
+            this.dataGridView.EndEdit();
             // If the pending value fails validation, the action is cancelled so it does not run
             // against unsaved or invalid data.
             this.CompleteLastNotHandledCellEdit(out canceled);
@@ -305,10 +309,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
             // Every value is stored as the string form of the formatted cell value.
             editedOrganization.UpdateOrInsertNotMultipleFieldValue(fieldNameOrcode, fieldValue.ToString());
             this.Context.SaveChanges();
-            // The pending cell is cleared and the table accepts its changes, so the saved row no
-            // longer counts as modified.
+            // The pending cell is cleared, so the saved value is not saved again when the edit ends.
+            // The table's changes are not accepted here: that resets the grid, whose end of edit
+            // validates the cell and saves it again, without end.
             this._lastBeginEditedAndNotHandledCell = null;
-            this._table.AcceptChanges();
         }
 
         /// <summary>

@@ -31,6 +31,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
 
 		internal readonly Dictionary<string, Control> _additionalFieldCodeToEditorMap = new Dictionary<string, Control>();
 
+		/// <summary>
+		/// Изменения сохранены кнопкой «Сохранить»: окно закрывается
+		/// </summary>
+		private bool _saved;
+
 		public OrganizationEditorPartBase(OfflineDbSessionContext context = null)
 		{
 			// When no context is passed in, the editor creates its own and records that in
@@ -74,6 +79,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
 		{
 			if (this.SaveChanges(true))
 			{
+				this._saved = true;
 				if (this.ParentForm != null)
 				{
 					this.ParentForm.Close();
@@ -91,7 +97,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
 		/// <summary>
 		/// Mono closes a modal form as soon as a button sets its DialogResult, before the button's Click
 		/// handler runs; the save button's handler closes the form itself once the changes are saved, so
-		/// closing with OK while changes are not saved yet is cancelled here.
+		/// closing with OK before they are saved (whether or not anything was typed) is cancelled here.
 		/// </summary>
 		protected override void OnParentChanged(EventArgs e)
 		{
@@ -99,7 +105,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
 			var form = this.ParentForm;
 			if (form != null)
 			{
-				form.FormClosing += (sender, args) => args.Cancel |= form.DialogResult == DialogResult.OK && this.IsModified;
+				form.FormClosing += (sender, args) => args.Cancel |= form.DialogResult == DialogResult.OK && !this._saved;
 			}
 		}
 
