@@ -1700,7 +1700,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
             Hashtable rowCodes = new Hashtable();
             for (int rowIndex = 0; rowIndex < RowCount; rowIndex++)
             {
-                WsrSectionRow row = Cells[rowIndex, CodeColumnIndex].Tag as WsrSectionRow;
+                // Строка отчёта берётся из колонки наименования, как в MultiRowComboChanged: колонки кода в разделе может не быть
+                WsrSectionRow row = Cells[rowIndex, NameColumnIndex].Tag as WsrSectionRow;
                 if (row != null && row.IsMultiline && row.OwnerSection == _section)
                 {
                     // Only the second and later rows with the same FullCode get the duplicate

@@ -241,6 +241,50 @@ namespace OfflineApplication.Tests.Part010
         }
 
         [Fact]
+        public void RowsAddedWithPlusKeepTheirValuesAfterSaveAndReopen()
+        {
+            Organization organization;
+            var template = StoreTemplate(out organization);
+            MainForm form;
+            var page = Start(out form);
+            try
+            {
+                string okpo = organization.Okpo;
+                Run(page, page.Context.Session.Get<Template>(template.Id), "CreateReportAction", (part, control) =>
+                {
+                    Fill(control, 2023, 2, okpo, "10", "5");
+                    control.MoveNextSection();
+                    // «+» of the multi-entry row (section 2 has no separate code column), twice
+                    var sheet = (SectionControl)control.ActiveSection;
+                    sheet.OnGridControlCellButtonClicked(sheet, new FarPoint.Win.Spread.EditorNotifyEventArgs(sheet, 0, 0));
+                    sheet.OnGridControlCellButtonClicked(sheet, new FarPoint.Win.Spread.EditorNotifyEventArgs(sheet, 0, 0));
+                    for (int i = 0; i < 3; i++)
+                    {
+                        Type(control, "[2][1][2][][" + i + "]", "0" + (i + 1));
+                        Type(control, "[2][1][3][][" + i + "]", (i + 1) + "0");
+                    }
+                    Find<Button>(part, "_saveBtn").PerformClick();
+                });
+
+                var rows = new List<string>();
+                Run(page, page.Context.Session.Get<ReportDocument>(Reports(template).Single().Id), "ReportDocumentEdit", (part, control) =>
+                {
+                    control.MoveNextSection();
+                    control.MoveNextSection();
+                    for (int i = 0; i < 3; i++)
+                    {
+                        rows.Add(CellText(control, "[2][1][2][][" + i + "]") + "=" + CellText(control, "[2][1][3][][" + i + "]"));
+                    }
+                });
+                Assert.Equal(new[] { "01=10", "02=20", "03=30" }, rows);
+            }
+            finally
+            {
+                TestProgram.Stop(form, page);
+            }
+        }
+
+        [Fact]
         public void RevertDropsUnsavedEdits_SampleCopiesExtraKeysAndOrganization()
         {
             Organization organization;
