@@ -1,6 +1,7 @@
 // Стоит вместо: FarPoint Spread, элемент FpSpread — показывает активный лист (SheetView) в DataGridView
 // в виртуальном режиме: значения и оформление берутся из модели листа, ввод проходит через тип ячейки
-// (StartEditing, IsValid, StopEditing) и записывается в ячейку; поднимает LeaveCell, CellDoubleClick, ButtonClicked.
+// (StartEditing, IsValid, StopEditing) и записывается в ячейку; поднимает LeaveCell, CellDoubleClick, ButtonClicked,
+// а PreviewKeyDown — для клавиш, нажатых в таблице, как настоящий элемент, у которого фокус ввода.
 namespace FarPoint.Win.Spread
 {
     using System;
@@ -179,6 +180,7 @@ namespace FarPoint.Win.Spread
             _grid.CurrentCellChanged += OnCurrentCellChanged;
             _grid.CellToolTipTextNeeded += OnCellToolTipTextNeeded;
             _grid.DataError += (sender, e) => e.ThrowException = false;
+            _grid.PreviewKeyDown += (sender, e) => OnPreviewKeyDown(e);
             Controls.Add(_grid);
             Controls.Add(_title);
         }

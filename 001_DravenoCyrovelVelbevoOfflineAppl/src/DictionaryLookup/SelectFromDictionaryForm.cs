@@ -370,10 +370,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor.Dicti
 
         private void valueSpreadPreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
         {
-            // Enter closes only when something is selected; otherwise the key goes on to the grid.
+            // Enter confirms the selection as the OK button does, and only when something is
+            // selected; otherwise the key goes on to the grid.
             if (e.KeyCode != Keys.Return || SelectedValue == null) return;
 
             _valueSpread.StopCellEditing();
+            if (ValueChanged != null) ValueChanged(this, EventArgs.Empty);
             Close();
             // Marks Enter as an input key so the grid receives it.
             e.IsInputKey = true;
@@ -384,6 +386,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor.Dicti
             if (e.KeyCode == Keys.Return && SelectedValue != null)
             {
                 _valueSpread.StopCellEditing();
+                if (ValueChanged != null) ValueChanged(this, EventArgs.Empty);
                 Close();
             }
         }
