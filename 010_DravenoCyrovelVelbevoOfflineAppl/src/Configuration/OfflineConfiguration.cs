@@ -56,6 +56,17 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Configuration
         }
 
         /// <summary>
+        /// Отбрасывает несохранённые изменения: следующее обращение к Default читает файл конфигурации заново.
+        /// </summary>
+        public static void Reload()
+        {
+            lock (_sync)
+            {
+                _default = null;
+            }
+        }
+
+        /// <summary>
         /// Режим работы приложения
         /// </summary>
         [ConfigurationProperty("mode", DefaultValue = OfflineApplicationMode.Togs)]

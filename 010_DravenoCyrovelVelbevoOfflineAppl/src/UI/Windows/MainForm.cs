@@ -106,13 +106,16 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows
         }
 
         /// <summary>
-        /// Окно настроек
+        /// Окно настроек; перезапуск - после закрытия окна, из основного цикла сообщений
         /// </summary>
         private void ShowSettings()
         {
             using (var settings = new SettingsForm())
             {
-                settings.ShowDialog(this);
+                if (settings.ShowDialog(this) == DialogResult.OK && settings.RestartNeeded)
+                {
+                    Application.Restart();
+                }
             }
         }
 

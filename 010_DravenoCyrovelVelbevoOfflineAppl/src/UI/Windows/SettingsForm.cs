@@ -47,13 +47,20 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows
 
         private void AddPage(ISettingsPageControl page)
         {
-            var tab = new TabPage(page.SettingCaption);
+            // Страница сразу получает размер вкладки: иначе до разметки окна она сжимается до размера пустой вкладки,
+            // и под Mono поле типа БД после этого не показывает выбранное значение
+            var tab = new TabPage(page.SettingCaption) { Size = _tabs.DisplayRectangle.Size };
             page.UiControl.Dock = DockStyle.Fill;
             tab.Controls.Add(page.UiControl);
             _tabs.TabPages.Add(tab);
             _pages.Add(page);
             page.LoadSetting(OfflineConfiguration.Default);
         }
+
+        /// <summary>
+        /// Нужен перезапуск приложения, чтобы сохранённые настройки вступили в силу
+        /// </summary>
+        public bool RestartNeeded { get; private set; }
 
         /// <summary>
         /// Переносит значения страниц в конфигурацию и сохраняет её; при неверных значениях остаётся на странице
@@ -68,16 +75,16 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows
                 var result = _pages[i].UpdateSettings(configuration);
                 if (!result.Valid)
                 {
+                    // Страница уже перенесла отвергнутые значения в конфигурацию (например, при неудачной проверке
+                    // соединения с БД): они отбрасываются, конфигурация остаётся такой, как в файле
+                    OfflineConfiguration.Reload();
                     _tabs.SelectedIndex = i;
                     return false;
                 }
                 restartNeeded |= result.RestartNeeded;
             }
             configuration.Save();
-            if (restartNeeded)
-            {
-                Application.Restart();
-            }
+            RestartNeeded = restartNeeded;
             return true;
         }
     }
