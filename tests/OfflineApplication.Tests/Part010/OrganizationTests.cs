@@ -221,6 +221,9 @@ namespace OfflineApplication.Tests.Part010
                 {
                     org.PackageNum = "7";
                     org.UpdateOrInsertNotMultipleFieldValue("fio_ruk", "Иванов И. И.");
+                    org.UpdateOrInsertNotMultipleFieldValue("okato", "45000000");
+                    org.UpdateOrInsertNotMultipleFieldValue("inn", "7701234567");
+                    org.UpdateOrInsertNotMultipleFieldValue("okfs", "16");
                     SetMultiple(org, "prizprinestmon", "1", "3");
                     SetMultiple(org, "service_attr_codes", "2");
                 });
