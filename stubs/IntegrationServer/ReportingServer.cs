@@ -246,7 +246,7 @@ namespace IntegrationServer
                     {
                         Id = Path.GetFileNameWithoutExtension(file),
                         Filename = reportName + ".zip",
-                        CreationDate = File.GetLastWriteTime(file),
+                        CreationDate = FileTime(file),
                         ReportIdentification = report
                     });
                 }
@@ -311,7 +311,7 @@ namespace IntegrationServer
                 ObjectId = TemplateId(file).ToString(),
                 IsArchive = isArchive,
                 IsArchiveSpecified = true,
-                UpdateTime = File.GetLastWriteTime(file),
+                UpdateTime = FileTime(file),
                 UpdateTimeSpecified = true,
                 ExtraKeys = File.Exists(keysFile)
                     ? File.ReadAllLines(keysFile).Select(k => k.Trim()).Where(k => k.Length > 0).ToArray()
@@ -400,6 +400,15 @@ namespace IntegrationServer
             {
                 throw new ApplicationException("Неверное имя пользователя или пароль");
             }
+        }
+
+        /// <summary>
+        /// Время изменения файла с той точностью, с какой программа хранит время в БД (миллисекунды).
+        /// </summary>
+        private static DateTime FileTime(string file)
+        {
+            DateTime time = File.GetLastWriteTime(file);
+            return time.AddTicks(-(time.Ticks % TimeSpan.TicksPerMillisecond));
         }
 
         private static byte[] ReadBody(HttpListenerRequest request)
