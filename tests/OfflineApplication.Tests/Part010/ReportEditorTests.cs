@@ -380,7 +380,6 @@ namespace OfflineApplication.Tests.Part010
             using (var context = Database.Instance.CreateContext())
             {
                 var report = TestDatabase.NewReport(context.Session.Get<Template>(template.Id), context.Session.Get<Organization>(organization.Id), 2022, 1, "40");
-                ((WsrValueContainer)report.WsrBody.FindReportObject("[1][2][3]")).Value = "50";
                 report.SaveReport(context.Session);
                 context.SaveChanges();
                 id = report.Id;
