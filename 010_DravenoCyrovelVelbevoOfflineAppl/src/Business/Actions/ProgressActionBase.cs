@@ -120,8 +120,6 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions
         /// </summary>
         protected void ShowDialog()
         {
-            ProgressForm.Reset();
-
             if( DisplayAsDialog)
             {
                 ProgressForm.ShowDialog();
@@ -176,6 +174,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions
             _workerThread.SetApartmentState(ApartmentState.STA);
             _workerThread.IsBackground = true;
 
+            // The window is created and reset before the worker starts, so it receives every event of the run.
+            ProgressForm.Reset();
             _workerThread.Start(argument);
             // The worker is started before the window is shown; with DisplayAsDialog the call
             // blocks here until the window closes.
