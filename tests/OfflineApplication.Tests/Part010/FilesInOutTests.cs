@@ -154,7 +154,7 @@ namespace OfflineApplication.Tests.Part010
             {
                 foreach (var report in reports)
                 {
-                    report.ChangeState(ReportState.Completed);
+                    report.ChangeState(ReportState.Correct);
                     report.Save(page.Context.Session);
                 }
                 page.Context.SaveChanges();

@@ -31,8 +31,6 @@ namespace OfflineApplication.Business.Misc
                     return "Отклонен";
                 case ReportState.Warning:
                     return "Принят с предупреждениями";
-                case ReportState.Completed:
-                    return "Сдан";
                 case ReportState.CompletedDifferentMethod:
                     return "Сдан другим способом";
                 default:

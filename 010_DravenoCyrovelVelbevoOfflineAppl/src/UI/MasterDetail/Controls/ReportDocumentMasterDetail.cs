@@ -242,7 +242,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
             string iconName;
 
             // Rejected and Error share the error icon, Archived and Warning the archive icon,
-            // Unloaded (saved to xml by the program) the sent icon and Completed (either way) the
+            // Unloaded (saved to xml by the program) the sent icon, Accepted and CompletedDifferentMethod the
             // accepted icon. Any other state throws, so the whole row fails to build.
             switch (document.TargetState)
             {
@@ -264,7 +264,6 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                     break;
 
                 case ReportState.Accepted:
-                case ReportState.Completed:
                 case ReportState.CompletedDifferentMethod:
                     iconName = ICO_ACCEPTED;
                     break;

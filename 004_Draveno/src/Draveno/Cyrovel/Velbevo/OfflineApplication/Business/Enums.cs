@@ -144,12 +144,6 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
         ValidatedSignRequest = 18,
 
         /// <summary>
-        /// Сдан
-        /// </summary>
-        [EnumCaption("Сдан")]
-        Completed = 19,
-
-        /// <summary>
         /// Сдан другим способом
         /// </summary>
         [EnumCaption("Сдан другим способом")]
@@ -162,6 +156,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
         Accepted = Ok,
         AcceptedByTogs = Ok,
         Correct = Ok,
+        Completed = Ok,
         NotCorrect = Error,
         Archived = Obsolete,
         Unloaded = UnloadToXML,
