@@ -536,7 +536,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
             {
                 // A row whose report row belongs to another section is a previous-period-only row
                 // added by AddPrevReportRows, so it is hidden and shown together with the columns.
-                WsrSectionRow currentRow = Cells[gridRow.Index, CodeColumnIndex].Tag as WsrSectionRow;
+                WsrSectionRow currentRow = Cells[gridRow.Index, NameColumnIndex].Tag as WsrSectionRow;
                 if (currentRow != null && currentRow.OwnerSection != Section)
                 {
                     gridRow.Visible = show;
@@ -558,9 +558,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
             for (int i = 0; i < RowCount; i++)
             {
                 Row gridRow = Rows[i];
-                if (Cells[gridRow.Index, CodeColumnIndex].Tag is WsrSectionRow)
+                if (Cells[gridRow.Index, NameColumnIndex].Tag is WsrSectionRow)
                 {
-                    WsrSectionRow row = (WsrSectionRow)Cells[gridRow.Index, CodeColumnIndex].Tag;
+                    WsrSectionRow row = (WsrSectionRow)Cells[gridRow.Index, NameColumnIndex].Tag;
                     WsrSectionRow[] foundRows = section.Rows.GetByCode(row.Code);
 
                     if (!prevRows.ContainsKey(row.Code))
@@ -583,9 +583,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
                         prevRows[row.Code].Remove(row.FullCode);
                     }
                 }
-                else if (Cells[gridRow.Index, CodeColumnIndex].Tag is WsrtSectionRow)
+                else if (Cells[gridRow.Index, NameColumnIndex].Tag is WsrtSectionRow)
                 {
-                    WsrtSectionRow row = (WsrtSectionRow)Cells[gridRow.Index, CodeColumnIndex].Tag;
+                    WsrtSectionRow row = (WsrtSectionRow)Cells[gridRow.Index, NameColumnIndex].Tag;
                     // When a new row code starts, any unmatched previous rows of the code just
                     // passed are inserted as extra rows before this grid row. This puts them at
                     // the end of their own block.

@@ -287,6 +287,44 @@ namespace OfflineApplication.Tests.Part010
         }
 
         [Fact]
+        public void PrevPeriodButtonShowsThePreviousQuarterValuesBesideTheCurrentOnes()
+        {
+            Organization organization;
+            var template = StoreTemplate(out organization);
+            int id = 0;
+            using (var context = Database.Instance.CreateContext())
+            {
+                foreach (var quarter in new[] { 1, 2 })
+                {
+                    var report = TestDatabase.NewReport(context.Session.Get<Template>(template.Id), context.Session.Get<Organization>(organization.Id), 2022, quarter, (quarter * 10).ToString());
+                    report.SaveReport(context.Session);
+                    context.SaveChanges();
+                    id = report.Id;
+                }
+            }
+            MainForm form;
+            var page = Start(out form);
+            try
+            {
+                string previous = null;
+                Run(page, page.Context.Session.Get<ReportDocument>(id), "ReportDocumentEdit", (part, control) =>
+                {
+                    control.MoveNextSection();
+                    Find<Button>(part, "_showPrevReportButton").PerformClick();
+                    var sheet = control.ActiveSection;
+                    for (int column = 1; column < sheet.ColumnCount; column++)
+                        if (sheet.Cells[0, column].Tag is WsrSectionCol && ((WsrSectionCol)sheet.Cells[0, column].Tag).Address == "[1][1][3]")
+                            previous = sheet.Cells[0, column - 1].Text + "|" + sheet.Cells[0, column].Text;
+                });
+                Assert.Equal("10|20", previous);
+            }
+            finally
+            {
+                TestProgram.Stop(form, page);
+            }
+        }
+
+        [Fact]
         public void RevertDropsUnsavedEdits_SampleCopiesExtraKeysAndOrganization()
         {
             Organization organization;
