@@ -163,6 +163,36 @@ namespace OfflineApplication.Tests.Part010
         }
 
         [Fact]
+        public void OrganizationsPage_CellInEditLeftForAnotherPage_IsSavedAndTheListGoesOn()
+        {
+            TestDatabase.Context().Dispose();
+            Create("12345402", "Правка и уход", org => { });
+            var main = TestProgram.Start();
+            try
+            {
+                main.Show();
+                main.MasterDetail.ShowPage(MasterDetailsPage.Organizations, new Dictionary<string, object> { { "Okpo", "12345402" } });
+                var page = main.MasterDetail.CurrentView;
+                var grid = (DataGridView)Find(page.MasterControl, "dataGridView");
+
+                // a new ОКТМО typed without Enter, then Вид → Отчёты and back
+                grid.CurrentCell = grid.Rows[0].Cells[Organization.AdditionalFieldCodeOktmo];
+                Assert.True(grid.BeginEdit(true));
+                grid.EditingControl.Text = "45000000001";
+                main.MasterDetail.ShowPage(MasterDetailsPage.Reports, null);
+                Assert.False(grid.IsCurrentCellInEditMode);
+                Assert.Equal("45000000001", Snapshot("12345402")[Organization.AdditionalFieldCodeOktmo]);
+                main.MasterDetail.ShowPage(MasterDetailsPage.Organizations, null);
+                Assert.Same(page, main.MasterDetail.CurrentView);
+                Assert.Equal("45000000001", grid.Rows.Cast<DataGridViewRow>().Single().Cells[Organization.AdditionalFieldCodeOktmo].Value);
+            }
+            finally
+            {
+                TestProgram.Stop(main);
+            }
+        }
+
+        [Fact]
         public void Okato_NotFittingStatisticsOfficeNumber_IsRefusedWithTheCodesMessage()
         {
             // the office number's first two digits, or the fixed prefixes of offices 13, 72/74 and 100

@@ -176,6 +176,7 @@ namespace OfflineApplication.Tests.Part010
         public int Refreshed { get; private set; }
         public void RefreshCollectionView() { Refreshed++; }
         public bool SetSelectedObject(IDocumentObject document) { return false; }
+        public bool CheckCanBeHidden() { return true; }
         public event EventHandler<MasterDetailSelectionChangedEventArgs> SelectedRowChanged;
         public event EventHandler<MasterDetailSelectionChangedEventArgs> CheckedItemsChanged;
 

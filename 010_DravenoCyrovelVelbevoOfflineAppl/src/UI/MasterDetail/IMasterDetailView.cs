@@ -53,6 +53,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail
         bool SetSelectedObject(IDocumentObject document);
 
         /// <summary>
+        /// Можно ли скрыть страницу
+        /// </summary>
+        bool CheckCanBeHidden();
+
+        /// <summary>
         /// Изменилось выделение
         /// </summary>
         event EventHandler<MasterDetailSelectionChangedEventArgs> SelectedRowChanged;

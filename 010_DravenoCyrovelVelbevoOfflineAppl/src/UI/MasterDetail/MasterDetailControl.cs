@@ -61,6 +61,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail
 
             if (CurrentView != view)
             {
+                if (CurrentView != null && !CurrentView.CheckCanBeHidden())
+                {
+                    return;
+                }
                 Controls.Clear();
                 Controls.Add(view.MasterControl);
                 CurrentView = view;

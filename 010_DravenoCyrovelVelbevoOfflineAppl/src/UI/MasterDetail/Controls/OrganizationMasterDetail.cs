@@ -230,7 +230,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
         public override bool CheckCanBeHidden()
         {
             bool canceled;
-            // The control refuses to hide while a pending edit fails validation.
+            // The control refuses to hide while a pending edit fails validation. A cell still in
+            // edit is ended first, as before an action: its typed value is saved here.
+            if (!this.dataGridView.EndEdit())
+            {
+                return false;
+            }
             this.CompleteLastNotHandledCellEdit(out canceled);
             return !canceled;
         }
