@@ -67,7 +67,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports
         private WsrtPeriodType? _periodType;
         private int _periodNumber;
         private string _statekPeriodNumber;
-        private readonly int _rawPeriod;
+        private int _rawPeriod;
         private readonly List<WsrReportValidationError> _initializationErrors = new List<WsrReportValidationError>();
 
         private string _version;
@@ -453,6 +453,12 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                     ValidatePeriodNumberOrThrow(value);
                 }
                 _periodNumber = value;
+                // A valid period replaces the raw one, so the file name and the other uses of the
+                // period code follow the number set here.
+                if (IsValidPeriod(Period))
+                {
+                    _rawPeriod = Period;
+                }
                 onChanged();
             }
         }

@@ -176,6 +176,21 @@ namespace OfflineApplication.Tests.Part004
         }
 
         [Fact]
+        public void ReportCopiedBySampleIsNamedByItsOwnPeriod()
+        {
+            using (var context = TestDatabase.Context())
+            {
+                var template = TestDatabase.StoreTemplate(context, 650001);
+                var sample = TestDatabase.NewReport(template, new Organization { Okpo = "4444444", ShortName = "ООО Ромашка" }, 2026, 1, "1");
+                // as the editor copies a sample: its body through the draft, then the period box
+                var copy = new ReportDocument(template, 2026) { Draft = sample.WsrBody.GetXmlBytes(false, false) };
+                copy.UpdateReportBody();
+                copy.PeriodNumber = 2;
+                Assert.EndsWith("_04444444_2026_0402", copy.ReportFileName);
+            }
+        }
+
+        [Fact]
         public void FilterRuleAndPagedDataSourceReturnMatchingRowsOnly()
         {
             using (var context = TestDatabase.Context())
