@@ -177,6 +177,17 @@ namespace OfflineApplication.Tests.Part010
             }
         }
 
+        private static int StoreReport(Template template, Organization organization, int year, int quarter, string total, string okved = "10.1")
+        {
+            using (var context = Database.Instance.CreateContext())
+            {
+                var report = TestDatabase.NewReport(context.Session.Get<Template>(template.Id), context.Session.Get<Organization>(organization.Id), year, quarter, total, okved);
+                report.SaveReport(context.Session);
+                context.SaveChanges();
+                return report.Id;
+            }
+        }
+
         private static List<ReportDocument> Reports(Template template)
         {
             using (var context = Database.Instance.CreateContext())
@@ -291,17 +302,8 @@ namespace OfflineApplication.Tests.Part010
         {
             Organization organization;
             var template = StoreTemplate(out organization);
-            int id = 0;
-            using (var context = Database.Instance.CreateContext())
-            {
-                foreach (var quarter in new[] { 1, 2 })
-                {
-                    var report = TestDatabase.NewReport(context.Session.Get<Template>(template.Id), context.Session.Get<Organization>(organization.Id), 2022, quarter, (quarter * 10).ToString());
-                    report.SaveReport(context.Session);
-                    context.SaveChanges();
-                    id = report.Id;
-                }
-            }
+            StoreReport(template, organization, 2022, 1, "10");
+            int id = StoreReport(template, organization, 2022, 2, "20");
             MainForm form;
             var page = Start(out form);
             try
@@ -329,14 +331,7 @@ namespace OfflineApplication.Tests.Part010
         {
             Organization organization;
             var template = StoreTemplate(out organization);
-            int id;
-            using (var context = Database.Instance.CreateContext())
-            {
-                var sample = TestDatabase.NewReport(context.Session.Get<Template>(template.Id), context.Session.Get<Organization>(organization.Id), 2022, 3, "40", "10.2");
-                sample.SaveReport(context.Session);
-                context.SaveChanges();
-                id = sample.Id;
-            }
+            int id = StoreReport(template, organization, 2022, 3, "40", "10.2");
             MainForm form;
             var page = Start(out form);
             try
@@ -414,14 +409,7 @@ namespace OfflineApplication.Tests.Part010
         {
             Organization organization;
             var template = StoreTemplate(out organization);
-            int id;
-            using (var context = Database.Instance.CreateContext())
-            {
-                var report = TestDatabase.NewReport(context.Session.Get<Template>(template.Id), context.Session.Get<Organization>(organization.Id), 2022, 1, "40");
-                report.SaveReport(context.Session);
-                context.SaveChanges();
-                id = report.Id;
-            }
+            int id = StoreReport(template, organization, 2022, 1, "40");
             var settings = OfflineConfiguration.Default.ReportEditorSettings;
             bool oldEnabled = settings.IsAutoSaveEnabled;
             TimeSpan oldInterval = settings.AutoSaveInterval;
