@@ -11,12 +11,14 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Configuration;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Misc;
+using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Model.ViewModel;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Helpers;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowControls;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows;
 using OfflineApplication.Tests.Part004;
 using Xunit;
+using Form = System.Windows.Forms.Form;
 
 namespace OfflineApplication.Tests.Part010
 {
@@ -175,9 +177,38 @@ namespace OfflineApplication.Tests.Part010
                 var page = main.MasterDetail.CurrentView;
                 var grid = (DataGridView)Find(page.MasterControl, "dataGridView");
 
-                // a new ОКТМО typed without Enter, then Вид → Отчёты and back
+                // a wrong ОКТМО (8 digits) left in edit: Вид → Отчёты and «Создать организацию» are refused with a
+                // message each, closed unanswered here; the window's activation as a message closes brings no other
+                var messages = new List<string>();
+                EventHandler idle = (sender, e) =>
+                {
+                    foreach (var window in Application.OpenForms.Cast<Form>().Where(w => w != main && w.Visible).ToList())
+                    {
+                        messages.Add(window.Text);
+                        window.Close();
+                    }
+                };
                 grid.CurrentCell = grid.Rows[0].Cells[Organization.AdditionalFieldCodeOktmo];
                 Assert.True(grid.BeginEdit(true));
+                grid.EditingControl.Text = "45000000";
+                Application.Idle += idle;
+                try
+                {
+                    main.MasterDetail.ShowPage(MasterDetailsPage.Reports, null);
+                    // what the window's activation does as a message closes (with a window manager): it selects its
+                    // active control again, and focus leaves the grid
+                    main.ActiveControl = main.ActiveControl;
+                    ActionsManager.Instance["CreateOrganizationAction"].Do();
+                }
+                finally
+                {
+                    Application.Idle -= idle;
+                }
+                Assert.Equal(new[] { "Ошибка ввода данных", "Ошибка ввода данных" }, messages);
+                Assert.Same(page, main.MasterDetail.CurrentView);
+                Assert.True(grid.IsCurrentCellInEditMode);
+
+                // the value put right, still without Enter, then Вид → Отчёты and back
                 grid.EditingControl.Text = "45000000001";
                 main.MasterDetail.ShowPage(MasterDetailsPage.Reports, null);
                 Assert.False(grid.IsCurrentCellInEditMode);

@@ -38,6 +38,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
     /// </summary>
     private DataGridViewCell _lastBeginEditedAndNotHandledCell = null;
 
+    /// <summary>
+    /// текст ячейки в редактировании, отклоненный проверкой (сообщение о нем уже показано)
+    /// </summary>
+    private object _refusedCellText = null;
+
     private DataColumn[] _dataColumns;
 
         #region aliases for queries
@@ -162,10 +167,14 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
             bool canceled;
             // A cell still in edit (Mono starts one with a click on the current cell, so a
             // double-click leaves one open) is ended first: its value is saved here, not again
-            // later over the action's changes.
-            this.dataGridView.EndEdit();
-            // If the pending value fails validation, the action is cancelled so it does not run
-            // against unsaved or invalid data.
+            // later over the action's changes. If the pending value fails validation, the action
+            // is cancelled so it does not run against unsaved or invalid data.
+            this._refusedCellText = null;
+            if (!this.dataGridView.EndEdit())
+            {
+                e.Cancel = true;
+                return;
+            }
             this.CompleteLastNotHandledCellEdit(out canceled);
             e.Cancel = canceled;
         }
@@ -178,6 +187,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
             // The cell is remembered so that a pending edit can still be saved when an action
             // starts or the control is hidden before CellEndEdit has run.
             this._lastBeginEditedAndNotHandledCell = this.dataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex];
+            this._refusedCellText = null;
         }
 
         /// <summary>
@@ -209,11 +219,19 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                 {
                     return;
                 }
+                // The text already refused is refused again without a new message: closing the
+                // message activates the window, focus leaves the grid, and the grid ends the edit.
+                if (Equals(e.FormattedValue, this._refusedCellText))
+                {
+                    e.Cancel = true;
+                    return;
+                }
                 bool canceled;
                 // A validation failure sets e.Cancel, which keeps the cell in edit mode until a
-                // valid value is entered.
+                // valid value is entered or the edit is dropped with Escape.
                 this.SaveEditedCellValue(organization, e.ColumnIndex, e.FormattedValue, out canceled);
                 e.Cancel = canceled;
+                this._refusedCellText = canceled ? e.FormattedValue : null;
             }
             catch (Exception exc)
             {
@@ -232,6 +250,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
             bool canceled;
             // The control refuses to hide while a pending edit fails validation. A cell still in
             // edit is ended first, as before an action: its typed value is saved here.
+            this._refusedCellText = null;
             if (!this.dataGridView.EndEdit())
             {
                 return false;
