@@ -164,19 +164,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
         /// </summary>
         private void OnOrganizationActionBeforeDo(object sender, CancelEventArgs e)
         {
-            bool canceled;
             // A cell still in edit (Mono starts one with a click on the current cell, so a
-            // double-click leaves one open) is ended first: its value is saved here, not again
-            // later over the action's changes. If the pending value fails validation, the action
-            // is cancelled so it does not run against unsaved or invalid data.
-            this._refusedCellText = null;
-            if (!this.dataGridView.EndEdit())
-            {
-                e.Cancel = true;
-                return;
-            }
-            this.CompleteLastNotHandledCellEdit(out canceled);
-            e.Cancel = canceled;
+            // double-click leaves one open) is ended first, as before hiding: its value is saved
+            // here, not again later over the action's changes. If the pending value fails
+            // validation, the action is cancelled so it does not run against unsaved or invalid data.
+            e.Cancel = !this.CheckCanBeHidden();
         }
 
         /// <summary>
