@@ -21,8 +21,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
 
         public override Size GetPreferredSize(Graphics g, Size size, Appearance appearance, object value, float zoomFactor)
         {
-            // The text cell type is created on the first size request. PaintCell uses _text
-            // without this check, so it relies on GetPreferredSize having run first.
+            // The text cell type is created on the first size request. PaintCell makes the
+            // same check, so it does not rely on GetPreferredSize having run first.
             if (_text == null)
             {
                 _text = new TextCellType {WordWrap = true};
@@ -62,6 +62,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
             appearance.CellPadding = new CellPadding(0);
             
             base.PaintCell(g, rButton, appearance, value, isSelected, isLocked, zoomFactor);
+            if (_text == null)
+            {
+                _text = new TextCellType {WordWrap = true};
+            }
             _text.SetEditorValue(LabelText);
             
             Rectangle rText = new Rectangle(r.X, r.Y, r.Width - 20, r.Height);
