@@ -37,10 +37,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
 
         public bool IsMandatory { get; set; }
 
-        protected DictionaryCellType() { }
+        protected DictionaryCellType() { IsMandatory = true; }
 
         public DictionaryCellType(IDataSource<T> dataSource, string datamemberId, Dictionary<string, string> propNames)
         {
+            IsMandatory = true;
             _dataSource = dataSource;
             _datamemberId = datamemberId;
             _propNames = propNames;
@@ -52,6 +53,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
         /// </summary>
         public DictionaryCellType(IDataSource<T> dataSource, string singleColumnName)
         {
+            IsMandatory = true;
             _singleColumnName = singleColumnName;
             _dataSource = dataSource;
             _datamemberId = string.Empty;
@@ -62,6 +64,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
             _dataSource = dataSource;
             _datamemberId = datamemberId;
             _propNames = propNames;
+            IsMandatory = true;
             initSubEditor(subEditor);
         }
 
@@ -72,8 +75,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
 
         /// <summary>
         /// Builds the popup only once; later calls return at once. Settings are copied only when
-        /// present, so null or empty ones keep the popup's defaults. Creating the popup also sets
-        /// IsMandatory to true, overwriting any earlier value.
+        /// present, so null or empty ones keep the popup's defaults.
         /// </summary>
         protected void initSubEditor(SelectFromDictionaryForm<T> subEditor = null)
         {
@@ -99,7 +101,6 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
                 _subEditor.SingleColumnHeaderName = _singleColumnName;
             }
             base.SubEditor = _subEditor;
-            IsMandatory = true;
         }
 
         public override void PaintCell(Graphics g, Rectangle r, Appearance appearance, object value, bool isSelected, bool isLocked, float zoomFactor)
