@@ -130,6 +130,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor.Dicti
                     _filteredData.Add(item);
                 }
             }
+            _lastFilterString = applyFilteringStringAfterLoad;
             // Set before the hooks run, so overrides see the new count.
             FilteredCount = _filteredData.Count;
             // Order matters. AfterLoadData sees unfiltered hooks first, then AfterFiltering runs;
