@@ -116,7 +116,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor.Dicti
             if (DataSource.TotalRowsCount != 1)
                 return null;
 
-            _selectedValue = DataSource.GetCurrentPageData()[0];
+            _selectedValue = DataSource.GetCurrentPageData()[0].DataObject;
             return GetValue();
         }
 
