@@ -128,6 +128,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor.Model
 
         public void Save()
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(_docName));
             using (var sw = XmlWriter.Create(_docName))
             {
                 _templatesSettings.WriteXml(sw);
