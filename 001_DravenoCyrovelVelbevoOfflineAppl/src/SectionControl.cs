@@ -664,9 +664,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
                         WsrSectionCol currentReportCell = Cells[rowIndex, i + 1].Tag as WsrSectionCol;
                         if (currentReportCell != null)
                         {
-                            // Assumes the previous row has a column with the same code, because
-                            // GetByCode's result is dereferenced without a check.
-                            Cells[rowIndex, i].Value = previousRow != null ? previousRow.Cols.GetByCode(currentReportCell.Code).Value : null;
+                            // The value is left empty when the previous row has no column with the
+                            // same code.
+                            var previousCol = previousRow != null ? previousRow.Cols.GetByCode(currentReportCell.Code) : null;
+                            Cells[rowIndex, i].Value = previousCol != null ? previousCol.Value : null;
                         }
                     }
                 }
@@ -1173,8 +1174,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
                     if (ColumnHeader.Cells[NAME_ROW_INDEX, i].Tag == columnTemplate)
                     {
                         // A spanned header marks a previous/current pair, so the current value is
-                        // at i+1. For a MultilineOpen template row the first column is kept.
-                        if (ColumnHeader.Cells[NAME_ROW_INDEX, i].ColumnSpan > 1 && reportCell.OwnerRow.TemplateRow.RowType != WsrtSectionRowType.MultilineOpen)
+                        // at i+1.
+                        if (ColumnHeader.Cells[NAME_ROW_INDEX, i].ColumnSpan > 1)
                         {
                             columnIndex = i + 1;
                             break;
@@ -1476,6 +1477,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
             // row goes after the last current row of this code.
             if (_isPrevReportInit)
             {
+                int insertIndex = rowIndex + 1;
                 if (rowIndex + 1 < Rows.Count)
                 {
                     int firstColumnIndex = -1;
@@ -1504,10 +1506,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
                         }
                         if (firstCol.OwnerRow.OwnerSection == _section)
                         {
-                            rowIndex = firstRowIndex + 1;
+                            insertIndex = firstRowIndex + 1;
                         }
                     }
                 }
+                rowIndex = insertIndex;
             }
             else
             {
