@@ -135,6 +135,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
             // Stays true for the whole rebuild so that ResizeGrid does nothing until the last row
             // is filled.
             IsInitialization = true;
+            _okpoCellIndex = INVALID_INDEX_VALUE;
+            _nameOrganizationCellRowIndex = INVALID_INDEX_VALUE;
             
             ColumnHeader.Cells[0, 0].Text = "Значение";
 
