@@ -33,10 +33,10 @@ namespace Draveno.Cyrovel.Velbevo.Reports
 						return Encoding.GetEncoding(enStr);
 					}
 				} 
-				// If the reader never reaches an element, this loop depends on Read leaving
-				// NodeType at None and keeps spinning, so the reader must be over a document with
-				// a root element.
-				reader.Read();
+				// If the reader never reaches an element, Read returns false at the end of input
+				// and the method returns null.
+				if (!reader.Read())
+					return null;
 			}
 			return null;
 		}
