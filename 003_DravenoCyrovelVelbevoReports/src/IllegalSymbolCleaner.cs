@@ -52,6 +52,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports
         public static byte[] ClearIllegalSymbolFromBytes(byte[] bytes)
         {
             string xmlStr = null;
+            Encoding encoding = Encoding.UTF8;
             using (var ms = new MemoryStream(bytes))
             {
                 // The reader is used only to learn the declared encoding; MoveToContent makes it
@@ -59,21 +60,21 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                 var reader = new XmlTextReader(ms);
                 reader.DtdProcessing = DtdProcessing.Ignore;
                 reader.MoveToContent();
-                // Only windows-1251 is decoded as itself; every other declared encoding is decoded
-                // as UTF-8.
+                // The bytes are decoded with the encoding the reader detected from the document.
+                encoding = reader.Encoding;
                 if (reader.Encoding.Equals(Encoding.GetEncoding("windows-1251")))
                 {
                     xmlStr = Encoding.GetEncoding("windows-1251").GetString(bytes);
                 }
                 else
                 {
-                    xmlStr = Encoding.UTF8.GetString(bytes);
+                    xmlStr = encoding.GetString(bytes);
                 }
             }
             var clearedXml = ClearIllegalSymbolFromXml(xmlStr);
-            // The result is always UTF-8 bytes, even when the input was windows-1251, while the
-            // text keeps whatever encoding its declaration named.
-            return Encoding.UTF8.GetBytes(clearedXml);
+            // The result is encoded with the same encoding as the input, matching the text's
+            // declaration.
+            return encoding.GetBytes(clearedXml);
         }
 
         public static string ClearIllegalSymbolFromXml(string in_string)
