@@ -58,14 +58,14 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates.Exchange
                 return result.ToString();
             }
 
-            // Dcell is dereferenced on both sides, so a null default cell throws here.
-            if (Dcell.Column != etalon.Dcell.Column)
+            // Default cells are compared only when both columns have one.
+            if (Dcell != null && etalon.Dcell != null && Dcell.Column != etalon.Dcell.Column)
             {
                 result.AppendFormat("В колонке {0} не совпадает тип значения атрибута column {1}", Code, Dcell.Column);
                 return result.ToString();
             }
 
-            if (Dcell.Format != etalon.Dcell.Format)
+            if (Dcell != null && etalon.Dcell != null && Dcell.Format != etalon.Dcell.Format)
             {
                 result.AppendFormat("В колонке {0} не совпадает тип значения атрибута format {1}", Code, Dcell.Format);
                 return result.ToString();
