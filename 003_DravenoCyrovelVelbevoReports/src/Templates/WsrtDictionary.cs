@@ -59,7 +59,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
                 {
                     // Built-in dictionaries are marked loaded and given a term list up front, so
                     // Terms never tries to unpack them and WriteXml does not throw.
-                    var dic = new WsrtDictionary { Name = PeriodDictionaryId, _wasLoaded = true, _termList = new WsrtDictionaryTermList() };
+                    var dic = new WsrtDictionary { Id = PeriodDictionaryId, Name = PeriodDictionaryId, _wasLoaded = true, _termList = new WsrtDictionaryTermList() };
                     if (periodType == WsrtPeriodType.Monthly)
                     {
                         // Month names come from the current culture at first build and stay cached
