@@ -137,9 +137,9 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
         // без расщепления, только доп. атрибуты
         internal bool Pass(IEnumerable<WsrtDictionaryTerm> masterTerms)
         {
-            // Reads the field, not ExtraAttributes, so attributes never built count as none and
-            // the term passes.
-            if (_extraAttributes == null)
+            // Reads ExtraAttributes so the map is built first; a term without extra attributes
+            // passes.
+            if (ExtraAttributes == null)
                 return true;
             // With one master term and one attribute, only the ids are compared, whichever
             // dictionary the master term comes from.
