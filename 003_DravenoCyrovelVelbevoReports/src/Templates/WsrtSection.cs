@@ -193,9 +193,13 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
             }
 
             List<WsrtTermId> list;
-            // The unlocked read only skips the lock once the entry is built; the decision to build
+            // The locked read only skips the build once the entry is built; the decision to build
             // is repeated under the lock.
-            if (_specificCodes.TryGetValue(specificNumber, out list) && list == null)
+            lock (_registerSpecificSyncObj)
+            {
+                _specificCodes.TryGetValue(specificNumber, out list);
+            }
+            if (list == null)
             {
                 // Помещать результат надо обязательно в самом конце всех манипуляций,
                 // ибо есть возможность входа в метод под несколькими потоками.
@@ -299,9 +303,10 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
                     // from 15 gives index 1.
                     if (i1 < 0 && list[i].CompareTo(idFrom) >= 0)
                         i1 = i;
-                    // This takes the first element not above to, not the last one, so for
-                    // [10,20,30] with to 25 the upper index is 0.
-                    if (i2 < 0 && list[i].CompareTo(idTo) <= 0)
+                    // The last element not above to becomes the upper index, e.g. [10,20,30]
+                    // with to 25 gives index 1.
+                    if (i2 < 0 && list[i].CompareTo(idTo) <= 0
+                        && (i + 1 == list.Count || list[i + 1].CompareTo(idTo) > 0))
                         i2 = i;
                     if (i1 >= 0 && i2 >= 0)
                         break;
