@@ -57,7 +57,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
         [XmlIgnore]
         public Dictionary<int, string> Specifics {
             // Built once on first read from the comma-separated grv list, mapping each column's
-            // SpecificIndex to its code as written, untrimmed; e.g. "3,5" gives {SpecificIndex of
+            // SpecificIndex to its trimmed code; e.g. "3, 5" gives {SpecificIndex of
             // column 3: "3", SpecificIndex of column 5: "5"}.
             get
             {
@@ -77,11 +77,14 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
                             {
                                 // Needs OwnerSection, so this must not be read before
                                 // UpdateInternalLinks; a code not found among the section columns
-                                // makes column null here.
-                                WsrtSectionColumn column = OwnerSection.Columns.GetByCode(codes[i]);
+                                // is skipped.
+                                string code = codes[i].Trim();
+                                WsrtSectionColumn column = OwnerSection.Columns.GetByCode(code);
+                                if (column == null)
+                                    continue;
                                 // Two codes with the same SpecificIndex overwrite each other, so
                                 // the count can be lower than the number of codes in grv.
-                                _specifics[column.SpecificIndex] = codes[i];
+                                _specifics[column.SpecificIndex] = code;
                             }
                         }
                     }
@@ -97,8 +100,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
                 return false;
             }
 
-            // Only the argument is trimmed; stored values keep any spaces from grv, so "3, 5"
-            // stores " 5" and matching "5" fails.
+            // Stored codes are trimmed, and so is the argument.
             var code = columnCode.Trim();
             foreach (var pair in Specifics)
             {
