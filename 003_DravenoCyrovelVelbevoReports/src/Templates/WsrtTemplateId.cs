@@ -233,8 +233,10 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
 			strValue = reader.GetAttribute("OKUD");
 			if (!string.IsNullOrEmpty(strValue))
 			{
-				if (string.IsNullOrEmpty(_okud))
+				int okud;
+				if (!int.TryParse(strValue, out okud))
 					throw new FormatException("Некорректное значение атрибута OKUD: " + strValue);
+				_okud = FormatOkud(okud);
 			}
 
 			strValue = reader.GetAttribute("idp");
