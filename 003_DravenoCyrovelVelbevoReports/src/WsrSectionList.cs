@@ -57,9 +57,9 @@ namespace Draveno.Cyrovel.Velbevo.Reports {
         /// Возвращает раздел по его индексу
         /// </summary>
         public WsrSection this[int index] {
-            // The indexer looks up by section code, since SortedList is keyed by code; an unknown
-            // code throws rather than returning null, unlike GetByCode.
-            get { return _items[index]; }
+            // The indexer looks up by position in ascending code order; an out-of-range
+            // position throws rather than returning null, unlike GetByCode.
+            get { return _items.Values[index]; }
         }
         #endregion
 
