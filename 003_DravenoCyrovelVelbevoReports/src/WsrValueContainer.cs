@@ -337,15 +337,18 @@ namespace Draveno.Cyrovel.Velbevo.Reports
             // добавляем валидатор обязательности заполнения
             _validators.Add(new MandatoryValidator());
 
+            bool matched = false;
             foreach (var pair in FieldValidators)
             {
                 // A substring match, so a field id such as "org_okpo" takes the "okpo" validator.
                 // Only the first matching key in dictionary enumeration order is used. Keys with
                 // null validators still stop the search, which keeps names like "phone" from
                 // getting the object's OKPO check.
-                if (templateTitleItem.FieldId.IndexOf(pair.Key, StringComparison.OrdinalIgnoreCase) >= 0 && pair.Value != null)
+                if (templateTitleItem.FieldId.IndexOf(pair.Key, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    _validators.Add(pair.Value);
+                    matched = true;
+                    if (pair.Value != null)
+                        _validators.Add(pair.Value);
                     break;
                 }
             }
@@ -353,7 +356,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports
             //для поля объекта отчёта без иного валидатора добавляем проверку кода ОКПО
             //и делаем поле обязательным для заполнения
             if (templateTitleItem.FieldId == templateTitleItem.OwnerTemplate.Object)
-                if (_validators.Count == 1)// нет совпадений с другими заранее заготвленными идентификаторами ?
+                if (!matched)// нет совпадений с другими заранее заготвленными идентификаторами ?
                 {
                     // Only when no key matched at all, so the object field, for example "okpo" or
                     // an id with no known key, gets the OKPO pattern and becomes mandatory.
