@@ -35,11 +35,11 @@ namespace Draveno.Cyrovel.Velbevo.Reports
             foreach (string n in nsmgr)
             {
                 // Пространство по умолчанию не следует удаляеть
-                if (string.IsNullOrEmpty(n))
+                if (string.IsNullOrEmpty(n) || n == "xml" || n == "xmlns")
                     continue;
 
                 // Дочерние узлы имеют ссылку на пространство имён ?
-                if (doc.SelectNodes(string.Format("{0}:*|@{0}:*", n), nsmgr).Count > 0)
+                if (doc.SelectNodes(string.Format("//{0}:*|//@{0}:*", n), nsmgr).Count > 0)
                     throw new SystemException("Не удаётся сериализовать отчёт-ЭВФ");
 
                 // Удаляем определение пространства имён в корневом элементе
