@@ -45,9 +45,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
 
         public override string ToString()
         {
-            // Code is read before the ActualTemplate null check, so this throws when
-            // ActualTemplate is null.
-            var sb = new StringBuilder(Code.ToString());
+            // Code is read only when ActualTemplate is set.
+            var sb = new StringBuilder(ActualTemplate != null ? Code.ToString() : string.Empty);
             if (ActualTemplate != null && !string.IsNullOrEmpty(ActualTemplate.Name))
             {
                 if (sb.Length > 0) sb.Append(": ");
