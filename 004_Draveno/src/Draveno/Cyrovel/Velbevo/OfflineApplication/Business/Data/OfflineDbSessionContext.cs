@@ -176,7 +176,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data
         public Template GetTemplate(Reports.Templates.WsrtTemplate wsrt)
         {
             var wsrtId = new Reports.Templates.WsrtTemplateId(wsrt);
-            var template = GetByTemplateId(wsrtId);
+            var template = wsrtId.Id > 0
+                ? Session.Get<Template>((int)wsrtId.Id)
+                : GetByTemplateId(wsrtId);
             if (template != null)
                 return template;
 
