@@ -86,10 +86,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
                     result = new DateTime(date.Year, 1, 1);
                     break;
                 case WsrtPeriodType.Biannual:
-                    result = new DateTime(date.Year, date.Month > 5 ? 7 : 1, 1);
+                    result = new DateTime(date.Year, date.Month > 6 ? 7 : 1, 1);
                     break;
                 case WsrtPeriodType.Quarterly:
-                    result = new DateTime(date.Year, date.Month == 12 ? 10 : date.Month / 3 * 3 + 1, 1);
+                    result = new DateTime(date.Year, date.Month == 12 ? 10 : (date.Month - 1) / 3 * 3 + 1, 1);
                     break;
                 case WsrtPeriodType.Monthly:
                     // Example: 17 May 2015 becomes 1 May 2015; the time of day is dropped.
@@ -97,9 +97,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
                     break;
                 case WsrtPeriodType.Decadely:
                     result = new DateTime(date.Year, 1, 1);
-                    // Decades count in 10-day steps from 1 January: day of year 25 gives 25 / 10 *
+                    // Decades count in 10-day steps from 1 January: day of year 25 gives (25 - 1) / 10 *
                     // 10 = 20 days, so 21 January.
-                    result = result.AddDays(date.DayOfYear / 10 * 10);
+                    result = result.AddDays((date.DayOfYear - 1) / 10 * 10);
                     break;
                 case WsrtPeriodType.Weekly:
                     // Steps back to the preceding Sunday and keeps the time of day; a Sunday is
@@ -123,10 +123,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
                     result = 1;
                     break;
                 case WsrtPeriodType.Biannual:
-                    result = date.Month > 6 ? 1 : 2;
+                    result = date.Month > 6 ? 2 : 1;
                     break;
                 case WsrtPeriodType.Quarterly:
-                    result = (date.Month / 3) + 1;
+                    result = ((date.Month - 1) / 3) + 1;
                     break;
                 case WsrtPeriodType.Monthly:
                     // Monthly part is the month number, 1 to 12.
