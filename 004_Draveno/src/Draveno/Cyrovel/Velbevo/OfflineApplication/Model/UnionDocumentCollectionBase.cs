@@ -18,6 +18,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
         public void AddDocumentCollection(IDocumentCollection<TItem> collection)
         {
             _collections.Add(collection);
+            foreach (TItem item in collection)
+            {
+                Collection_ItemAdded(collection, new CollectionChangeEventArgs<TItem>(item));
+            }
+            collection.ItemAdded += Collection_ItemAdded;
+            collection.ItemRemoved += Collection_ItemRemoved;
         }
 
         /// <summary> Добавить коллекцию. </summary>
