@@ -129,9 +129,9 @@ namespace OfflineApplication.Business.Data
 
                 var resources = Assembly.GetExecutingAssembly().GetManifestResourceNames();
                 Array.Sort(resources);
-                // Scripts run in sorted name order. A name whose suffix is not an integer is
+                // Scripts run in numeric version order. A name whose suffix is not an integer is
                 // skipped.
-                foreach (var resourceStreamName in resources.Where(e => e.StartsWith(TO_VERSION_SQL_FILE_PREFIX)))
+                foreach (var resourceStreamName in resources.Where(e => e.StartsWith(TO_VERSION_SQL_FILE_PREFIX)).OrderBy(GetScriptVersion))
                 {
                     int changeVersion;
                     if (int.TryParse(Path.GetFileNameWithoutExtension(resourceStreamName.Replace(TO_VERSION_SQL_FILE_PREFIX, "")), out changeVersion))
@@ -148,6 +148,12 @@ namespace OfflineApplication.Business.Data
             // Always-run scripts follow the updates on their own connection, so they see the
             // updated schema.
             ExecuteAlwaysRunDbScripts(connectionString);
+        }
+
+        private static int GetScriptVersion(string resourceStreamName)
+        {
+            int version;
+            return int.TryParse(Path.GetFileNameWithoutExtension(resourceStreamName.Replace(TO_VERSION_SQL_FILE_PREFIX, "")), out version) ? version : int.MaxValue;
         }
     }
 }
