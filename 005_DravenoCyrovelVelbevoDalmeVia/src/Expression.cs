@@ -135,9 +135,9 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
                 ? controlNode.Attributes["periodClause"].Value
                 : "";
 
-            // An unparsable precision, fault, mode or id sets Blocked instead of throwing, but the
-            // blank value still reaches Init, whose own Mode assignment then overwrites that
-            // Blocked.
+            // An unparsable precision, fault, mode or id sets Blocked instead of throwing, and
+            // Blocked is applied again after Init, whose own Mode assignment would replace it.
+            bool blocked = false;
             int? precision = null;
             if (CheckAttributeValue(controlNode, "precision"))
             {
@@ -148,6 +148,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
                 catch
                 {
                     Mode = Mode.Blocked;
+                    blocked = true;
                 }
             }
 
@@ -161,6 +162,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
                 catch
                 {
                     Mode = Mode.Blocked;
+                    blocked = true;
                 }
             }
 
@@ -174,6 +176,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
                 catch
                 {
                     Mode = Mode.Blocked;
+                    blocked = true;
                 }
             }
 
@@ -187,6 +190,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
             catch
             {
                 Mode = Mode.Blocked;
+                blocked = true;
             }
 
             Init(
@@ -198,6 +202,11 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
                 precision,
                 fault,
                 mode);
+
+            if (blocked)
+            {
+                this.Mode = Mode.Blocked;
+            }
         }
 
         /// <summary>
