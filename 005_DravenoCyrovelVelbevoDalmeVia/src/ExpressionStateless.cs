@@ -107,8 +107,9 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
                 ? controlNode.Attributes["periodClause"].Value
                 : "";
 
-            // A bad precision, fault, mode or id sets Blocked here, but Init then assigns Mode
-            // again, which overwrites it.
+            // A bad precision, fault, mode or id is noted here, and Blocked is applied after Init
+            // has assigned Mode.
+            bool blocked = false;
             int? precision = null;
             if (CheckAttributeValue(controlNode, "precision"))
             {
@@ -118,7 +119,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
                 }
                 catch
                 {
-                    this.Mode = Mode.Blocked;
+                    blocked = true;
                 }
             }
 
@@ -131,7 +132,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
                 }
                 catch
                 {
-                    this.Mode = Mode.Blocked;
+                    blocked = true;
                 }
             }
 
@@ -144,7 +145,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
                 }
                 catch
                 {
-                    this.Mode = Mode.Blocked;
+                    blocked = true;
                 }
             }
 
@@ -155,7 +156,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
             }
             catch
             {
-                this.Mode = Mode.Blocked;
+                blocked = true;
             }
 
             this.Init(
@@ -167,6 +168,11 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
                 precision,
                 fault,
                 mode);
+
+            if (blocked)
+            {
+                this.Mode = Mode.Blocked;
+            }
         }
 
         /// <summary>
