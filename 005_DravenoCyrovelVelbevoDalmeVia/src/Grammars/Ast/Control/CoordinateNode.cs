@@ -20,10 +20,12 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Ast.Control
     public override void Init(ParsingContext context, ParseTreeNode treeNode)
     {
       base.Init(context, treeNode);
-      // Only reports the error, so fewer than three children still fall through to the indexing
-      // below.
+      // Reports the error and stops, since the indexing below needs three children.
       if (treeNode.ChildNodes.Count < 3)
+      {
         context.AddParserError("Координаты должны задаваться тройкой (раздел, строка, графа)");
+        return;
+      }
 
       Section = AddChild("section", treeNode.ChildNodes[0]);
       Row = AddChild("row", treeNode.ChildNodes[1]);
