@@ -70,8 +70,12 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.CalculationEngine
                 return null;
             }
 
-            // There is no guard against division by zero, so a zero or empty divisor throws
-            // DivideByZeroException.
+            // A zero or empty divisor gives empty, as in the double form.
+            if (b.GetValueOrDefault() == 0)
+            {
+                return null;
+            }
+
             return a.GetValueOrDefault() / b.GetValueOrDefault();
         }
 
