@@ -505,7 +505,6 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
                 if (rightMatrix.Matrixes.Count == 1) {
                     chosenMatrix = ChooseOne(rightMatrix.Matrixes[0], leftMatrix,
                                              index => result[index, 0], out chosenIndex);
-                    chosenIndex = 0;
                 }
 
 
