@@ -352,8 +352,8 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
 			// ColConvolution handles the call.
 			ConvolutionSpecific = 1;
 			// Only the first row is checked, so single-part keys are assumed for the whole matrix;
-			// it throws when there are no rows.
-			if (Rows[0].Length <= 1)
+			// a matrix with no rows skips this check.
+			if (Rows.Count > 0 && Rows[0].Length <= 1)
 			{
 				return ColConvolution(op);
 			}
@@ -454,7 +454,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
 		public RawMatrix<T> ColSpecNConvolution(ValueOp op, int n)
 		{
 			ConvolutionSpecific = n;
-			if (Rows[0].Length <= 1)
+			if (Rows.Count > 0 && Rows[0].Length <= 1)
 			{
 				return ColConvolution(op);
 			}
@@ -478,8 +478,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
 			for (var i = 0; i < rowsCount; i++)
 			{
 				var text1 = Rows[i][0];
-				// A row shorter than n+1 parts gets an empty second key here, but Rows[j][n]
-				// further down still indexes it directly.
+				// A row shorter than n+1 parts gets an empty second key here and further down.
 				var text2 = Rows[i].Length > n ? Rows[i][n] : string.Empty;
 				var key = text1 + ";" + text2;
 				if (!newRows.ContainsKey(key))
@@ -516,10 +515,11 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
 			{
 				for (var j = 0; j < rowsCount; j++)
 				{
-					var idx = sortedList.FindIndex(x => string.CompareOrdinal(x[0], Rows[j][0]) == 0 && string.CompareOrdinal(x[1], Rows[j][n]) == 0);
+					var rowText2 = Rows[j].Length > n ? Rows[j][n] : string.Empty;
+					var idx = sortedList.FindIndex(x => string.CompareOrdinal(x[0], Rows[j][0]) == 0 && string.CompareOrdinal(x[1], rowText2) == 0);
 					if (idx == -1)
 					{
-						var message = string.Format("ColSpecNConvolution: Не удалось найти строку {0}, {1}", Rows[j][0], Rows[j][n]);
+						var message = string.Format("ColSpecNConvolution: Не удалось найти строку {0}, {1}", Rows[j][0], rowText2);
 						throw new Exception(message);
 					}
 					// Cells start null, so the first op call for each cell gets a null
