@@ -46,7 +46,7 @@ namespace Draveno.Stat.Signature
 					return false;
 				}
 
-				var base64 = str.Substring(begin, end - begin);
+				var base64 = str.Substring(begin, end - begin).Trim('-', '\r', '\n', ' ', '\t');
 
 				if (string.IsNullOrEmpty(base64))
 				{
