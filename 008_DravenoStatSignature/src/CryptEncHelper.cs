@@ -50,7 +50,7 @@ namespace Draveno.Stat.Signature
 		{
 			IntPtr handleStore = IntPtr.Zero;		// дескриптор контекста/хранилища
 			IntPtr hSignerCert = IntPtr.Zero;
-			string hashOid = "1.2.840.113549.1.9.5";
+			string hashOid = "1.2.643.2.2.9";
 			IntPtr ptrParams = IntPtr.Zero;
 			IntPtr hProvider = IntPtr.Zero;
 			GCHandle gcHandle = new GCHandle();
@@ -127,7 +127,7 @@ namespace Draveno.Stat.Signature
 				}
 
 				// Преобразуем пароль в байты
-				var bytes = new byte[password.Length];
+				var bytes = new byte[password.Length + 1];
 				// Each character is cast to one byte, so only its low 8 bits reach the provider.
 				int m = 0;
 				foreach (var c in password)
@@ -191,8 +191,15 @@ namespace Draveno.Stat.Signature
 				Crypto.CertCloseStore(handleStore, 0);
 				Crypto.CertFreeCertificateContext(hSignerCert);
 				Crypto.CryptReleaseContext(hProvider, 0);
-				gcHandle.Free();
-				gcHandleCert.Free();
+				if (gcHandle.IsAllocated)
+				{
+					gcHandle.Free();
+				}
+
+				if (gcHandleCert.IsAllocated)
+				{
+					gcHandleCert.Free();
+				}
 			}
 		}
 		#endregion
