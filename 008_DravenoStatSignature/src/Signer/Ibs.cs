@@ -72,19 +72,15 @@ namespace Draveno.Stat.Signature.Signer
                 error = String.Empty;
                 errStack = String.Empty;
 
-                X509Certificate2 certificate = null;
-                // Поиск реального (ключевого) сертификата среди сертификатов
+                X509Certificate2 certificate = cert;
+                // Поиск реального (ключевого) сертификата среди сертификатов, если он не передан
                 foreach (var element in signedXml.KeyInfo)
                 {
-                    if (element is KeyInfoX509Data)
+                    if (certificate == null && element is KeyInfoX509Data)
                     {
                         certificate = (X509Certificate2)((KeyInfoX509Data)element).Certificates[0];
                         break;
                     }
-                }
-                if (certificate == null)
-                {
-                    certificate = cert;
                 }
 
                 StringBuilder shortFileNameText = new StringBuilder(255);
