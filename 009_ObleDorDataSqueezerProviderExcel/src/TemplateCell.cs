@@ -14,7 +14,7 @@ namespace ObleDor.Data.Squeezer.Provider.Excel {
 		//******
 		#region Fields
 
-		private static readonly Regex _expressionRegex = new Regex(@"\[.*\]", RegexOptions.Compiled);
+		private static readonly Regex _expressionRegex = new Regex(@"\[(?>[^\[\]\n]+|\[(?<d>)|\](?<-d>))*(?(d)(?!))\]", RegexOptions.Compiled);
 
 		#endregion
 
@@ -78,8 +78,8 @@ namespace ObleDor.Data.Squeezer.Provider.Excel {
 							brakets--;
 						}
 					}
-					// Unbalanced brackets are left unparsed, and that span is never emitted as
-					// text.
+					// The pattern matches balanced brackets only, so nothing is skipped here; a
+					// skipped span would stay in the following literal text.
 					if (brakets != 0) {
 						match = match.NextMatch();
 						continue;
