@@ -82,7 +82,7 @@ namespace ObleDor.Data.Squeezer.Provider.Excel {
 					// Numeric conversion applies only to number or percent formats, and skips
 					// leading-zero strings such as "007", so codes keep their zeros. "0" and "0.5"
 					// still convert.
-					if (!string.IsNullOrEmpty(text) && (!text.StartsWith("0") || text.Length == 1 || value == 0) && text != "00" && style != null && (style.IsPercent || (style.Number >= 1 && style.Number <= 8))) {
+					if (!string.IsNullOrEmpty(text) && (!text.StartsWith("0") || text.Length == 1 || value == 0 || (value > 0 && value < 1)) && text != "00" && style != null && (style.IsPercent || (style.Number >= 1 && style.Number <= 8))) {
 						int number;
 						if (int.TryParse(text, out number)) {
 							// Percent formats divide by 100, e.g. "25" is stored as 0.25.
