@@ -115,7 +115,6 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions
                     // if objects of the right type are also selected.
                     if( IsParent(item.GetType()) )
                     {
-                        _canDo = false;
                         selectedObjects = null;
                         break;
                     }
