@@ -257,6 +257,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.FileAction
 
                 foreach (Guid key in DownLoadedIds.Keys)
                 {
+                    bool retry;
+                    do
+                    {
+                    retry = false;
                     // i counts displayed attempts, not loop items.
                     OnStep(String.Format("Получение {0} из {1}", i++, DownLoadedIds.Keys.Count));
 
@@ -296,16 +300,17 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.FileAction
                                 // the templates fetched so far.
                                 throw;
                             case DialogResult.Retry:
-                                // Retry only steps the displayed counter back. The loop still
-                                // moves on to the next key, so the failed template is not fetched
-                                // again.
+                                // Retry steps the displayed counter back and fetches the same
+                                // template again.
                                 i--;
+                                retry = true;
                                 break;
                             case DialogResult.Ignore:
                                 break;
                         }
 
                     }
+                    } while (retry);
                     if (form.CancellationPending())
                     {
                         return null;
