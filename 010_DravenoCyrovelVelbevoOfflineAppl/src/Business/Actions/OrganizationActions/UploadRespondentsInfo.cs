@@ -302,7 +302,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.Organizati
 			stream = null;
 			try
 			{
-				stream = new System.IO.FileStream(filePath, System.IO.FileMode.Open);
+				stream = new System.IO.FileStream(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 				return true;
 			}
 			catch (System.Security.SecurityException ex)
