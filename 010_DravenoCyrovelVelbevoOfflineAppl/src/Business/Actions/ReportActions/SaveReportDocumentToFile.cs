@@ -126,6 +126,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
 
             if (string.IsNullOrEmpty(unloadedDirectory))
             {
+                _isRunning = false;
                 return;
             }
 
