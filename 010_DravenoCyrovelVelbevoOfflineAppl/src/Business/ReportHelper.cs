@@ -178,10 +178,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
         protected override void OnPrintPage(PrintPageEventArgs e)
         {
             base.OnPrintPage(e);
-            // Print area is the paper size minus the margins, e.g. 827 wide with 100 left and
-            // right margins gives 627.
-            int printHeight = (DefaultPageSettings.PaperSize.Height - DefaultPageSettings.Margins.Top - DefaultPageSettings.Margins.Bottom);            
-            int printWidth = (DefaultPageSettings.PaperSize.Width - DefaultPageSettings.Margins.Left - DefaultPageSettings.Margins.Right);
+            // Print area is the page inside the margins, turned to its orientation, e.g. 827 wide
+            // with 100 left and right margins gives 627 in portrait; in landscape the 1169 side is
+            // the width.
+            int printHeight = e.MarginBounds.Height;            
+            int printWidth = e.MarginBounds.Width;
             
             RectangleF printArea = new RectangleF(DefaultPageSettings.Margins.Left, DefaultPageSettings.Margins.Top, printWidth, printHeight);
             
