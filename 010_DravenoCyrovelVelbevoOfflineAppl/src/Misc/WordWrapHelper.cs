@@ -46,6 +46,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
                         word = word.Substring(width - 1);
 
                         strBuilder.Append(System.Environment.NewLine);
+                        isMultiLineString = true;
                     }
                     // A whitespace token that starts a new line trims to empty, so wrapped lines
                     // do not begin with a space.
