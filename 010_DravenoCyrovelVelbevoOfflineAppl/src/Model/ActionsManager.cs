@@ -13,7 +13,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
     {
         #region Хранение и служебные методы
         static private object _instanceLock = new object();
-        static private ActionsManager _instance;
+        static private volatile ActionsManager _instance;
 
         public ActionsManager()
         {           
@@ -30,8 +30,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
                 {
                     lock (_instanceLock)
                     {
-                        _instance = new ActionsManager();
-                        _instance.AddAssembly(Assembly.GetExecutingAssembly());
+                        if (_instance == null)
+                        {
+                            ActionsManager instance = new ActionsManager();
+                            instance.AddAssembly(Assembly.GetExecutingAssembly());
+                            _instance = instance;
+                        }
                     }
                 }
 
