@@ -13,6 +13,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
             {
                 if (_value != value)
                 {
+                    _value = value == null ? null : value.ToLower();
                     OnChanged();
                 }
                 // The filter is stored lowercased and ValidateValue lowercases the item too. For
