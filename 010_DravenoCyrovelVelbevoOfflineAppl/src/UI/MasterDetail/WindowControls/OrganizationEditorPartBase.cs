@@ -261,10 +261,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
 			    checkBox.CheckedChanged += OnCheckBoxCheckedChanged;
 				checkBox.CheckedChanged += (sender, args) =>
 				{
-					// The check box is passed as the search container, so a lookup that is not yet
-					// cached only succeeds if the check box has its own child control with that
-					// name.
-					TextBox headOrgOkpoEditor = this.GetAdditionalFieldEditorOrNull<TextBox>("head_org_okpo", checkBox);
+					// The check box's parent panel is passed as the search container, so a lookup
+					// that is not yet cached finds the sibling editor with that name.
+					TextBox headOrgOkpoEditor = this.GetAdditionalFieldEditorOrNull<TextBox>("head_org_okpo", checkBox.Parent);
 					if (headOrgOkpoEditor != null)
 					{
 						bool isChecked = (sender as CheckBox).Checked;
