@@ -37,8 +37,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.AccelerationTables
         /// </summary>
         public Model.IDocumentCollection<TItem> CheckedItems
         {
-            // Returns the same collection as AllItems, not _checkedItems.
-            get { return _items; }
+            // Returns the checked items collection, not AllItems.
+            get { return _checkedItems; }
         }
 
         /// <summary>
