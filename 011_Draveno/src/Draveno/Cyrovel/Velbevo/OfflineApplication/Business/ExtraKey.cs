@@ -77,9 +77,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
 
 		public override int GetHashCode()
 		{
-			// Throws when TitledFieldKey is null, which happens whenever such a key is put into a
-			// hashed collection.
-			return TitledFieldKey.GetHashCode();
+			// A null TitledFieldKey hashes to zero, consistent with Equals.
+			return TitledFieldKey == null ? 0 : TitledFieldKey.GetHashCode();
 		}
 	}
 }
