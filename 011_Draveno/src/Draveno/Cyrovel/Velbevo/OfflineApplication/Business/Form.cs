@@ -63,7 +63,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
         /// </summary>
         public long Code
         {
-            // Throws when no actual template is set, and so does ToString.
+            // Throws when no actual template is set.
             get { return ActualTemplate.Code; }
         }
 
@@ -90,9 +90,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
 
         public override string ToString()
         {
-            // Code comes first, e.g. code 123 and name "X" give "123: X"; the length check is
-            // always true because the code text is never empty.
-            StringBuilder sb = new StringBuilder(Code.ToString());
+            // Code comes first, e.g. code 123 and name "X" give "123: X"; the code text is
+            // empty only when no actual template is set.
+            StringBuilder sb = new StringBuilder(this.ActualTemplate != null ? Code.ToString() : string.Empty);
             if (this.ActualTemplate != null && !string.IsNullOrEmpty(ActualTemplate.Name))
             {
                 if (sb.Length > 0)
