@@ -272,6 +272,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
             }
             foreach (AdditionalInfoField field in fields)
             {
+                List<string> multipleValues = new List<string>();
                 foreach (var fldValue in reportDocument.WsrBody.TitleItems)
                 {
                     if (field.Code == fldValue.Name)
@@ -282,11 +283,15 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
                         }
                         else
                         {
-                            // Each matching title item replaces all earlier values of a multiple
-                            // field, so if several items share a code, only the last one is kept.
-                            SetMultipleFieldValues(field, new List<string> { fldValue.Value }, Database.Instance.Session);
+                            // Values of a multiple field are collected from all matching title
+                            // items and stored together after the loop.
+                            multipleValues.Add(fldValue.Value);
                         }
                     }
+                }
+                if (multipleValues.Count > 0)
+                {
+                    SetMultipleFieldValues(field, multipleValues, Database.Instance.Session);
                 }
             }
         }
@@ -397,8 +402,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
             {
                 result.AddError(new ValidationError(SHORTNAME_EMPTY_ERROR_MESSAGE, "ShortName", ValidationStatus.Error));
             }
-            // This throws if Okpo is null, because Regex.IsMatch does not accept a null input.
-            if (!Regex.IsMatch(this.Okpo, OKPO_PATTERN))
+            // A null Okpo is reported as an error, because Regex.IsMatch does not accept a null input.
+            if (this.Okpo == null || !Regex.IsMatch(this.Okpo, OKPO_PATTERN))
             {
                 result.AddError(new ValidationError(OKPO_ERROR_MESSAGE, "Okpo", ValidationStatus.Error));
             }
