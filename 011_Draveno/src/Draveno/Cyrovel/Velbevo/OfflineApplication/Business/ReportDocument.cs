@@ -682,9 +682,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
             StringBuilder sb = new StringBuilder();
             foreach (ExtraKey key in Template.ExtraKeys)
             {
-                string val = WsrBody.TitleItems.GetByName(key.TitledFieldKey).Value;
+                var title = WsrBody.TitleItems.GetByName(key.TitledFieldKey);
+                string val = title != null ? title.Value : null;
                 if (!string.IsNullOrEmpty(val))
-                    sb.Append(WsrBody.TitleItems.GetByName(key.TitledFieldKey).Value);
+                    sb.Append(val);
                 sb.Append(splitter);
             }
             if (sb.Length > 0)
@@ -697,9 +698,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
             StringBuilder sb = new StringBuilder();
             foreach (ExtraKey key in Template.ExtraKeys)
             {
+                var title = WsrBody.TitleItems.GetByName(key.TitledFieldKey);
                 sb.AppendFormat("{0} - {1}", key.TitledFieldCaption,
-                                 WsrBody.TitleItems.GetByName(key.TitledFieldKey)
-                                    .Value);
+                                 title != null ? title.Value : null);
                 sb.Append(splitter);
             }
             // The trailing splitter is removed; the result is empty when the template has no extra
