@@ -325,6 +325,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
         {
             // Body must hold the zipped XML, since InitializeFormAndSelf reads through _body.
             Body = templateBytes;
+            _body = WsrBody;
             InitializeFormAndSelf();
         }
 
@@ -359,8 +360,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
 
         private void InitializeFormAndSelf()
         {
-            // The byte constructor leaves _body null, so this line throws on that path unless
-            // _body was set earlier.
+            // The byte constructor fills _body from Body before this runs, so _body is set on
+            // both constructor paths.
             Version = _body.Version;
             Code = _body.Code;
             Name = _body.Name;
