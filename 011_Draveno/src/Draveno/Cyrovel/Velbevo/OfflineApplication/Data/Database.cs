@@ -250,10 +250,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Data
 
 				int latestVersion = curVersion;
 
-				// Resource names arrive in no guaranteed order, so scripts run in the order they
-				// are listed, not by number, and the result is the version of the last script run,
-				// not the largest one. Resource names whose suffix is not a number are skipped.
-				foreach (var name in names)
+				// Resource names arrive in no guaranteed order, so they are sorted by version number
+				// and scripts run from lowest to highest; the result is the largest version run.
+				// Resource names whose suffix is not a number are skipped.
+				foreach (var name in names.OrderBy(n => getToVersionNumber(n)))
 				{
 					if (name.StartsWith(TO_VERSION_SQL_FILE_PREFIX))
 					{
@@ -277,6 +277,17 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Data
 				returnVersion = latestVersion;
 			}
 			return returnVersion;
+		}
+
+		private static int getToVersionNumber(string name)
+		{
+			int fileVersion;
+			if (name.StartsWith(TO_VERSION_SQL_FILE_PREFIX) && int.TryParse(Path.GetFileNameWithoutExtension(
+					name.Replace(TO_VERSION_SQL_FILE_PREFIX, string.Empty)), out fileVersion))
+			{
+				return fileVersion;
+			}
+			return 0;
 		}
 
 		/// <summary>
