@@ -121,7 +121,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
 					res = new DateTime(date.Year, 1, 1);
 					// Decades are counted as ten-day blocks from 1 January using integer division.
 					// Example: day 25 moves 20 days on, to 21 January.
-					res = res.AddDays((date.DayOfYear / 10) * 10);
+					res = res.AddDays(((date.DayOfYear - 1) / 10) * 10);
 					break;
 				case WsrtPeriodType.ptWeek: // week
 					// Weeks start on Sunday, because DayOfWeek counts Sunday as 0.
@@ -153,11 +153,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
 					part = date.Month;
 					break;
 				case WsrtPeriodType.ptDecade: // decade
-					// Example: day of year 9 gives part 1, and day 10 gives part 2.
-					part = (date.DayOfYear / 10) + 1;
+					// Example: day of year 10 gives part 1, and day 11 gives part 2.
+					part = ((date.DayOfYear - 1) / 10) + 1;
 					break;
 				case WsrtPeriodType.ptWeek: // week
-					part = (date.DayOfYear / 7) + 1;
+					part = ((date.DayOfYear - 1) / 7) + 1;
 					break;
 			}
 
