@@ -67,6 +67,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
             source.ItemAdded   += Source_ItemAdded;
             source.ItemChanged += Source_ItemChanged;
             source.ItemRemoved += Source_ItemRemoved;
+
+            if (_rules != null)
+                SignRules();
         }
 
         #endregion // Конструктор
@@ -84,8 +87,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
                 // change in a replaced rule no longer triggers Update.
                 UnsignRules();
                 _rules = value;
-                // The constructor never calls SignRules, so rule Changed events are only followed
-                // after this setter has been used once.
+                // The new rules are followed from here on, as the constructor's rules were.
                 SignRules();
                 Update();
             }
