@@ -17,9 +17,15 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
 
         public void AddDocumentCollection(IDocumentCollection<TItem> collection)
         {
-            // This only records the collection. No ItemAdded or ItemRemoved handlers are attached
-            // here, and the items it already holds are not copied into _items.
+            // Records the collection, attaches its ItemAdded and ItemRemoved handlers and copies
+            // the items it already holds into _items.
             _collections.Add(collection);
+            collection.ItemAdded += Collection_ItemAdded;
+            collection.ItemRemoved += Collection_ItemRemoved;
+            foreach (TItem item in collection)
+            {
+                Collection_ItemAdded(collection, new CollectionChangeEventArgs<TItem>(item));
+            }
         }
 
         public void AddDocumentContainer(IDocumentObjectContainer<TItem> container)
