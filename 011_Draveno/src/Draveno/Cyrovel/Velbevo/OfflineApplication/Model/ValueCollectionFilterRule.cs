@@ -19,10 +19,15 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
 		protected override bool ValidateValue(TValue value)
 		{
 			// A null value passes only when the rule was built with a null collection. When the
-			// collection is null and the value is not, the foreach throws.
+			// collection is null and the value is not, the value does not pass.
 			if (value == null)
 			{
 				return _values == null;
+			}
+
+			if (_values == null)
+			{
+				return false;
 			}
 
 			foreach (var val in _values)
