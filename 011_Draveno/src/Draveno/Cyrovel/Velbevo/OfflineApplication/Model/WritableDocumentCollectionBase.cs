@@ -133,9 +133,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
         {
             AssertInitialized();
 
-            // The enumerator walks the live sorted list outside the lock, so an Add or Remove
-            // during iteration makes it throw.
-            return _items.Values.GetEnumerator();
+            // The enumerator walks a copy taken under the lock, so an Add or Remove
+            // during iteration does not affect it.
+            lock (_items)
+            {
+                return new List<TItem>(_items.Values).GetEnumerator();
+            }
         }
 
         #endregion
@@ -147,9 +150,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
         /// </summary>
         IEnumerator IEnumerable.GetEnumerator()
         {
-            AssertInitialized();
-
-            return _items.Values.GetEnumerator();
+            return GetEnumerator();
         }
 
         #endregion
@@ -188,15 +189,19 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
                 // initialization check and can fill the list.
                 _isInitializing = true;
 
-                // Вызов события инициализации
-                if (Initialize != null)
+                try
                 {
-                    Initialize(this, EventArgs.Empty);
+                    // Вызов события инициализации
+                    if (Initialize != null)
+                    {
+                        Initialize(this, EventArgs.Empty);
+                    }
                 }
-
-                // If the handler throws, both flags stay false only for _isInitialized;
-                // _isInitializing remains true and every later read throws.
-                _isInitializing = false;
+                finally
+                {
+                    // If the handler throws, _isInitialized stays false and a later read retries.
+                    _isInitializing = false;
+                }
 
                 _isInitialized = true;
             }
