@@ -83,13 +83,17 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
         public IEnumerator<TItem> GetEnumerator()
         {
             AssertInitialized();
-            return _items.Values.GetEnumerator();
+            // The enumerator walks a copy taken under the lock, so an Add or Remove during
+            // iteration does not affect it.
+            lock (_items)
+            {
+                return new List<TItem>(_items.Values).GetEnumerator();
+            }
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            AssertInitialized();
-            return _items.Values.GetEnumerator();
+            return GetEnumerator();
         }
 
         /// <summary> Проверить инициализацию. </summary>
@@ -104,9 +108,16 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
                 // Any read from inside an Initialize handler throws instead of recursing.
                 if (_isInitializing) throw new SystemException("Повторный вызов инициализации");
                 _isInitializing = true;
-                var initHandler = Initialize;
-                if (initHandler != null) initHandler(this, EventArgs.Empty);
-                _isInitializing = false;
+                try
+                {
+                    var initHandler = Initialize;
+                    if (initHandler != null) initHandler(this, EventArgs.Empty);
+                }
+                finally
+                {
+                    // If the handler throws, _isInitialized stays false and a later read retries.
+                    _isInitializing = false;
+                }
                 // Marked initialized even with no handler attached, leaving the collection empty.
                 _isInitialized = true;
             }
