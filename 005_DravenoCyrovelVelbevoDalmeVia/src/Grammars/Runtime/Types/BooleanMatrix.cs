@@ -88,9 +88,10 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types
                 //delete the rows if they are associated with whole row ("Г21" instead of "Г21.ЯВО") 
                 //it is important to delete them in the first place (problems with specific filters)
                 var rowList = new List<string[]>();
-                // Keeps single-element rows and any row with a non-empty element among positions 1
-                // to 3. A row whose present elements in that range are all empty refers to the
-                // whole row and is dropped.
+                // Keeps rows of up to three elements and any longer row with a non-empty element
+                // among positions 1 to 3. A row of four or more elements whose positions 1 to 3
+                // are all empty refers to the whole row and is dropped, as in DoOperation and
+                // DoCompare.
                 foreach (var row in newRows)
                     if (row.Length == 1 || (row[1] != String.Empty || row.Length <= 2 || row[2] != String.Empty
                                                 || row.Length <= 3 || row[3] != String.Empty))
