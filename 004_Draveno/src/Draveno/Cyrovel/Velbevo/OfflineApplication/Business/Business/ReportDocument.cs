@@ -861,8 +861,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
             {
                 // An empty value still gets a splitter, so positions stay aligned: values a,
                 // empty, c with ";" give "a;;c".
-                if(!string.IsNullOrEmpty(WsrBody.TitleItems.GetByName(extraKey.TitledFieldKey).Value))
-                res.Append(WsrBody.TitleItems.GetByName(extraKey.TitledFieldKey).Value);
+                var title = WsrBody.TitleItems.GetByName(extraKey.TitledFieldKey);
+                string val = title != null ? title.Value : null;
+                if(!string.IsNullOrEmpty(val))
+                res.Append(val);
                 res.Append(splitter);
             }
             // Removes the trailing splitter; a null splitter appends nothing and is skipped here.
@@ -876,9 +878,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
             var res = new StringBuilder();
             foreach (var extraKey in this.Template.ExtraKeys)
             {
-                // GetByName is assumed to find every extra key field here, unlike
-                // RefreshExtraKeysValues which checks for null.
-                res.AppendFormat("{0} - {1}", extraKey.TitledFieldCaption, WsrBody.TitleItems.GetByName(extraKey.TitledFieldKey).Value);
+                // A key whose field is missing from the title shows an empty value, as
+                // RefreshExtraKeysValues skips it.
+                var title = WsrBody.TitleItems.GetByName(extraKey.TitledFieldKey);
+                res.AppendFormat("{0} - {1}", extraKey.TitledFieldCaption, title != null ? title.Value : null);
                 res.Append(splitter);
             }
             // With no extra keys nothing is trimmed and an empty string is returned.
