@@ -133,12 +133,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
                     result = date.Month;
                     break;
                 case WsrtPeriodType.Decadely:
-                    // Example: day of year 25 gives part 25 / 10 + 1 = 3.
-                    result = date.DayOfYear / 10 + 1;
+                    // Example: day of year 25 gives part (25 - 1) / 10 + 1 = 3.
+                    result = (date.DayOfYear - 1) / 10 + 1;
                     break;
                 case WsrtPeriodType.Weekly:
-                    // Example: day of year 15 gives part 15 / 7 + 1 = 3.
-                    result = date.DayOfYear / 7 + 1;
+                    // Example: day of year 15 gives part (15 - 1) / 7 + 1 = 3.
+                    result = (date.DayOfYear - 1) / 7 + 1;
                     break;
             }
             return result;
