@@ -163,8 +163,8 @@ namespace OfflineApplication.Business.Data
                 string[] resourceNames = Assembly.GetExecutingAssembly().GetManifestResourceNames();
                 Array.Sort(resourceNames);
                 // With startNotIncludedVersion 5 and scripts ToVersion1..8, only ToVersion6, 7 and
-                // 8 run.
-                foreach (var fr in resourceNames.Where(e => e.StartsWith(TO_VERSION_SQL_FILE_PREFIX)))
+                // 8 run, in numeric version order.
+                foreach (var fr in resourceNames.Where(e => e.StartsWith(TO_VERSION_SQL_FILE_PREFIX)).OrderBy(GetScriptVersion))
                 {
                     int toVersion;
                     if (int.TryParse(Path.GetFileNameWithoutExtension(fr.Replace(TO_VERSION_SQL_FILE_PREFIX, "")), out toVersion) &&
@@ -177,6 +177,12 @@ namespace OfflineApplication.Business.Data
             }
             // AlwaysRun scripts run even when no version script was applied.
             ExecuteAlwaysRunDbScripts(connectionString);
+        }
+
+        private static int GetScriptVersion(string resourceName)
+        {
+            int version;
+            return int.TryParse(Path.GetFileNameWithoutExtension(resourceName.Replace(TO_VERSION_SQL_FILE_PREFIX, "")), out version) ? version : int.MaxValue;
         }
     }
 }
