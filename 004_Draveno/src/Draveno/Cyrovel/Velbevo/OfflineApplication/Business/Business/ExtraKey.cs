@@ -53,8 +53,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
 
         public override int GetHashCode()
         {
-            // Throws NullReferenceException when TitledFieldKey is null.
-            return TitledFieldKey.GetHashCode();
+            // A null TitledFieldKey hashes to zero, consistent with Equals.
+            return TitledFieldKey == null ? 0 : TitledFieldKey.GetHashCode();
         }
 
     }
