@@ -15,8 +15,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
         protected override bool ValidateValue(TValue value)
         {
             // A null value matches only when no list was given; a null list with a non-null value
-            // throws on enumeration.
+            // does not match.
             if (value == null) return _values == null;
+            if (_values == null) return false;
             foreach (TValue v in _values)
             {
                 // Equality uses Equals, not CompareTo, on the list items.
