@@ -921,18 +921,22 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
 
             foreach (AdditionalInfoField addFi in addInfoFieldsCache)
             {
+                List<string> multipleValues = new List<string>();
                 foreach (WsrTitleItem wsrTitleItem in reportDocument.WsrBody.TitleItems)
                 {
                     // Every title item whose name equals a field code is applied. A later item
-                    // with the same name overwrites an earlier one.
+                    // with the same name overwrites an earlier one of a single field; the values
+                    // of a multiple field are collected and set together.
                     if (addFi.Code == wsrTitleItem.Name)
                     {
                         if (!addFi.Multiple)
                             this[addFi] = ((WsrValueContainer)wsrTitleItem).Value;
                         else
-                            SetMultipleFieldValues(addFi, new List<string>{((WsrValueContainer)wsrTitleItem).Value});
+                            multipleValues.Add(((WsrValueContainer)wsrTitleItem).Value);
                     }
                 }
+                if (multipleValues.Count > 0)
+                    SetMultipleFieldValues(addFi, multipleValues);
             }
         }
 
