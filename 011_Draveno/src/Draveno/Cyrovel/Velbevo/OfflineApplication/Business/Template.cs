@@ -66,7 +66,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
         {
             // A positive Id wins; otherwise the template is looked up by code and version.
             if (templateId.Id > 0)
-                return GetById(templateId.Id);
+                return Database.Instance.Session.Get<Template>(templateId.Id);
             else
                 return GetByTemplateCodeAndVersion(templateId.Code, templateId.Version);
         }
@@ -79,7 +79,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
         public static Template GetByTemplateCode(WsrtTemplateId templateId)
         {
             if (templateId.Id > 0)
-                return GetById(templateId.Id);
+                return Database.Instance.Session.Get<Template>(templateId.Id);
 
             // No ordering is given, so which template comes back first when several share the code
             // depends on the database.
