@@ -378,8 +378,8 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
 			var newRows = new List<string[]>();
 			for (var i = 0; i < rowsCount; i++)
 			{
-				// Reads Rows[i][1] directly, so every row here needs at least two key parts.
-				if (Rows[i][0] != prevRow1 || Rows[i][1] != prevRow2)
+				// A row with one key part gets an empty second key, here and further down.
+				if (Rows[i][0] != prevRow1 || (Rows[i].Length > 1 ? Rows[i][1] : string.Empty) != prevRow2)
 				{
 					prevRow1 = Rows[i][0];
 					prevRow2 = Rows[i].Length > 1 ? Rows[i][1] : string.Empty;
@@ -409,7 +409,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
 				resIdx = 0;
 				for (var j = 0; j < rowsCount; j++)
 				{
-					if (Rows[j][0] != prevRow1 || Rows[j][1] != prevRow2)
+					if (Rows[j][0] != prevRow1 || (Rows[j].Length > 1 ? Rows[j][1] : string.Empty) != prevRow2)
 					{
 						// An empty first key part is read as "no group yet", so such a row never
 						// flushes a group.
