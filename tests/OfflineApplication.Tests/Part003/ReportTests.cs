@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using Draveno.Cyrovel.Velbevo.Reports;
 using Draveno.Cyrovel.Velbevo.Reports.Templates;
 using Draveno.Cyrovel.Velbevo.Reports.Validation.Reports;
@@ -114,6 +116,25 @@ namespace OfflineApplication.Tests.Part003
             var sum = Filled(2, "990", "600").Validate().Errors.Single();
             Assert.Equal("3", sum.SourceName);
             Assert.Equal(600, sum.Left);
+
+            // a range whose upper bound is no row code takes every row up to it
+            var wide = new WsrReport(2024, 2, WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes(Samples.TemplateXml.Replace("{[1][2-9][3]}", "{[1][1-9][3]}"))));
+            Set(wide, "[1][1][3]", "400");
+            Set(wide, "[1][2][3]", "200");
+            Assert.Equal(600, wide.Validate().Errors.Single(e => e.SourceName == "3").Left);
+        }
+
+        [Fact]
+        public void ReportInWindows1251WithForbiddenCharacterAndKeysListedWithSpacesIsRead()
+        {
+            var xml = Regex.Replace(Encoding.UTF8.GetString(Filled(2, "150.5", "40").GetXmlBytes(false, false)).TrimStart('\uFEFF'),
+                "encoding=\"[^\"]+\"", "encoding=\"windows-1251\"").Replace("ООО Ромашка", "ООО Ромашка\u0001");
+            var loaded = WsrReport.LoadFromBytes(Encoding.GetEncoding(1251).GetBytes(xml), _template, true);
+            Assert.Equal("ООО Ромашка", loaded.GetTitleValue("name"));
+
+            var spaced = new WsrReport(2024, 2, WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes(Samples.TemplateXml.Replace("grv=\"2\"", "grv=\" 2\""))));
+            Set(spaced, "[2][1][2][][0]", "01");
+            Assert.Equal("01", Get(spaced, "[2][1][2][][0]"));
         }
 
         [Fact]

@@ -30,6 +30,8 @@ namespace OfflineApplication.Tests.Part003
             Assert.Contains("{\"code\":\"1\",\"type\":\"B\"", template.GetTemplateHash());
             Assert.Contains("{\"code\":\"1\",\"type\":\"M\"", template.GetTemplateHash());
             Assert.Null(template.GetControlsDiffDescriptionOrNull(again));
+            // a report file names its form by code and OKUD
+            Assert.Equal("0601001", new WsrtTemplateId(Encoding.UTF8.GetBytes("<report code=\"600001\" OKUD=\"601001\"/>")).Okud);
         }
 
         [Fact]

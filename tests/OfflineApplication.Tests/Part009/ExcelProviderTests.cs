@@ -32,7 +32,7 @@ namespace OfflineApplication.Tests.Part009
             cells[3, 1].SetStyle(number);
             cells[3, 3].PutValue("hide(@skip)");
             cells[4, 3].PutValue("</item>");
-            cells[5, 0].PutValue("Итого: [count(item)]");
+            cells[5, 0].PutValue("Итого: [count(item)], скрыто [count(item[@skip])]");
             cells[6, 3].PutValue("</list>");
             template.Worksheets.Add();
             return template;
@@ -65,7 +65,7 @@ namespace OfflineApplication.Tests.Part009
             Assert.Equal("b", sheet.GetRow(2).GetCell(0).StringCellValue);
             Assert.Equal("007", sheet.GetRow(2).GetCell(1).StringCellValue);
             // The item with @skip is hidden; the count still sees all three items.
-            Assert.Equal("Итого: 3", sheet.GetRow(3).GetCell(0).StringCellValue);
+            Assert.Equal("Итого: 3, скрыто 1", sheet.GetRow(3).GetCell(0).StringCellValue);
             Assert.Null(sheet.GetRow(4));
             Assert.True(sheet.GetColumnWidth(1) > 0);
         }

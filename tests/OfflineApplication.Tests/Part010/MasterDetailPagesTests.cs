@@ -206,6 +206,15 @@ namespace OfflineApplication.Tests.Part010
                 Assert.False(button("ReportDocumentMarkAsObsolete").Enabled);
                 Assert.True(button("ReportDocumentReturnToWork").Enabled);
 
+                // An identifying field given to the second form after its report was stored is listed empty for that report.
+                using (OfflineDbSessionContext context = Database.Instance.CreateContext())
+                {
+                    Template second = context.Session.Get<Template>(templates[1].Id);
+                    second.AddExtraField("okved", "ОКВЭД", 0);
+                    second.Save(context.Session);
+                    context.SaveChanges();
+                }
+
                 // Both twins of the action open the reports page filtered by the selected template's form.
                 foreach (var action in new MasterDetailActionBase[]
                          {
@@ -221,6 +230,7 @@ namespace OfflineApplication.Tests.Part010
                     Assert.Equal(templates[1].Okud, page.Filter.GetFilterRestrictions()["FormOkud"]);
                     Assert.Equal(1, grid.Rows.Count);
                     Assert.Equal("ООО Вторая", grid.Rows[0].Cells["Organization"].Value);
+                    Assert.Equal("ОКВЭД - ", grid.Rows[0].Cells["ExtraKeys"].Value);
                 }
             }
             finally
