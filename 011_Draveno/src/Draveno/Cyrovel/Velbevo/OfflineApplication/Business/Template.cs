@@ -66,7 +66,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
         {
             // A positive Id wins; otherwise the template is looked up by code and version.
             if (templateId.Id > 0)
-                return GetById(templateId.Id);
+                return Database.Instance.Session.Get<Template>(templateId.Id);
             else
                 return GetByTemplateCodeAndVersion(templateId.Code, templateId.Version);
         }
@@ -79,7 +79,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
         public static Template GetByTemplateCode(WsrtTemplateId templateId)
         {
             if (templateId.Id > 0)
-                return GetById(templateId.Id);
+                return Database.Instance.Session.Get<Template>(templateId.Id);
 
             // No ordering is given, so which template comes back first when several share the code
             // depends on the database.
@@ -325,6 +325,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
         {
             // Body must hold the zipped XML, since InitializeFormAndSelf reads through _body.
             Body = templateBytes;
+            _body = WsrBody;
             InitializeFormAndSelf();
         }
 
@@ -359,8 +360,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
 
         private void InitializeFormAndSelf()
         {
-            // The byte constructor leaves _body null, so this line throws on that path unless
-            // _body was set earlier.
+            // The byte constructor fills _body from Body before this runs, so _body is set on
+            // both constructor paths.
             Version = _body.Version;
             Code = _body.Code;
             Name = _body.Name;
