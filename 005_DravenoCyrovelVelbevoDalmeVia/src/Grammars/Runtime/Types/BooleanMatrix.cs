@@ -90,8 +90,8 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types
                 var rowList = new List<string[]>();
                 // Keeps rows of up to three elements and any longer row with a non-empty element
                 // among positions 1 to 3. A row of four or more elements whose positions 1 to 3
-                // are all empty refers to the whole row and is dropped, as in DoOperation and
-                // DoCompare.
+                // are all empty refers to the whole row and is dropped, as in Matrix's DoOperation
+                // and DoCompare.
                 foreach (var row in newRows)
                     if (row.Length == 1 || (row[1] != String.Empty || row.Length <= 2 || row[2] != String.Empty
                                                 || row.Length <= 3 || row[3] != String.Empty))
