@@ -125,7 +125,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports
             }
             catch (XmlException)
             {
-                // NOTE #33650 Не каждый ЭВФ можно корректно сконвертировать в xml с кодировкой windows-1251
+                // NOTE Не каждый ЭВФ можно корректно сконвертировать в xml с кодировкой windows-1251
                 // удаляем их
                 bytes = IllegalSymbolCleaner.ClearIllegalSymbolFromBytes(bytes);
                 using (Stream stream = new MemoryStream(bytes))
@@ -163,7 +163,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports
             }
             catch (XmlException)
             {
-                // NOTE #33650 Не каждый ЭВФ можно корректно сконвертировать в xml с кодировкой windows-1251
+                // NOTE Не каждый ЭВФ можно корректно сконвертировать в xml с кодировкой windows-1251
                 // удаляем их
                 bytes = IllegalSymbolCleaner.ClearIllegalSymbolFromBytes(bytes);
                 using (Stream stream = new MemoryStream(bytes))
@@ -744,8 +744,9 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                     {
                         // A format version is written when the report has one or when a template
                         // is present. It is taken from the report first, then from the template.
-                        // The "1.3" fallback can only be reached if both of those are missing.
-                        writer.WriteAttributeString(_formatVersionAttrib, !String.IsNullOrEmpty(FormatVersion) ? FormatVersion : Template != null ? Template.FormatVersion : "1.3");
+                        // The DefaultFormatVersion fallback can only be reached if both of those
+                        // are missing.
+                        writer.WriteAttributeString(_formatVersionAttrib, !String.IsNullOrEmpty(FormatVersion) ? FormatVersion : Template != null ? Template.FormatVersion : WsrtTemplate.DefaultFormatVersion);
                     }
                     _titleItems.SaveToXml(writer);
                     if (!onlyTitle)
@@ -1029,10 +1030,10 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                         }
                         // Only cells whose code is among the template row's input columns for this
                         // report are validated. All other cells are passed over.
-                        Dictionary<string, string> colresults = row.TemplateRow.GetInputColumnsCodes(this).ToDictionary(a=>a, a=>a);
+                        Dictionary<string, string> inputColumnCodes = row.TemplateRow.GetInputColumnsCodes(this).ToDictionary(a=>a, a=>a);
                         foreach (var col in row.Cols)
                         {
-                            if (colresults.ContainsKey(col.Code))
+                            if (inputColumnCodes.ContainsKey(col.Code))
                             {
                                 if ((col.TemplateCell == null) || (col.TemplateCell.InputType != WsrtInputType.ReadOnly))
                                 {
@@ -1380,23 +1381,23 @@ namespace Draveno.Cyrovel.Velbevo.Reports
             {
                 if (_template != null)
                 {
-                    var possibleOptions = _template.Dictionaries.GetPeriodDictionary();
+                    var periodDictionary = _template.Dictionaries.GetPeriodDictionary();
 
-                    if (possibleOptions != null)
+                    if (periodDictionary != null)
                     {
                         switch (PeriodType)
                         {
                             case WsrtPeriodType.Annual:
-                                if (possibleOptions.Terms.Count == 1)
+                                if (periodDictionary.Terms.Count == 1)
                                 {
-                                    return Convert.ToInt32(possibleOptions.Terms[0].Id.ToString());
+                                    return Convert.ToInt32(periodDictionary.Terms[0].Id.ToString());
                                 }
                                 break;
                             case WsrtPeriodType.Biannual:
-                                if (possibleOptions.Terms.Count == 2)
+                                if (periodDictionary.Terms.Count == 2)
                                 {
-                                    int min = Convert.ToInt32(possibleOptions.Terms[0].Id.ToString());
-                                    int max = Convert.ToInt32(possibleOptions.Terms[1].Id.ToString());
+                                    int min = Convert.ToInt32(periodDictionary.Terms[0].Id.ToString());
+                                    int max = Convert.ToInt32(periodDictionary.Terms[1].Id.ToString());
                                     if (min > max)
                                     {
                                         int tmp = max;
@@ -1414,10 +1415,13 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                                 break;
                             case WsrtPeriodType.Quarterly:
                                 bool needRecode = false;
-                                foreach (var term in possibleOptions.Terms)
+                                foreach (var term in periodDictionary.Terms)
                                 {
-                                    // Term ids outside the plain quarter numbers 1 to 4 trigger
-                                    // recoding. With exactly 4 terms, the quarter selects a term
+                                    // Every term triggers recoding. Ids above 4, including 0401 to
+                                    // 0404, are caught by the first test, and since WsrtTermId
+                                    // stores "1" as 11 and "0400" as 10400, ids 1 to 4 compare at
+                                    // or below "0400". So any non-empty dictionary sets
+                                    // needRecode. With exactly 4 terms, the quarter selects a term
                                     // by position. Otherwise the result is quarter×3, so quarter 2
                                     // gives 6.
                                     if (Convert.ToInt32(term.Id.ToString()) > 4 || term.Id.CompareTo(new WsrtTermId("0400")) <= 0 || term.Id.CompareTo(new WsrtTermId("0405")) >= 0)
@@ -1428,11 +1432,11 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                                 }
                                 if (needRecode)
                                 {
-                                    if (possibleOptions.Terms.Count == 4)
+                                    if (periodDictionary.Terms.Count == 4)
                                     {
                                         int recodeIndex = (Period % 100) - 1;
                                         if (recodeIndex >= 0 && recodeIndex < 4)
-                                            return Convert.ToInt32(possibleOptions.Terms[Period % 100 - 1].Id.ToString());
+                                            return Convert.ToInt32(periodDictionary.Terms[Period % 100 - 1].Id.ToString());
                                     }
                                     else
                                         return ((Period % 100) * 3);
@@ -1613,10 +1617,8 @@ namespace Draveno.Cyrovel.Velbevo.Reports
             }
 
             bool withoutRows = false;
-            // The casts require the ValueList arguments to actually be List<string>. If they are
-            // not, an InvalidCastException is thrown.
-            WsrtSectionColumn[] cols = GetSectionColumns(section, (List<string>) columns);
-            WsrSectionRow[] rws = GetSectionRows(section, (List<string>)rows, specifics, otherReportRows, out withoutRows);
+            WsrtSectionColumn[] cols = GetSectionColumns(section, columns);
+            WsrSectionRow[] rws = GetSectionRows(section, rows, specifics, otherReportRows, out withoutRows);
             var codesList = new List<string[]>();
             bool specificsIncluded = false;
             int maxSpecificsCount = 0;
@@ -1632,7 +1634,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                 }
                 codesList.Add(sc);
             }
-            // По условию #8971 не проводим условия если у нас множественная строка в таблице. 
+            // Не проводим условия если у нас множественная строка в таблице. 
             // В предыдущей версии проводили такие условия, однако построение так не работает, потмоу что 
             // в случае условия исчезали строки, соответственно кубик структурно не соответсвовал данным.
             bool isSpecificFilter = false;
@@ -1667,11 +1669,11 @@ namespace Draveno.Cyrovel.Velbevo.Reports
             if (conditionalRows != null && conditionalRows.Count > 0 && isSpecificFilter && specificsIncluded)
             {
                 // Удаляем из условия коды строк, если строк с такими номерами нет в запросе. То есть нет пересечения интересующих строк с загруженными данными
-                var i = new List<string>();
+                var conditionRowCodes = new List<string>();
                 for (int j = 0; j < conditionalRows.Count; j++)
                 {
-                    int temp = 0;
-                    if (Int32.TryParse(conditionalRows[j][0], out temp))
+                    int rowCode = 0;
+                    if (Int32.TryParse(conditionalRows[j][0], out rowCode))
                     {
                         bool add = true;
                         if (conditionalRows[j].Length == 1)
@@ -1679,7 +1681,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                             add = false;
                             foreach (var templateSection in Sections)
                             {
-                                var row = templateSection.TemplateSection.Rows.GetByCode(temp);
+                                var row = templateSection.TemplateSection.Rows.GetByCode(rowCode);
                                 if (row != null)
                                 {
                                     if (row.RowType != WsrtSectionRowType.MultipleInput)
@@ -1693,9 +1695,9 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                         }
                         if (add)
                         {
-                            if (!i.Contains(conditionalRows[j][0]))
+                            if (!conditionRowCodes.Contains(conditionalRows[j][0]))
                             {
-                                i.Add(conditionalRows[j][0]);
+                                conditionRowCodes.Add(conditionalRows[j][0]);
                             }
                         }
                     }
@@ -1712,12 +1714,12 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                 // The condition rows are remapped to the codes that were loaded only when both
                 // sets have the same number of distinct row codes. Index j of one set is mapped to
                 // index j of the other.
-                if (i.Count == normalrows.Count)
+                if (conditionRowCodes.Count == normalrows.Count)
                 {
                     // если количество строк в условиях совпадает с количеством строк в загруженных данных, то есть смысл выяснить, есть ли необходимое пересечение
                     for (int j = 0; j < conditionalRows.Count; j++)
                     {
-                        conditionalRows[j][0] = normalrows[i.IndexOf(conditionalRows[j][0])];
+                        conditionalRows[j][0] = normalrows[conditionRowCodes.IndexOf(conditionalRows[j][0])];
                     }
                     var specifiercompare = new SpecificComparer
                     {
@@ -1762,10 +1764,10 @@ namespace Draveno.Cyrovel.Velbevo.Reports
             int numRow = 0;
             for(int codeNum = 0; codeNum < codesList.Count; codeNum++)
             {
-                WsrSectionRow ro = numRow >= rws.Length ? null : rws[numRow];
+                WsrSectionRow dataRow = numRow >= rws.Length ? null : rws[numRow];
                 // codesList and rws are walked in parallel. A code with no matching next data row
                 // is a placeholder that gets all-null cells, and rws advances only on a match.
-                bool isTemplateRow = ro == null || string.Join(",", codesList[codeNum]) != ro.FullCode;
+                bool isTemplateRow = dataRow == null || string.Join(",", codesList[codeNum]) != dataRow.FullCode;
                 for (int i = 0; i < cols.Length; i++)
                 {
                     if (isTemplateRow) // строк нет в данных, создаём их принудительно
@@ -1777,8 +1779,8 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                         double outValue;
                         // Cells that are missing, empty or not parseable under invariant culture
                         // become null instead of zero.
-                        string rov = current ? ro.Cols.GetByCode(cols[i].Code).Value : null;
-                        if (!string.IsNullOrEmpty(rov) && Double.TryParse(rov, NumberStyles.Any, CultureInfo.InvariantCulture, out outValue))
+                        string cellValue = current ? dataRow.Cols.GetByCode(cols[i].Code).Value : null;
+                        if (!string.IsNullOrEmpty(cellValue) && Double.TryParse(cellValue, NumberStyles.Any, CultureInfo.InvariantCulture, out outValue))
                         {
                             result[codeNum, i] = outValue;
                         }

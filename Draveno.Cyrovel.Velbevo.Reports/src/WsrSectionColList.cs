@@ -23,7 +23,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports
 		/// <summary>
 		/// Регулярное выражение для поиска XML-специфик при загрузки отчёта-ЭВФ из XML потока
 		/// </summary>
-		internal static readonly Regex XmlSpecificAttributeRegex = new Regex("^" + WsrSectionCol._XML_SPECIFIC_PREFIX + @"(?<number>[1-3])$", RegexOptions.Compiled);
+		internal static readonly Regex XmlSpecificAttributeRegex = new Regex(_XML_SPECIFIC_ATTRIBUTE_REGEX, RegexOptions.Compiled);
 		#endregion
 
 		#region Локальные данные
@@ -193,15 +193,15 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                         Match m = XmlSpecificAttributeRegex.Match(reader.Name);
                         if (m.Success)
                         {
-                            int col = int.Parse(m.Groups["number"].Value);
+                            int specificNumber = int.Parse(m.Groups["number"].Value);
                             // A repeated specific number is an error, not an overwrite.
-                            if (specCols.ContainsKey(col))
+                            if (specCols.ContainsKey(specificNumber))
                             {
-                                throw new ArgumentException(string.Format("В строке {0} раздела {1} дублируется колонка специфика {2}", _ownerRow.Code, this._ownerRow.OwnerSection.Code, col));
+                                throw new ArgumentException(string.Format("В строке {0} раздела {1} дублируется колонка специфика {2}", _ownerRow.Code, this._ownerRow.OwnerSection.Code, specificNumber));
                             }
                             else
                             {
-                                WsrSectionCol wsrCol = new WsrSectionCol(ownerRow, col, reader.Value);
+                                WsrSectionCol wsrCol = new WsrSectionCol(ownerRow, specificNumber, reader.Value);
                                 specCols.Add(wsrCol.SpecificIndex, wsrCol);
                             }
                         }

@@ -596,7 +596,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports {
 
         private static void WriteSpecificValue(XmlWriter writer, bool writeSpecificNames, int specificIndex, string value, string specificValue) {
             // @s1,@s2,...
-            writer.WriteAttributeString(string.Format("s{0}", specificIndex), value);
+            writer.WriteAttributeString(string.Format("{0}{1}", WsrSectionCol._XML_SPECIFIC_PREFIX, specificIndex), value);
 
             // @n1,@n2,...
             if (writeSpecificNames && !string.IsNullOrEmpty(specificValue))

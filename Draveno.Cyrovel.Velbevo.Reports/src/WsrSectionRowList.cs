@@ -95,9 +95,9 @@ namespace Draveno.Cyrovel.Velbevo.Reports {
             // When the last multiline row with a code is removed, a fresh template row takes its
             // place, so a multiline code always keeps at least one row.
             if (sectionRow.IsMultiline && _ownerSection.TemplateSection != null && !ContainsCode(sectionRow.Code)) {
-                var style = _ownerSection.TemplateSection.Rows.GetByCode(sectionRow.Code);
-                if (style != null)
-                    AddRow(style);
+                var templateRow = _ownerSection.TemplateSection.Rows.GetByCode(sectionRow.Code);
+                if (templateRow != null)
+                    AddRow(templateRow);
             }
 
         }

@@ -135,7 +135,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
             // columns, whose widths are already subtracted. The result is floored at 150, and
             // later auto-sized columns are capped at 350.
             int preferredColumnWidth = (int)((FpSpread.Width * (1 - NAME_COLUMN_WIDTH_RATIO - HEADER_COLUMN_WIDTH_RATIO * (_rowHeaderColumnCount - 2)) - CODE_COLUMN_WIDTH - FpSpread.VerticalScrollBar.Width - RowHeader.Columns[0].Width - 5d) / (ColumnCount - _rowHeaderColumnCount));
-            preferredColumnWidth = Math.Max(preferredColumnWidth, 150);
+            preferredColumnWidth = Math.Max(preferredColumnWidth, MIN_COLUMN_WIDTH);
             for (int i = 0; i < ColumnCount; i++)
             {
                 var sectionSetting = TemplateSettings.GetSectionSetting(Columns[i], Section);
@@ -166,9 +166,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
                             Columns[i].Width = preferredColumnWidth;
                         }
 
-                        if (Columns[i].Width > 350)
+                        if (Columns[i].Width > MAX_COLUMN_WIDTH)
                         {
-                            Columns[i].Width = 350;
+                            Columns[i].Width = MAX_COLUMN_WIDTH;
                         }
                     }
                 }
@@ -201,7 +201,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
 
             foreach (Row row in ColumnHeader.Rows)
             {
-                row.Height = Math.Min(row.GetPreferredHeight(), 200);
+                row.Height = Math.Min(row.GetPreferredHeight(), MAX_HEADER_ROW_HEIGHT);
             }
         }
         #endregion
@@ -327,12 +327,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
                 }
             }
 
-            int incriment = 0;
+            int gridRowOffset = 0;
             for (int i = 0; i < _section.TemplateSection.Rows.Count; i++)
             {
                 // FillGridByTemplateRow returns how many grid rows a template row took up, so that
                 // later template rows shift down past expanded multi-row blocks.
-                incriment += FillGridByTemplateRow(incriment, _section.TemplateSection.Rows[i]);
+                gridRowOffset += FillGridByTemplateRow(gridRowOffset, _section.TemplateSection.Rows[i]);
             }
 
             // Фиксируем крайние левые столбцы-заголовки
@@ -462,19 +462,20 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
 
             // prevHeaderColCount is ColumnCount + 1, so the loop bound prevHeaderColCount - 1 is
             // the column count before any insertion. Example: with 3 header columns and 5 in
-            // total, i runs 3..4 while incriment shifts the real index past each inserted column.
+            // total, i runs 3..4 while insertedColumnCount shifts the real index past each
+            // inserted column.
             int prevHeaderColCount = ColumnCount + 1;
-            int incriment = 0;
+            int insertedColumnCount = 0;
             // Each data column that is not an identifying (SpecificIndex > 0) column gets a new
             // column inserted before it for the previous value. After this the layout is pairs of
             // previous and current, with identifying columns standing alone. ShowPrevReport(bool),
             // FillPrevReportRowCells and GetColumnIndex all rely on this layout.
             for (int i = _rowHeaderColumnCount; i < prevHeaderColCount - 1; i++)
             {
-                var wsrtSectionColumn = ColumnHeader.Cells[NAME_ROW_INDEX, i + incriment].Tag as WsrtSectionColumn;
+                var wsrtSectionColumn = ColumnHeader.Cells[NAME_ROW_INDEX, i + insertedColumnCount].Tag as WsrtSectionColumn;
                 if (wsrtSectionColumn != null && wsrtSectionColumn.SpecificIndex > 0)
                 {
-                    ColumnHeader.Cells[CODE_ROW_INDEX, i + incriment].RowSpan = 2;
+                    ColumnHeader.Cells[CODE_ROW_INDEX, i + insertedColumnCount].RowSpan = 2;
                 }
                 else
                 {
@@ -482,21 +483,21 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
                     // its right, and both header rows span two columns. GetColumnIndex and
                     // GetGridCell treat a span greater than 1 as the marker of a previous/current
                     // pair.
-                    Columns.Add(i + incriment, 1);
+                    Columns.Add(i + insertedColumnCount, 1);
 
-                    ColumnHeader.Cells[NAME_ROW_INDEX, i + incriment].Text = ColumnHeader.Cells[NAME_ROW_INDEX, i + incriment + 1].Text;
-                    ColumnHeader.Cells[CODE_ROW_INDEX, i + incriment].Text = ColumnHeader.Cells[CODE_ROW_INDEX, i + incriment + 1].Text;
-                    ColumnHeader.Cells[NAME_ROW_INDEX, i + incriment].Tag = ColumnHeader.Cells[NAME_ROW_INDEX, i + incriment + 1].Tag;
-                    ColumnHeader.Cells[CODE_ROW_INDEX, i + incriment].Tag = ColumnHeader.Cells[CODE_ROW_INDEX, i + incriment + 1].Tag;
-                    FormHeaderCell(ColumnHeader.Cells[NAME_ROW_INDEX, i + incriment]);
-                    FormHeaderCell(ColumnHeader.Cells[CODE_ROW_INDEX, i + incriment]);
-                    ColumnHeader.Cells[NAME_ROW_INDEX, i + incriment].ColumnSpan = 2;
-                    ColumnHeader.Cells[CODE_ROW_INDEX, i + incriment].ColumnSpan = 2;
-                    ColumnHeader.Cells[NAME_ROW_INDEX + 2, i + incriment + 1].Text = "текущий период";
-                    ColumnHeader.Cells[NAME_ROW_INDEX + 2, i + incriment].Text = "предыдущий период";
+                    ColumnHeader.Cells[NAME_ROW_INDEX, i + insertedColumnCount].Text = ColumnHeader.Cells[NAME_ROW_INDEX, i + insertedColumnCount + 1].Text;
+                    ColumnHeader.Cells[CODE_ROW_INDEX, i + insertedColumnCount].Text = ColumnHeader.Cells[CODE_ROW_INDEX, i + insertedColumnCount + 1].Text;
+                    ColumnHeader.Cells[NAME_ROW_INDEX, i + insertedColumnCount].Tag = ColumnHeader.Cells[NAME_ROW_INDEX, i + insertedColumnCount + 1].Tag;
+                    ColumnHeader.Cells[CODE_ROW_INDEX, i + insertedColumnCount].Tag = ColumnHeader.Cells[CODE_ROW_INDEX, i + insertedColumnCount + 1].Tag;
+                    FormHeaderCell(ColumnHeader.Cells[NAME_ROW_INDEX, i + insertedColumnCount]);
+                    FormHeaderCell(ColumnHeader.Cells[CODE_ROW_INDEX, i + insertedColumnCount]);
+                    ColumnHeader.Cells[NAME_ROW_INDEX, i + insertedColumnCount].ColumnSpan = 2;
+                    ColumnHeader.Cells[CODE_ROW_INDEX, i + insertedColumnCount].ColumnSpan = 2;
+                    ColumnHeader.Cells[NAME_ROW_INDEX + 2, i + insertedColumnCount + 1].Text = "текущий период";
+                    ColumnHeader.Cells[NAME_ROW_INDEX + 2, i + insertedColumnCount].Text = "предыдущий период";
 
-                    Columns[i + incriment].StyleName = "View";
-                    incriment++;
+                    Columns[i + insertedColumnCount].StyleName = "View";
+                    insertedColumnCount++;
                 }
             }
             _prevSection = section;
@@ -554,7 +555,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
             // Previous rows are grouped by row code and then by FullCode. Each matched grid row
             // removes its entry, so only previous rows without a current match remain.
             Dictionary<int, Dictionary<string, WsrSectionRow>> prevRows = new Dictionary<int, Dictionary<string, WsrSectionRow>>();
-            int prevIndex = 0;
+            int prevRowCode = 0;
             for (int i = 0; i < RowCount; i++)
             {
                 Row gridRow = Rows[i];
@@ -589,25 +590,25 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
                     // When a new row code starts, any unmatched previous rows of the code just
                     // passed are inserted as extra rows before this grid row. This puts them at
                     // the end of their own block.
-                    if (row.Code != null && prevRows.ContainsKey(prevIndex))
+                    if (row.Code != null && prevRows.ContainsKey(prevRowCode))
                     {
-                        if (row.Code != prevIndex && prevRows[prevIndex].Count > 0)
+                        if (row.Code != prevRowCode && prevRows[prevRowCode].Count > 0)
                         {
-                            AddPrevReportRows(gridRow.Index, prevRows[prevIndex], true);
-                            prevRows[prevIndex].Clear();
+                            AddPrevReportRows(gridRow.Index, prevRows[prevRowCode], true);
+                            prevRows[prevRowCode].Clear();
                         }
                     }
                     if (row.Code != null)
                     {
-                        prevIndex = row.Code.Value;
+                        prevRowCode = row.Code.Value;
                     }
                 }
             }
             // Unmatched previous rows of the last code are appended at the end of the grid.
-            if (prevRows.ContainsKey(prevIndex) && prevRows[prevIndex].Count > 0)
+            if (prevRows.ContainsKey(prevRowCode) && prevRows[prevRowCode].Count > 0)
             {
-                AddPrevReportRows(Rows.Count, prevRows[prevIndex], true);
-                prevRows[prevIndex].Clear();
+                AddPrevReportRows(Rows.Count, prevRows[prevRowCode], true);
+                prevRows[prevRowCode].Clear();
             }
         }
 
@@ -1600,17 +1601,17 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
                         }
 
                         // oldIndex is the previous-period row that now matches the edited row's
-                        // new FullCode and must be removed; oldFirstRowIndex ends on the last row
+                        // new FullCode and must be removed; blockLastRowIndex ends on the last row
                         // of this code's block and is where the row for the old FullCode is
                         // re-inserted.
-                        int oldFirstRowIndex = -1, oldIndex = -1;
+                        int blockLastRowIndex = -1, oldIndex = -1;
                         int prevInsertIndex = e.Row + 1;
                         // Walks upward while rows still belong to the same code, so
                         // prevInsertIndex lands on the first row of this multi-row block.
                         for (int i = e.Row; i >= 0; i--)
                         {
-                            var changedRow = Cells[i, e.Column].Tag as WsrSectionCol;
-                            if (changedRow == null || changedRow.OwnerRow.Code != reportCell.OwnerRow.Code)
+                            var blockCell = Cells[i, e.Column].Tag as WsrSectionCol;
+                            if (blockCell == null || blockCell.OwnerRow.Code != reportCell.OwnerRow.Code)
                             {
                                 break;
                             }
@@ -1619,24 +1620,24 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
 
                         for (int i = prevInsertIndex; i < Rows.Count; i++)
                         {
-                            var changedRow = Cells[i, e.Column].Tag as WsrSectionCol;
-                            if (changedRow != null)
+                            var blockCell = Cells[i, e.Column].Tag as WsrSectionCol;
+                            if (blockCell != null)
                             {
-                                if (changedRow.OwnerRow.Code != reportCell.OwnerRow.Code)
+                                if (blockCell.OwnerRow.Code != reportCell.OwnerRow.Code)
                                 {
                                     break;
                                 }
-                                if (changedRow.OwnerRow.OwnerSection != _section && changedRow.OwnerRow.FullCode == reportCell.OwnerRow.FullCode)
+                                if (blockCell.OwnerRow.OwnerSection != _section && blockCell.OwnerRow.FullCode == reportCell.OwnerRow.FullCode)
                                 {
                                     oldIndex = i;
                                 }
-                                oldFirstRowIndex = i;
+                                blockLastRowIndex = i;
                             }
                         }
 
-                        if (oldFirstRowIndex == -1)
+                        if (blockLastRowIndex == -1)
                         {
-                            oldFirstRowIndex = e.Row + 1;
+                            blockLastRowIndex = e.Row + 1;
                         }
                         // The edited row's own previous-period columns are refilled from the
                         // previous row that matches its new identifying values, or cleared when
@@ -1648,14 +1649,14 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
                             // Removing a row above the insertion point shifts it up by one;
                             // without this the re-inserted previous-period row would land one row
                             // too low.
-                            if (oldIndex < oldFirstRowIndex)
+                            if (oldIndex < blockLastRowIndex)
                             {
-                                oldFirstRowIndex--;
+                                blockLastRowIndex--;
                             }
                         }
                         if (oldPrevRows.Count > 0)
                         {
-                            AddPrevReportRows(oldFirstRowIndex + 1, oldPrevRows, ColumnHeader.Rows[NAME_ROW_INDEX + 2].Visible);
+                            AddPrevReportRows(blockLastRowIndex + 1, oldPrevRows, ColumnHeader.Rows[NAME_ROW_INDEX + 2].Visible);
                         }
                     }
                 }
@@ -1690,8 +1691,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
             if (cell.CellType != null && cell.CellType.GetType() == typeof(TextCellType) 
                 && cellValue != null && RealNumberRegex.IsMatch(cellValue))
             {
-                string text = cellValue.Replace(",", ".");
-                cell.Text = text;
+                cell.Text = cellValue.Replace(",", ".");
             }
         }
 

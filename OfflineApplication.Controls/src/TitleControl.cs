@@ -184,7 +184,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
                     _okpoCellIndex = j;
 
                     OrganizationDataSource dataSource = new OrganizationDataSource(dictionaryOrganizationFields, _context);
-                    DictionaryCellType<Organization> okpoTexBoxEditor = new DictionaryCellType<Organization>(
+                    DictionaryCellType<Organization> okpoCellType = new DictionaryCellType<Organization>(
                         dataSource, "Okpo", dictionaryOrganizationFields,
                         new OrganizationDictionaryForm { CreateAction = CreateNewOrg })
                     {
@@ -193,7 +193,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
                         IsMandatory = false
                     };
 
-                    this.Cells[j, 0].CellType = okpoTexBoxEditor;
+                    this.Cells[j, 0].CellType = okpoCellType;
 
                     // Subscribed on every rebuild, so calling SetDocument again on the same
                     // control can add the same handler more than once.
@@ -422,36 +422,35 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
         {
             // заполнение списка вариантов ОКВЭДов
             // должны предлагаться варианты основного ОКВЭДа и ОКВЭДов
-            var okvads = new List<string>();
+            var okveds = new List<string>();
             // The main code comes first, so it is the default value when the cell is empty or
             // forceUpdateCellValue is set.
             string mainOkved = org["main_okved"] == null ? string.Empty : org["main_okved"].Value;
             if (!string.IsNullOrEmpty(mainOkved))
             {
-                okvads.Add(mainOkved);
+                okveds.Add(mainOkved);
             }
             // Not de-duplicated, so a main code that is also listed among the okved values shows
             // up twice.
-            okvads.AddRange(org.GetMultipleFieldValues("okved"));
+            okveds.AddRange(org.GetMultipleFieldValues("okved"));
 
             var okvedComboBox = new DictionaryCellType<string>(
-                new InMemoryDataSource<string>(okvads, new Dictionary<string, string>()), "ОКВЭД") { IsMandatory = false };
+                new InMemoryDataSource<string>(okveds, new Dictionary<string, string>()), "ОКВЭД") { IsMandatory = false };
             cell.CellType = okvedComboBox;
             // An existing value is kept unless forced; with no codes at all the cell is left as it
             // is.
-            if ((cell.Value != null && !forceUpdateCellValue) || okvads.Count <= 0)
+            if ((cell.Value != null && !forceUpdateCellValue) || okveds.Count <= 0)
             {
                 return;
             }
-            cell.Value = okvads[0];
+            cell.Value = okveds[0];
         }
 
         private static void FormMultiValueCell(Cell cell, AdditionalInfoField field, Organization org)
         {
             // заполнение списка вариантов значений поля
             var dataSource = new InMemoryDataSource<string>(org.GetMultipleFieldValues(field), new Dictionary<string, string>());
-            var cont = new DictionaryCellType<string>(dataSource, field.Name) { IsMandatory = false };
-            cell.CellType = cont;
+            cell.CellType = new DictionaryCellType<string>(dataSource, field.Name) { IsMandatory = false };
         }
 
         public IDictionary<WsrTitleItem, AdditionalInfoField> GetDifferentFieldsForOrganization(Organization organization)
@@ -613,7 +612,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
             {
                 // Column header rows are capped at 200 pixels so long captions cannot take over
                 // the sheet.
-                row.Height = Math.Min(row.GetPreferredHeight(), 200);
+                row.Height = Math.Min(row.GetPreferredHeight(), MAX_HEADER_ROW_HEIGHT);
             }
         }        
         
@@ -697,10 +696,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor
                 string errorMessage = null;
                 // At most 14 characters and all digits; ulong.TryParse also rejects signs and
                 // spaces, though a 14-digit string always fits.
-                if (value.Length > 14)
+                if (value.Length > Organization.MAX_OKPO_LENGTH)
                 {
                     errorMessage = string.Format("Неверное значение в ячейке 'Код предприятия': количество символов - {0}, максимальное количество символов - {1}.",
-                       value.Length, 14);
+                       value.Length, Organization.MAX_OKPO_LENGTH);
                 }
                 else if (!ulong.TryParse(value, out number))
                 {

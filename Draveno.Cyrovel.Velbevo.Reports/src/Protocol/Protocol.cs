@@ -272,18 +272,18 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Protocol
                 for (int c = group.Controls.Count - 1; c >= 0; c--)
                 {
                     Control control = group.Controls[c];
-                    bool fond = false;
+                    bool found = false;
                     // An empty codes array matches nothing, so every control and every error or
                     // warning group is removed; a null array throws.
-                    foreach (IntRange num in codes)
+                    foreach (IntRange range in codes)
                     {
-                        if (num.Contains(control.Idc))
+                        if (range.Contains(control.Idc))
                         {
-                            fond = true;
+                            found = true;
                             break;
                         }
                     }
-                    if (!fond)
+                    if (!found)
                     {
                         // удаляем контроль неподходящего типа
                         group.Controls.RemoveAt(c);
@@ -574,7 +574,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Protocol
             if (protocol.Status != ProtocolStatus.Ok)
             {
                 var errors = new List<Control>();
-                var warnigs = new List<Control>();
+                var warnings = new List<Control>();
 
                 foreach (var error in flk.Errors)
                 {
@@ -624,7 +624,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Protocol
                     }
                     else
                     {
-                        warnigs.Add(control);
+                        warnings.Add(control);
                     }
                 }
 
@@ -641,14 +641,14 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Protocol
                         });
                 }
 
-                if (warnigs.Count > 0)
+                if (warnings.Count > 0)
                 {
                     protocol.Groups.Add(
                         new Group
                         {
                             Type = ProtocolStatus.Warnings,
                             Msg = "Предупреждения. " + string.Format(TemplateVersionInfoMsg, report.Code, flk.TemplateVersion) + postfix,
-                            Controls = warnigs
+                            Controls = warnings
                         });
                 }
             }
@@ -680,9 +680,9 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Protocol
         /// <summary>
         /// Only covers statuses reachable from ReportStatusToProtocolStatus; NotLoad throws.
         /// </summary>
-        private static string GetMessageForProtocolStatus(ProtocolStatus flkStatus)
+        private static string GetMessageForProtocolStatus(ProtocolStatus protocolStatus)
         {
-            switch (flkStatus)
+            switch (protocolStatus)
             {
                 case ProtocolStatus.Errors:
                     return "Не пройдены обязательные контроли";
@@ -694,7 +694,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Protocol
                     return "Отчёт принят, но не выполнены предупредительные контроли";
 
                 default:
-                    throw new NotSupportedException("Неизвестный статус протокола - " + flkStatus);
+                    throw new NotSupportedException("Неизвестный статус протокола - " + protocolStatus);
             }
         }
 
@@ -1138,10 +1138,8 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Protocol
                     case TitleItemType.form_code:
                         if (item.Value != null)
                         {
-                            // Unlike year and period, this value is not trimmed, so surrounding
-                            // whitespace makes long.TryParse fail under default styles? No:
-                            // default Integer styles allow leading and trailing white space, so
-                            // padded codes still parse.
+                            // Unlike year and period this value is not trimmed; long.TryParse's
+                            // default styles accept surrounding white space anyway.
                             string value = item.Value;
                             if (value.Length > 0)
                             {

@@ -139,7 +139,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
             ExpressionRunResult runResult;
             // The report itself serves as the runtime that resolves values referenced by the
             // expression.
-            var success = _controlExpression.Run((IExternalRuntime)report, out runResult);
+            var success = _controlExpression.Run(report, out runResult);
             result = runResult;
             return success;
         }

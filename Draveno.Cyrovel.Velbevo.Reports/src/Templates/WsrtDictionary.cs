@@ -330,8 +330,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
 
         internal bool Check()
         {
-            var parents = new List<WsrtDictionary>();
-            return Check(parents);
+            return Check(new List<WsrtDictionary>());
         }
 
         /// <summary>

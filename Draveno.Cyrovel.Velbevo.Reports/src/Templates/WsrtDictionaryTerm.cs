@@ -127,8 +127,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
             {
                 foreach (var attr in ExtraAttributes.Keys)
                 {
-                    var id = WsrtDictionary.GetMasterDictionaryId(attr);
-                    masters.Add(id);
+                    masters.Add(WsrtDictionary.GetMasterDictionaryId(attr));
                 }
             }
             return masters;

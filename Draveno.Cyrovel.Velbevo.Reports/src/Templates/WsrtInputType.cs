@@ -28,12 +28,12 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
         Optional,
 
         /// <summary>
-        /// Имя ячейки без ввода в редакторе отчёта (часть 001).
+        /// Имя ячейки без ввода в редакторе отчёта (OfflineApplication.Controls).
         /// </summary>
         [XmlIgnore] Controll = ReadOnly,
 
         /// <summary>
-        /// Ячейка с текстом-заголовком в выгрузке в Excel (часть 006).
+        /// Ячейка с текстом-заголовком в выгрузке в Excel (Reports.Export).
         /// </summary>
         [XmlIgnore] Text = ReadOnly,
     }

@@ -215,7 +215,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
                         if (column != null)
                         {
                             // Для каждой уникальной подстановочной таблицы
-                            var dictionaryIdAdded = new List<WsrtDictionary>();
+                            var addedDictionaries = new List<WsrtDictionary>();
                             foreach (WsrtSectionRow row in Rows)
                             {
                                 // Текущая ячейка
@@ -243,13 +243,13 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
                                 // terms are not repeated in the result; the comparison is by
                                 // reference, relying on GetById returning the same object.
                                 if (dictionary != null
-                                    && !dictionaryIdAdded.Contains(dictionary))
+                                    && !addedDictionaries.Contains(dictionary))
                                 {
-                                    dictionaryIdAdded.Add(dictionary);
+                                    addedDictionaries.Add(dictionary);
                                 }
                             }
 
-                            foreach (WsrtDictionary dictionary in dictionaryIdAdded)
+                            foreach (WsrtDictionary dictionary in addedDictionaries)
                             {
                                 list.AddRange(dictionary.Terms.GetIds());
                             }

@@ -86,9 +86,9 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
                     {
                         throw new Exception("Неверный формат имени столбца специфики: " + value);
                     }
-                    // The literal range matches SpecificColumnCount; outside it the index would
-                    // fall outside the array in GetSpecificColumns.
-                    if (specIndex < 1 || specIndex > 3)
+                    // Outside 1..SpecificColumnCount the index would fall outside the array in
+                    // GetSpecificColumns.
+                    if (specIndex < 1 || specIndex > SpecificColumnCount)
                     {
                         throw new Exception("Недопустимый номер специфики: " + value + " (" + specIndex + ")");
                     }
@@ -124,7 +124,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
 
             if (ColumnType == WsrtSectionColumnType.Specific)
             {
-                if (SpecificIndex <= 0 || SpecificIndex > 3)
+                if (SpecificIndex <= 0 || SpecificIndex > SpecificColumnCount)
                 {
                     throw new Exception(String.Format("Для столбца-специфики {0} в разделе {1} не задана или задана некорректно специфика ({2})",
                                                        Code, OwnerSection.Code, SpecificFieldId));

@@ -40,13 +40,13 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
         View,
 
         /// <summary>
-        /// Имена граф А и Б, под которыми их читает редактор отчёта (часть 001).
+        /// Имена граф А и Б, под которыми их читает редактор отчёта (OfflineApplication.Controls).
         /// </summary>
         [XmlIgnore] SimpleText = Label,
         [XmlIgnore] Index = Code,
 
         /// <summary>
-        /// Графа-заголовок строки (тип B) в выгрузке в Excel (часть 006).
+        /// Графа-заголовок строки (тип B) в выгрузке в Excel (Reports.Export).
         /// </summary>
         [XmlIgnore] Caption = Code,
     }

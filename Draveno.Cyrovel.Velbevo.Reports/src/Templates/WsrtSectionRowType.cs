@@ -27,14 +27,14 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
         MultipleInput,
 
         /// <summary>
-        /// Имена, под которыми типы строк читает редактор отчёта (часть 001).
+        /// Имена, под которыми типы строк читает редактор отчёта (OfflineApplication.Controls).
         /// </summary>
         [XmlIgnore] Empty = Text,
         [XmlIgnore] Simple = SingleInput,
         [XmlIgnore] MultilineOpen = MultipleInput,
 
         /// <summary>
-        /// Имена, под которыми типы строк читает выгрузка в Excel (часть 006).
+        /// Имена, под которыми типы строк читает выгрузка в Excel (Reports.Export).
         /// </summary>
         [XmlIgnore] Plain = Text,
         [XmlIgnore] OneTypeRow = SingleInput,

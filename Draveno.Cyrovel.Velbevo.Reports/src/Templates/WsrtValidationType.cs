@@ -40,7 +40,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates
         [XmlEnum("5")] VldFilter = 5,
 
         /// <summary>
-        /// Имя проверки по перечислению в редакторе отчёта (часть 001).
+        /// Имя проверки по перечислению в редакторе отчёта (OfflineApplication.Controls).
         /// </summary>
         [XmlIgnore] Domain = VldEnum,
     }

@@ -133,24 +133,24 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Validation
 
             // Missing sections or rows fall through and end in the "cell not found" exception.
             var foundSection = reportCell.OwnerReport.Sections.GetByCode(secNum);
-            WsrSectionRow[] templateCells=null;
+            WsrSectionRow[] foundRows=null;
             if (foundSection!=null)
             {
-                templateCells = foundSection.Rows.GetByCode(rowNum);
+                foundRows = foundSection.Rows.GetByCode(rowNum);
             }
-            if (templateCells != null)
+            if (foundRows != null)
             {
-                foreach (var cell in templateCells)
+                foreach (var foundRow in foundRows)
                 {
-                    var tcell = cell.Cols.GetByCode(col);
-                    if (tcell != null)
+                    var candidateCol = foundRow.Cols.GetByCode(col);
+                    if (candidateCol != null)
                     {
                         // In the report cell's own section, a row copy with the same code is
                         // skipped unless it is the report cell's own row. Among the remaining
                         // candidates the last match wins.
-                        if (cell.OwnerSection != reportCell.OwnerSection || cell.Code != reportCell.OwnerRow.Code || cell == reportCell.OwnerRow)
+                        if (foundRow.OwnerSection != reportCell.OwnerSection || foundRow.Code != reportCell.OwnerRow.Code || foundRow == reportCell.OwnerRow)
                         {
-                            _relatedCell = tcell;
+                            _relatedCell = candidateCol;
                         }
                     }
                 }

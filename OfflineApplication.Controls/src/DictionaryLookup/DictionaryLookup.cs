@@ -109,9 +109,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor.Dicti
     private void DictionaryLookup_Resize(object sender, EventArgs e)
     {
       // Centers the combo and the button vertically inside the control.
-      int halfDifff = (this.Height - this.lookupCombo.Height)/2;
-      this.lookupCombo.Top = halfDifff;
-      this.lookupButton.Top = halfDifff;
+      int topOffset = (this.Height - this.lookupCombo.Height)/2;
+      this.lookupCombo.Top = topOffset;
+      this.lookupButton.Top = topOffset;
     }
 
     private void lookupButton_Click(object sender, EventArgs e)
@@ -165,11 +165,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor.Dicti
       // added back so it stays visible.
       this.lookupCombo.Items.Clear();
       TKey[] objs = this.SearchObjects();
-      foreach (TKey keyPart in objs)
+      foreach (TKey key in objs)
       {
-        if (this.Values.ContainsKey(keyPart))
+        if (this.Values.ContainsKey(key))
         {
-          KeyValuePair<TKey, string> kvp = new KeyValuePair<TKey, string>(keyPart, this.ValueObjName(keyPart));
+          KeyValuePair<TKey, string> kvp = new KeyValuePair<TKey, string>(key, this.ValueObjName(key));
           if (!this.lookupCombo.Items.Contains(kvp))
           {
             this.lookupCombo.Items.Add(kvp);

@@ -127,8 +127,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor.Dicti
             {
                 resultPageSize = _filteredData.Count - CursorIndex;
             }
-            List<FilteredDataSet<TObject>.DataItem> pageData = _filteredData.GetRange(CursorIndex, resultPageSize);
-            return pageData;
+            return _filteredData.GetRange(CursorIndex, resultPageSize);
         }
 
         /// <summary>
@@ -141,7 +140,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor.Dicti
         {
             // PageSize must be positive; zero throws DivideByZeroException. Example: index 23 with
             // page size 10 gives cursor 20, and 3 is returned as the position within that page.
-            int groupIndex = (int)((selectedIndex / PageSize));
+            int groupIndex = selectedIndex / PageSize;
             SetCursor(groupIndex * PageSize);
             return selectedIndex % PageSize;
         }

@@ -24,8 +24,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates.Exchange
         /// </summary>
         public WsrtRowData(WsrtSectionRow row)
         {
-            var code = row.Code;
-            this.Code = code;
+            this.Code = row.Code;
             this.Type = row.RowType;
             this.Grv = row.KeyColumnCodes;
             this.Name = row.Name;

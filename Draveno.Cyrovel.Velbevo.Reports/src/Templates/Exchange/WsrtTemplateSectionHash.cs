@@ -54,10 +54,10 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates.Exchange
         /// </summary>
         public WsrtTemplateRowHash GetRowByCode(string code)
         {
-            foreach (var section in Rows)
+            foreach (var row in Rows)
             {
-                if (section.Code == code)
-                    return section;
+                if (row.Code == code)
+                    return row;
             }
             return null;
         }

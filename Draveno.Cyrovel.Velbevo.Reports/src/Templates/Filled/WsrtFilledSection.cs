@@ -145,17 +145,17 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates.Filled
 
             // The flag becomes true as soon as one report row holds data. If no row does, the
             // whole set is dropped below.
-            bool empty = false;
+            bool hasData = false;
             foreach (WsrSectionRow r in Rows)
                 if (!r.IsEmpty)
                 {
-                    empty = true;
+                    hasData = true;
                     break;
                 }
 
             // For example, three report rows that are all empty become zero rows. WriteXml then
             // writes the single placeholder row instead.
-            if (!empty && Rows.Length > 0)
+            if (!hasData && Rows.Length > 0)
                 Rows = new WsrSectionRow[0];
         }
 

@@ -75,14 +75,14 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor.Model
         /// </summary>
         public TemplateSettings GetTemplateSettings(Template template)
         {
-            var templtaeCode = GetTemplateCode(template);
+            var templateCode = GetTemplateCode(template);
 
-            if (!_templatesSettings.ContainsKey(templtaeCode))
+            if (!_templatesSettings.ContainsKey(templateCode))
             {
-                _templatesSettings.Add(templtaeCode, new TemplateSettings(template));
+                _templatesSettings.Add(templateCode, new TemplateSettings(template));
             }
 
-            return _templatesSettings[templtaeCode];
+            return _templatesSettings[templateCode];
         }
 
         private static string GetTemplateCode(Template template)
@@ -91,8 +91,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor.Model
             // hash string; those keys never match the SHA-256 keys used on other systems.
             if (Environment.OSVersion.Version.Major == 5 && Environment.OSVersion.Version.Minor == 1)
             {
-                var hash = template.WsrBody.GetTemplateHash().GetHashCode();
-                return hash.ToString();
+                return template.WsrBody.GetTemplateHash().GetHashCode().ToString();
             }
 
             var crypt = new SHA256CryptoServiceProvider();

@@ -127,15 +127,15 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor.Model
         /// Labelled columns get the id "&lt;section code&gt;_&lt;label&gt;", e.g. section 3 with
         /// label "A" gives "3_A"; unlabeled columns get the same fixed id as title columns.
         /// </summary>
-        private string GetSectionId(Column titleColumn, WsrSection section)
+        private string GetSectionId(Column sectionColumn, WsrSection section)
         {
             // ReSharper disable StringLiteralTypo
-            if (string.IsNullOrEmpty(titleColumn.Label))
+            if (string.IsNullOrEmpty(sectionColumn.Label))
             {
                 return "Заголовок";
             }
 
-            return section.Code + "_" + titleColumn.Label;
+            return section.Code + "_" + sectionColumn.Label;
             // ReSharper restore StringLiteralTypo
         }
         #endregion
