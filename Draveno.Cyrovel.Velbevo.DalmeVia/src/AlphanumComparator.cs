@@ -58,8 +58,8 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
         {
             // A null on either side compares as equal to anything, so nulls keep no fixed position
             // in a sort.
-            string s1 = x as string; if (s1 == null) { return 0; }
-            string s2 = y as string; if (s2 == null) { return 0; }
+            string s1 = x; if (s1 == null) { return 0; }
+            string s2 = y; if (s2 == null) { return 0; }
 
             int thisMarker = 0;
             long thisNumericChunk = 0;

@@ -449,8 +449,9 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia
                                 }
                             }
 
-                            // Shapes differ and the condition is false: the result falls through
-                            // to true below.
+                            // When shapes do not match and the scalar condition holds, the overall
+                            // outcome comes from the rule's own StrongValue, not from the failed
+                            // rows that were recorded.
                             return ruleResult.StrongValue;
                         }
                     }

@@ -22,9 +22,9 @@ namespace ObleDor.Data.Squeezer.Provider.Excel {
 		private const double _lineWidth = 1.0;
 
 		/// <summary>
-		/// 1 point = 0.035277777777777776 mm
+		/// 1 point = 0.035277777777777776 cm
 		/// </summary>
-		private const double _pointTomm = 0.035277777777777776;
+		private const double _pointToCm = 0.035277777777777776;
 
 		#endregion
 
@@ -186,13 +186,13 @@ namespace ObleDor.Data.Squeezer.Provider.Excel {
 			int startRowIndex = 0;
 			// GetPaperHeight returns 0 for paper sizes it does not list, which makes this budget
 			// negative.
-			double height = Global.GetPaperHeight(worksheet) / 10 - worksheet.PageSetup.TopMargin - worksheet.PageSetup.BottomMargin - worksheet.PageSetup.HeaderMargin - worksheet.PageSetup.FooterMargin - _pointTomm;
+			double height = Global.GetPaperHeight(worksheet) / 10 - worksheet.PageSetup.TopMargin - worksheet.PageSetup.BottomMargin - worksheet.PageSetup.HeaderMargin - worksheet.PageSetup.FooterMargin - _pointToCm;
 			double pageHeight = 0;
 			rowIndex = 0;
 			while (rowIndex < rows.Length && rowIndex <= 65535) {
-				// Row height is converted from points to mm, less one point; e.g. a 15 pt row
-				// counts as 14 × 0.3528 ≈ 4.94 mm.
-				double rowHeight = (worksheet.Cells.GetRowHeight(rowIndex) - 1) * _pointTomm;
+				// Row height is converted from points to cm, less one point; e.g. a 15 pt row
+				// counts as 14 × 0.03528 ≈ 0.494 cm.
+				double rowHeight = (worksheet.Cells.GetRowHeight(rowIndex) - 1) * _pointToCm;
 				if (pageHeight + rowHeight > height) {
 					// Walks back to find a row boundary where a page may break without splitting a
 					// header or footer from its block. The height of the rows moved onto the new
@@ -206,7 +206,7 @@ namespace ObleDor.Data.Squeezer.Provider.Excel {
 							startPage++;
 							rowHeight = 0;
 							for (int j = i; j <= rowIndex; j++) {
-								rowHeight = rowHeight + (worksheet.Cells.GetRowHeight(j) - 1) * _pointTomm;
+								rowHeight = rowHeight + (worksheet.Cells.GetRowHeight(j) - 1) * _pointToCm;
 							}
 							pageHeight = rowHeight;
 							break;

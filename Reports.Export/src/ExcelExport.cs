@@ -315,7 +315,7 @@ namespace Reports.Export
                 sheet.Cells[9, col].PutValue("</report>");
 
                 SetSizeCell(sheet.Cells, col, sheet.PageSetup);
-                sheet.AutoFitRow(3);
+                sheet.AutoFitRow(CAPTION_ROW_INDEX);
                 sheet.AutoFitRow(2);
             }
             return workbook;
@@ -355,7 +355,7 @@ namespace Reports.Export
                 double hor_width = (ps.Orientation == PageOrientationType.Landscape ? 297 : 210);
                 hor_width -= (ps.RightMargin + ps.LeftMargin) * 10;
                 hor_width /= 25.4;
-                cells.SetRowHeight(3, 50);
+                cells.SetRowHeight(CAPTION_ROW_INDEX, 50);
                 cells.SetColumnWidth(0, 0);
                 cells.SetColumnWidth(col - 1, 0);
                 cells.SetColumnWidth(col - 2, 0);
@@ -372,7 +372,7 @@ namespace Reports.Export
             }
             else
             {
-                cells.SetRowHeight(3, 52);
+                cells.SetRowHeight(CAPTION_ROW_INDEX, 52);
                 cells.SetColumnWidth(0, 2);
                 cells.SetColumnWidth(1, 40);
                 cells.SetColumnWidth(2, 7.4);

@@ -87,7 +87,7 @@ namespace UniversalDataExchangeFormat.Serialization
         {
             // Rows are written in the object's own encoding, and ReadData decodes with the same
             // encoding.
-            var idData = src.GetEncoding();
+            var encoding = src.GetEncoding();
 
             int rowsCount = src.RowsCount;
             int currentRow = 0;
@@ -96,7 +96,7 @@ namespace UniversalDataExchangeFormat.Serialization
             string delim = string.IsNullOrEmpty(src.Delimeter) ? DefaultColumnDataDelimeter : src.Delimeter;
 
             // Disposing the writer also closes the caller's stream.
-            using (var sw = new StreamWriter(dest, idData))
+            using (var sw = new StreamWriter(dest, encoding))
             {
                 foreach (UdefRow row in src.Rows)
                 {

@@ -24,16 +24,16 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Ast.Control
             IRuntimeData exec = context.Runtime as IRuntimeData;
             List<string> result;
 
-            // The caller must push the row first and the column second; they are popped in reverse
-            // order, column then row.
-            CoordSelector column = (CoordSelector)context.Data.Pop();
-            int row = (int)context.Data.Pop();
+            // The caller must push the section first and the coordinate selector second; they are
+            // popped in reverse order, coordinate selector then section.
+            CoordSelector coordSelector = (CoordSelector)context.Data.Pop();
+            int section = (int)context.Data.Pop();
 
             if (context.Runtime.Language.Grammar is Grammars.Control && exec.ExternalRuntime != null)
             {
                 // Only the Control grammar may ask for a full range; any other grammar throws even
                 // if the external interface is present.
-                result = exec.ExternalRuntime.GetFullRange(column, row);
+                result = exec.ExternalRuntime.GetFullRange(coordSelector, section);
             }
             else
             {

@@ -68,9 +68,9 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Ast.Control
           if (Specifics[i] is ValueListNode || Specifics[i] is AllValuesNode)
           {
             context.Data.Push(section);
-            // Specific i maps to selector 2 + i, e.g. index 1 gives Specific1; this relies on the
-            // enum order of CoordSelector.
-            context.Data.Push((Types.CoordSelector) (2 + i));
+            // Specific i maps to selector Specific0 + i, e.g. index 1 gives Specific1; this relies
+            // on the enum order of CoordSelector.
+            context.Data.Push(Types.CoordSelector.Specific0 + i);
           }
           Specifics[i].Evaluate(context, AstMode.Read);
         }

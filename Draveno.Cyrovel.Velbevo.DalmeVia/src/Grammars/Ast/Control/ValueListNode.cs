@@ -36,19 +36,19 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Ast.Control
         /// <param name="mode"> Признак режима вычисления. </param>
         public override void EvaluateNode(EvaluationContext context, AstMode mode)
         {
-            // The row and column are popped before the values, so the caller must push the row and
-            // then the column.
+            // The section and coordinate selector are popped before the values, so the caller must
+            // push the section and then the coordinate selector.
             ValueList list = new ValueList();
-            CoordSelector column = (CoordSelector)context.Data.Pop();
-            int row = (int)context.Data.Pop();
+            CoordSelector coordSelector = (CoordSelector)context.Data.Pop();
+            int section = (int)context.Data.Pop();
             for (int i = 0; i < this.ChildNodes.Count; ++i)
             {
-                // A range consumes the row and column, so they are pushed again before each
-                // RangeNode; other values need nothing extra.
+                // A range consumes the section and coordinate selector, so they are pushed again
+                // before each RangeNode; other values need nothing extra.
                 if (this.ChildNodes[i] is RangeNode)
                 {
-                    context.Data.Push(row);
-                    context.Data.Push(column);
+                    context.Data.Push(section);
+                    context.Data.Push(coordSelector);
                 }
 
                 this.ChildNodes[i].Evaluate(context, AstMode.Read);

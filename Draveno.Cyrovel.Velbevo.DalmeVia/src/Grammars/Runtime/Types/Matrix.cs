@@ -42,7 +42,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
             var matrix = new Matrix<T, C>(); //результирующие матрицы, включающие все варианты вычислений
             var strongMatrix = new Matrix<T, C>(); //результирующие матрицы, включающие только строгие варианты вычислений
 
-            //для узлов ДУГ, в которых задействованы матрицы всякие (issue 1949)
+            //для узлов ДУГ, в которых задействованы матрицы всякие
             if ((leftMatrix.Count > 1) || (rightMatrix.Count > 1)) {
                 Matrix<T, C> sourceMatrix = new Matrix<T, C>();
                 Matrix<T, C> desMatrix = new Matrix<T, C>();
@@ -180,7 +180,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
                     if (lMatrix.IsCompatible(rMatrix)) {
                         //находим целевую и источник данных для результирующей матрицы
                         bool contineToTheLeft = lMatrix.IsSuper(rMatrix);
-                        //random comparison issue #1823
+                        //random comparison
                         if ((contineToTheLeft == true) && (lMatrix.RowCount == rMatrix.RowCount && lMatrix.ColCount == rMatrix.ColCount)) {
                             if (!lMatrix.BySpecificFilter || lMatrix.WithoutRows) {
                                 if (rMatrix.BySpecificFilter) {
@@ -213,7 +213,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
                                     else {
                                         resultMatrix[i, j] = contineToTheLeft
                                             ? lMatrix.WithoutRows
-                                                ? op(Activator.CreateInstance<T>(), rMatrix[iSuper, jSuper]) //[1827] вместо lMatrix->Activator.CreateInstance<T>()
+                                                ? op(Activator.CreateInstance<T>(), rMatrix[iSuper, jSuper]) //вместо lMatrix->Activator.CreateInstance<T>()
                                                 : op(lMatrix[i, j], Activator.CreateInstance<T>())
                                             : rMatrix.WithoutRows
                                                 ? op(lMatrix[iSuper, jSuper], Activator.CreateInstance<T>())
@@ -273,7 +273,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
             BooleanMatrix<Matrix<T, C>, T>[,] result = new BooleanMatrix<Matrix<T, C>, T>[leftMatrix.Matrixes.Count, rightMatrix.Matrixes.Count];
 
 
-            //для узлов ДУГ, в которых задействованы матрицы всякие (issue 1949)
+            //для узлов ДУГ, в которых задействованы матрицы всякие
             if ((leftMatrix.Count > 1) || (rightMatrix.Count > 1)) {
                 Matrix<T, C> sourceMatrix = new Matrix<T, C>();
                 Matrix<T, C> desMatrix = new Matrix<T, C>();
@@ -318,11 +318,11 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
             }
 
             //рассчет округленного предела относительной ошибки округления
-            double trueness = 0;
+            double fault = 0;
             if (arithmeticSetup != null) {
-                trueness = arithmeticSetup.Fault;
-                if (trueness < 0) {
-                    trueness = 0;
+                fault = arithmeticSetup.Fault;
+                if (fault < 0) {
+                    fault = 0;
                 }
 
                 Round(leftMatrix, arithmeticSetup.Precision, 0);
@@ -390,7 +390,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
                                                 result[i, j][s, k] = true;
                                             }
                                             else {
-                                                result[i, j][s, k] = lMatrix.ColCount != 1 ? op(lMatrix.FindBySpecific(rowsWithoutSpecials[s], k, lMatrix.SpecificFilter, mayBeWithRowNumbers), rMatrix.FindBySpecific(rowsWithoutSpecials[s], l, lMatrix.SpecificFilter, mayBeWithRowNumbers), trueness) : op(lMatrix.FindBySpecific(rowsWithoutSpecials[s], l, lMatrix.SpecificFilter, mayBeWithRowNumbers), rMatrix.FindBySpecific(rowsWithoutSpecials[s], k, lMatrix.SpecificFilter, mayBeWithRowNumbers), trueness);
+                                                result[i, j][s, k] = lMatrix.ColCount != 1 ? op(lMatrix.FindBySpecific(rowsWithoutSpecials[s], k, lMatrix.SpecificFilter, mayBeWithRowNumbers), rMatrix.FindBySpecific(rowsWithoutSpecials[s], l, lMatrix.SpecificFilter, mayBeWithRowNumbers), fault) : op(lMatrix.FindBySpecific(rowsWithoutSpecials[s], l, lMatrix.SpecificFilter, mayBeWithRowNumbers), rMatrix.FindBySpecific(rowsWithoutSpecials[s], k, lMatrix.SpecificFilter, mayBeWithRowNumbers), fault);
                                             }
                                             //результирующая матрица полноценная
                                             if (ratioRows > 1) {
@@ -406,7 +406,7 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
                     if (lMatrix.IsCompatible(rMatrix)) {
                         //находим целевую и источник данных для результирующей матрицы
                         bool contineToTheLeft = lMatrix.IsSuper(rMatrix);
-                        //random comparison issue #1823
+                        //random comparison
                         if (lMatrix.RowCount == rMatrix.RowCount && lMatrix.ColCount == rMatrix.ColCount) {
                             if (!lMatrix.BySpecificFilter ||  lMatrix.WithoutRows) {
                                 if (rMatrix.BySpecificFilter) {
@@ -434,12 +434,12 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
 
                             for (; jj < resultCols; jj++) {
                                 if (!lMatrix.WithoutRows && !rMatrix.WithoutRows) {
-                                    if ((rMatrix.Section == 0 && lMatrix.BySpecificFilter) || (lMatrix.Section == 0 && rMatrix.BySpecificFilter) || (!weak && !rMatrix.HasConditionRows && !lMatrix.HasConditionRows) || (lMatrix[contineToTheLeft ? ii : iSuper, contineToTheLeft ? jj : jjSuper].HasValue && rMatrix[contineToTheLeft ? iSuper : ii, contineToTheLeft ? jjSuper : jj].HasValue)) { //#1612
+                                    if ((rMatrix.Section == 0 && lMatrix.BySpecificFilter) || (lMatrix.Section == 0 && rMatrix.BySpecificFilter) || (!weak && !rMatrix.HasConditionRows && !lMatrix.HasConditionRows) || (lMatrix[contineToTheLeft ? ii : iSuper, contineToTheLeft ? jj : jjSuper].HasValue && rMatrix[contineToTheLeft ? iSuper : ii, contineToTheLeft ? jjSuper : jj].HasValue)) {
                                         result[i, j][ii, jj] = contineToTheLeft
-                                                                   ? op(lMatrix[ii, jj], rMatrix[iSuper, jjSuper], trueness)
-                                                                   : op(lMatrix[iSuper, jjSuper], rMatrix[ii, jj], trueness);
+                                                                   ? op(lMatrix[ii, jj], rMatrix[iSuper, jjSuper], fault)
+                                                                   : op(lMatrix[iSuper, jjSuper], rMatrix[ii, jj], fault);
                                     } else {
-                                        result[i, j][ii, jj] = true; //issue #1720
+                                        result[i, j][ii, jj] = true;
                                     }
                                 } else if (!(lMatrix.WithoutRows && rMatrix.WithoutRows))
                                 {
@@ -447,11 +447,11 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
                                     if ((lMatrix.WithoutRows && rMatrix.Section > 0) || (rMatrix.WithoutRows && lMatrix.Section > 0))
                                         result[i, j][ii, jj] = contineToTheLeft
                                                                    ? lMatrix.WithoutRows
-                                                                         ? op(Activator.CreateInstance<T>(), rMatrix[iSuper, jjSuper], trueness) //[1827] вместо lMatrix->Activator.CreateInstance<T>()
-                                                                         : op(lMatrix[ii, jj], Activator.CreateInstance<T>(), trueness) //[1827] вместо lMatrix->Activator.CreateInstance<T>()
+                                                                         ? op(Activator.CreateInstance<T>(), rMatrix[iSuper, jjSuper], fault) //вместо lMatrix->Activator.CreateInstance<T>()
+                                                                         : op(lMatrix[ii, jj], Activator.CreateInstance<T>(), fault) //вместо lMatrix->Activator.CreateInstance<T>()
                                                                    : rMatrix.WithoutRows
-                                                                         ? op(lMatrix[iSuper, jjSuper], Activator.CreateInstance<T>(), trueness)
-                                                                         : op(Activator.CreateInstance<T>(), rMatrix[ii, jj], trueness);
+                                                                         ? op(lMatrix[iSuper, jjSuper], Activator.CreateInstance<T>(), fault)
+                                                                         : op(Activator.CreateInstance<T>(), rMatrix[ii, jj], fault);
                                     else
                                         result[i, j][ii, jj] = new Nullable<bool>(true); //thats why they marked as special legal dups
                                 }

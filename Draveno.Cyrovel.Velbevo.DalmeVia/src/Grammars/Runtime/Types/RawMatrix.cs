@@ -491,8 +491,8 @@ namespace Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types {
 			{
 				sortedList.Add(item.Value);
 			}
-			// Sorts by the first part and then by part 1 only; with Length 2 the comparer starts
-			// at part 1, so this is effectively an ordering by the n-th part.
+			// Sorts by part 1 only, which holds the n-th part of the row key: with Length 2 and no
+			// row numbers the comparer starts at index 1, so part 0 is never compared.
 			var sortFilter = new [] {true, false, false};
 			var comparer = new SpecificComparer
 			{

@@ -164,13 +164,13 @@ namespace OfflineApplication.Business.Data
                 Array.Sort(resourceNames);
                 // With startNotIncludedVersion 5 and scripts ToVersion1..8, only ToVersion6, 7 and
                 // 8 run, in numeric version order.
-                foreach (var fr in resourceNames.Where(e => e.StartsWith(TO_VERSION_SQL_FILE_PREFIX)).OrderBy(GetScriptVersion))
+                foreach (var resourceName in resourceNames.Where(e => e.StartsWith(TO_VERSION_SQL_FILE_PREFIX)).OrderBy(GetScriptVersion))
                 {
                     int toVersion;
-                    if (int.TryParse(Path.GetFileNameWithoutExtension(fr.Replace(TO_VERSION_SQL_FILE_PREFIX, "")), out toVersion) &&
+                    if (int.TryParse(Path.GetFileNameWithoutExtension(resourceName.Replace(TO_VERSION_SQL_FILE_PREFIX, "")), out toVersion) &&
                         toVersion > startNotIncludedVersion)
                     {
-                        ExecuteResourceSqlInMsSql(connection, fr);
+                        ExecuteResourceSqlInMsSql(connection, resourceName);
                     }
                 }
                 connection.Close();

@@ -47,7 +47,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
             return result;
         }
 
-        /// <summary> Получить конечную дату интервала и добавить 1 секунду (для получения границы). </summary>
+        /// <summary> Получить конечную дату интервала и вычесть 1 секунду (для получения границы). </summary>
         internal static DateTime GetFinishDate(WsrtPeriodType period, DateTime startDate)
         {
             DateTime result = startDate;

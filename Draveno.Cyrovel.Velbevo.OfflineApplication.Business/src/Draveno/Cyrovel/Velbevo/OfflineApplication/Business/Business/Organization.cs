@@ -1159,7 +1159,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
                 }
             }
             // Pads with leading zeros to the chosen width without truncating. For example "123"
-            // becomes "00000123" and "123456789" becomes "0000123456789". A value with leading
+            // becomes "00000123" and "123456789" becomes "0123456789". A value with leading
             // zeros is reparsed, so "0001" becomes "00000001".
             return tmpOkpo.ToString(new string('0', okpoFullLength));
         }
@@ -1303,7 +1303,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
 
             // Only the literal "1" counts as a child organisation. Null, "0" or other text make
             // head_org_okpo optional.
-            var isChild = additionalFieldValueByCodeProvider(orgRepr, AdditionalFieldCodeIsChildOrg) == "1";
+            var isChild = additionalFieldValueByCodeProvider(orgRepr, AdditionalFieldCodeIsChildOrg) == AdditionalInfoFieldValue.BoolStrReprTrue;
 
             IDictionary<String, AdditionalInfoField> additionalFieldsCodeToFieldMap = GetAdditionalFieldCodeToFieldMap();
             foreach (String additionalFieldCode in _requiredAdditionalFieldsCodesSet.Keys)
@@ -1778,26 +1778,26 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
             // togsNumber "72" or "74" the expected OKATO prefix is "71"; for "13" it is "11"; for
             // "100" it is "74"; for any other non-blank number, such as "45", the prefix must
             // equal the number's own first two characters, "45".
-            var val = new[] { new { Togs = TOGSOKATO_TOGS_PATTERN1, Okato = TOGSOKATO_OKATO_PATTERN1, Message = TOGSOKATO_OKATO_MESSAGE1 },
+            var matchedRule = new[] { new { Togs = TOGSOKATO_TOGS_PATTERN1, Okato = TOGSOKATO_OKATO_PATTERN1, Message = TOGSOKATO_OKATO_MESSAGE1 },
             new { Togs = TOGSOKATO_TOGS_PATTERN2, Okato = TOGSOKATO_OKATO_PATTERN2, Message = TOGSOKATO_OKATO_MESSAGE2 },
             new { Togs = TOGSOKATO_TOGS_PATTERN4, Okato = TOGSOKATO_OKATO_PATTERN4, Message = TOGSOKATO_OKATO_MESSAGE4 },
             new { Togs = TOGSOKATO_TOGS_PATTERN3, Okato = StringExtention.Substr(togsNumber, 0, 2), Message = TOGSOKATO_OKATO_MESSAGE3 }}.
             FirstOrDefault(e => Regex.IsMatch(togsNumber, e.Togs));
             // A null match means togsNumber is empty or only whitespace, since "\S+" matches any
             // string with a non-space character; no check is made then.
-            if (val != null)
+            if (matchedRule != null)
             {
                 // One matching entry in the list is enough. Empty entries are skipped, so a list
                 // with every entry empty returns the message.
                 foreach (var okato in okatoList)
                 {
                     //Если среди заполненных Окато есть удовлетворяющие условиям, то - ok
-                    if (!String.IsNullOrEmpty(okato) && StringExtention.Substr(okato, 0, 2) == val.Okato)
+                    if (!String.IsNullOrEmpty(okato) && StringExtention.Substr(okato, 0, 2) == matchedRule.Okato)
                     {
                         return null;
                     }
                 }
-                return val.Message;
+                return matchedRule.Message;
             }
             return null;
         }

@@ -362,8 +362,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
                         // An invalid template body is not used; the report is then parsed without
                         // it.
                         WsrtTemplate templ = Template.IsBodyValid ? Template.WsrBody : null;
-                        WsrReport newReport = WsrReport.LoadFromBytes(repBody, templ, false, true);
-                        _wsrBody = newReport;
+                        _wsrBody = WsrReport.LoadFromBytes(repBody, templ, false, true);
                         // Edits made through the parsed body raise Changed, which marks the report
                         // modified.
                         _wsrBody.Changed += OnWsrBodyChanged;
@@ -594,15 +593,15 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
             SaveInternal(session, true);
         }
 
-        internal void SaveInternal(ISession session, bool errorIfEmptyTitle)
+        internal void SaveInternal(ISession session, bool ignoreEmptyTitle)
         {
             // The file name and extra key values are refreshed from the title before validation,
             // which checks them.
             FileName = ReportFileName;
             RefreshExtraKeysValues();
-            // The flag name is inverted in effect: true selects IgnoreEmptyTitle, so ordinary
-            // saves allow empty title fields and false demands a full check.
-            var result = ValidateInternal(session, errorIfEmptyTitle ? ValidationType.IgnoreEmptyTitle : ValidationType.Full);
+            // Ordinary saves pass true and so allow empty title fields; false demands a full
+            // check.
+            var result = ValidateInternal(session, ignoreEmptyTitle ? ValidationType.IgnoreEmptyTitle : ValidationType.Full);
             if (result.Status != ValidationStatus.Valid)
                 throw new ValidationFailedException(result.GetErrorMessage(), result.Status, result.Errors);
             if (Id == 0)
@@ -825,8 +824,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
             _wsrBody.Changed += OnWsrBodyChanged;
             // Yearly forms have one period, so it starts at 1; other forms start at 0, which
             // validation rejects until a period is chosen.
-            int periodNumber = _wsrBody.PeriodType == WsrtPeriodType.Annual ? 1 : 0;
-            PeriodNumber = periodNumber;
+            PeriodNumber = _wsrBody.PeriodType == WsrtPeriodType.Annual ? 1 : 0;
             // 0 means the current calendar year.
             PeriodYear = periodYear == 0 ? DateTime.Now.Year : periodYear;
             PeriodType = _wsrBody.PeriodType;
@@ -903,9 +901,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
                 if (keyValue != null)
                 {
                     this[key] = keyValue;
-                    var titkeItem = WsrBody.TitleItems.GetByName(key.TitledFieldKey);
-                    if (titkeItem != null)
-                        titkeItem.Value = keyValue;
+                    var titleItem = WsrBody.TitleItems.GetByName(key.TitledFieldKey);
+                    if (titleItem != null)
+                        titleItem.Value = keyValue;
                 }
             }
         }

@@ -176,13 +176,13 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
 
         public string ExtraKeysToString()
         {
-            StringBuilder per = new StringBuilder();
+            StringBuilder result = new StringBuilder();
             foreach (var field in ExtraKeys)
             {
-                per.AppendFormat("{0} - {1}", field.TitledFieldKey, field.TitledFieldCaption);
-                per.Append(Environment.NewLine);
+                result.AppendFormat("{0} - {1}", field.TitledFieldKey, field.TitledFieldCaption);
+                result.Append(Environment.NewLine);
             }
-            return per.ToString();
+            return result.ToString();
         }
 
 			/// <summary>

@@ -146,9 +146,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data
 			   DataItem<T> dataItem = new DataItem<T>(item);
 			   if (_filteringFields.Count != 0)
 			   {
-				   foreach (KeyValuePair<string, string> FileldInfo in _filteringFields)
+				   foreach (KeyValuePair<string, string> filteringField in _filteringFields)
 				   {
-					   object objValue = (fieldsInfo[FileldInfo.Key]).GetValue(item, null);
+					   object objValue = (fieldsInfo[filteringField.Key]).GetValue(item, null);
 					   string strValue = (objValue != null) ? objValue.ToString() : string.Empty;
 					   dataItem.FieldValues.Add(strValue); 
 				   }

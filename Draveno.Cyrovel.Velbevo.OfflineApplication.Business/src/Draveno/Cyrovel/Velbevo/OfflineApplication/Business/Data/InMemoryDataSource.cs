@@ -36,9 +36,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data
 				}
 
 				// простой поиск по всей коллекции
-				List<DataItem<T>> searchFilteringResult = (from smbldItem in _memoryCollection
-														   where ItemMatchesFilter(smbldItem, filterText)
-														   select smbldItem).ToList();
+				List<DataItem<T>> searchFilteringResult = (from item in _memoryCollection
+														   where ItemMatchesFilter(item, filterText)
+														   select item).ToList();
 
 				_filteredCount = searchFilteringResult.Count;
 				// Takes up to 100 rows from the cursor. For example, 250 matches with the cursor

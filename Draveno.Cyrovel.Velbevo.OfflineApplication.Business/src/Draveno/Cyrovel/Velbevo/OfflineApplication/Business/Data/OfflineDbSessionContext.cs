@@ -158,7 +158,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data
         /// </summary>
         public Template GetByTemplateCodeAndVersion(long code, string version)
         {
-            DateTime versionDt = DateTime.ParseExact(version, "dd-MM-yyyy", CultureInfo.InvariantCulture);
+            DateTime versionDt = DateTime.ParseExact(version, Template.VersionDtFormat, CultureInfo.InvariantCulture);
             var templates = Session.CreateCriteria(typeof (Template))
                 .Add(Restrictions.Eq("Code", code))
                 .Add(Restrictions.Eq("VersionDt", versionDt))
@@ -177,7 +177,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data
         {
             var wsrtId = new Reports.Templates.WsrtTemplateId(wsrt);
             var template = wsrtId.Id > 0
-                ? Session.Get<Template>((int)wsrtId.Id)
+                ? Session.Get<Template>(wsrtId.Id)
                 : GetByTemplateId(wsrtId);
             if (template != null)
                 return template;
@@ -345,18 +345,18 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Data
             queryRep.AddOrder(new NHibernate.Criterion.Order("rep.UpdateDateTime", false));
             var results = queryRep.List<ReportDocument>();
             var result = results.Count == 0 ? null : results[0];
-            var rp = report.Template.WsrBody.GetTemplateHash();
+            var templateHash = report.Template.WsrBody.GetTemplateHash();
             // When the newest report's template hash differs from this report's template, null is
             // returned even if an older one would match, so the loop below only ever picks a
             // report whose hash already equals the newest one's.
-            if (result != null && result.Template.WsrBody.GetTemplateHash() != rp)
+            if (result != null && result.Template.WsrBody.GetTemplateHash() != templateHash)
                 return null;
 
             if (results.Count > 1)
             {
                 foreach (var r in results)
                 {
-                    if (r.Template.WsrBody.GetTemplateHash() == rp)
+                    if (r.Template.WsrBody.GetTemplateHash() == templateHash)
                     {
                         result = r;
                         break;

@@ -63,10 +63,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business.Protocols
             Message = protocol.Message;
             // Body holds the serialized receipt, so the entity can be rebuilt from the database
             // alone.
-            using (MemoryStream mnms = new MemoryStream())
+            using (MemoryStream stream = new MemoryStream())
             {
-                protocol.WriteToStream(mnms, false);
-                Body = mnms.ToArray();
+                protocol.WriteToStream(stream, false);
+                Body = stream.ToArray();
             }
         }
 
