@@ -286,7 +286,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
         }
 
         /// <summary>
-        /// Check, that DataGridView cells can be edited. 
+        /// Default ReadOnly value of the grid columns.
         /// </summary>
         protected virtual bool ColumnsReadOnlyDefaultValue
         {
@@ -392,8 +392,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
             {
                 dataGridView.RowHeadersWidth = (int)(size.Width + 20);
             }
-            Brush b = SystemBrushes.ControlText;
-            e.Graphics.DrawString(rowNumber, dataGridView.Font, b, e.RowBounds.Location.X+15, e.RowBounds.Location.Y + ((e.RowBounds.Height - size.Height) / 2));
+            e.Graphics.DrawString(rowNumber, dataGridView.Font, SystemBrushes.ControlText, e.RowBounds.Location.X+15, e.RowBounds.Location.Y + ((e.RowBounds.Height - size.Height) / 2));
         }
 
         /// <summary>

@@ -82,7 +82,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
         (EditGroupOrganizationsAction)ActionsManager.Instance["EditGroupOrganizationsAction"];
       var actionDelete =
         (DeleteOrganizationAction) ActionsManager.Instance["DeleteOrganizationAction"];
-      var actioDownloadRespondentsInfo =
+      var actionDownloadRespondentsInfo =
           (DownloadRespondentsInfo)ActionsManager.Instance["DownloadRespondentsInfo"];
       var actionUploadRespondentsInfo =
           (UploadRespondentsInfo)ActionsManager.Instance["UploadRespondentsInfo"];
@@ -98,7 +98,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
       // check gates their menu entries and the PackageNum column.
       if (OfflineConfiguration.Default.Mode == OfflineApplicationMode.TogsSpec || OfflineConfiguration.Default.Mode == OfflineApplicationMode.Rogs)
       {
-          ToolbarActions.Add(actioDownloadRespondentsInfo.ActionAttribute.Name, actioDownloadRespondentsInfo);
+          ToolbarActions.Add(actionDownloadRespondentsInfo.ActionAttribute.Name, actionDownloadRespondentsInfo);
           ToolbarActions.Add(actionUploadRespondentsInfo.ActionAttribute.Name, actionUploadRespondentsInfo);
       }
 
@@ -109,7 +109,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
 
       if (OfflineConfiguration.Default.Mode == OfflineApplicationMode.TogsSpec || OfflineConfiguration.Default.Mode == OfflineApplicationMode.Rogs)
       {
-          addMenuActionToOperations(actioDownloadRespondentsInfo);
+          addMenuActionToOperations(actionDownloadRespondentsInfo);
           addMenuActionToOperations(actionUploadRespondentsInfo);
       }
         
@@ -122,7 +122,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
       actionEdit.BeforeDo += OnOrganizationActionBeforeDo;
       actionMultiEdit.BeforeDo += OnOrganizationActionBeforeDo;
       actionDelete.BeforeDo += OnOrganizationActionBeforeDo;
-      actioDownloadRespondentsInfo.BeforeDo += OnOrganizationActionBeforeDo;
+      actionDownloadRespondentsInfo.BeforeDo += OnOrganizationActionBeforeDo;
       actionUploadRespondentsInfo.BeforeDo += OnOrganizationActionBeforeDo;
 
       // This must run before the column settings below, because the "Okpo" column has to exist by
@@ -302,15 +302,13 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
             // to the caller.
             canceled = false;
 
-            object fieldValue = newValue;
-
             // The column name is either a standard field name or an additional field code. The
             // validator lookup and the update both use it as is.
             string fieldNameOrcode = this.dataGridView.Columns[cellColumnIndex].Name;
             IValueValidator validator = this.GetOrganizationFieldValidatorByFieldNameOrNull(editedOrganization, fieldNameOrcode);
             if (validator != null)
             {
-                string validationErrorMessage = validator.ValidateValue(fieldValue);
+                string validationErrorMessage = validator.ValidateValue(newValue);
                 if (validationErrorMessage != null)
                 {
                     string fieldHumanReadableName = this.dataGridView.Columns[cellColumnIndex].HeaderText;
@@ -323,7 +321,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
             }
 
             // Every value is stored as the string form of the formatted cell value.
-            editedOrganization.UpdateOrInsertNotMultipleFieldValue(fieldNameOrcode, fieldValue.ToString());
+            editedOrganization.UpdateOrInsertNotMultipleFieldValue(fieldNameOrcode, newValue.ToString());
             this.Context.SaveChanges();
             // The pending cell is cleared, so the saved value is not saved again when the edit ends.
             // The table's changes are not accepted here: that resets the grid, whose end of edit
@@ -342,8 +340,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                 {
                     return null;
                 }
-                 int index = dataGridView.SelectedCells[0].RowIndex;
-                 return GetDocumentByRowIndex(index);
+                 return GetDocumentByRowIndex(dataGridView.SelectedCells[0].RowIndex);
             }
         }
 
@@ -525,8 +522,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                     throw new NotImplementedException(string.Format("Получение значения для множественного доп. поля '{0}' не реализовано",
                                                                     field.Code));
                 }
-                var fieldValue = document.GetAdditionalFieldValueOrNull(field.Code);
-                rowValues.Add(fieldValue);
+                rowValues.Add(document.GetAdditionalFieldValueOrNull(field.Code));
             }
 
             return rowValues.ToArray();
@@ -613,7 +609,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
             }
             else
             {
-                base.getSortListCriteria(root, new KeyValuePair<string, bool>(order.Key, order.Value));
+                base.getSortListCriteria(root, order);
             }
             return root;
         }

@@ -53,38 +53,38 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
 
             Filter = new ReportDocumentFilter();
 
-            var localizationKey = "ReportToolbarMenu";
+            var toolbarMenuName = "ReportToolbarMenu";
             // The modes are checked one after another, so at most one replaces the default key.
             // Any other mode uses the plain report menu.
             if (OfflineConfiguration.Default.Mode == OfflineApplicationMode.Sos)
             {
-                localizationKey = "SosReportToolbarMenu";
+                toolbarMenuName = "SosReportToolbarMenu";
             }
 
             if (OfflineConfiguration.Default.Mode == OfflineApplicationMode.TogsSpec)
             {
-                localizationKey = "FirstDepartmentReportToolbarMenu";
+                toolbarMenuName = "FirstDepartmentReportToolbarMenu";
             }
 
             if (OfflineConfiguration.Default.Mode == OfflineApplicationMode.Rogs)
             {
-                localizationKey = "RogsReportToolbarMenu";
+                toolbarMenuName = "RogsReportToolbarMenu";
             }
 
-            this.AddMenuActionsToToolbar(localizationKey, "ReportDocumentEdit");
+            this.AddMenuActionsToToolbar(toolbarMenuName, "ReportDocumentEdit");
 
-            var localizationKeyRcm = "ReportContextMenu";
+            var contextMenuName = "ReportContextMenu";
             // TogsSpec shares the Sos context menu but has its own toolbar menu.
             if (OfflineConfiguration.Default.Mode == OfflineApplicationMode.Sos || OfflineConfiguration.Default.Mode == OfflineApplicationMode.TogsSpec)
             {
-                localizationKeyRcm = "SosReportContextMenu";
+                contextMenuName = "SosReportContextMenu";
             }
 
             if (OfflineConfiguration.Default.Mode == OfflineApplicationMode.Rogs)
             {
-                localizationKeyRcm = "RogsReportContextMenu";
+                contextMenuName = "RogsReportContextMenu";
             }
-            this.AddMenuActionsToContextMenu(localizationKeyRcm);
+            this.AddMenuActionsToContextMenu(contextMenuName);
 
             this.DetailsList.Add(new ReportDocumentInfoDetail());
             this.DetailsList.Add(new ReportDocumentNotifDetail());
@@ -210,7 +210,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
             if (OfflineConfiguration.Default.Mode == OfflineApplicationMode.TogsSpec)
             {
                 // Each insert is placed relative to a named column, so the final order is:
-                // TargetState, AccessType, SendDate, LastNotification, ExtraKeys, PackageNum.
+                // TargetState, AccessType, SendDate, ExtraKeys, PackageNum.
                 var insertIndex = result.IndexOf(result.Find(c => c.ColumnName == "TargetState")) + 1;
                 result.Insert(insertIndex, new DataColumn("AccessType", typeof(string)) { Caption = "Уровень" });
             }
@@ -301,8 +301,6 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                                                 : ""    
             };
 
-            var objlist = list;
-
             if (this.dataGridView.Columns.Contains("AccessType"))
             {
 
@@ -311,20 +309,20 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                 // grid order (AccessType, LastNotification, PackageNum) so earlier inserts are
                 // already in place. Example in Rogs mode: LastNotification is grid column 11, so
                 // its value goes in at 10, right after SendDate.
-                objlist.Insert(this.dataGridView.Columns.IndexOf(this.dataGridView.Columns["AccessType"])-1, document.AccessType.GetUiText());
+                list.Insert(this.dataGridView.Columns.IndexOf(this.dataGridView.Columns["AccessType"])-1, document.AccessType.GetUiText());
             }
 
             if (this.dataGridView.Columns.Contains("LastNotification"))
             {
-                objlist.Insert(this.dataGridView.Columns.IndexOf(this.dataGridView.Columns["LastNotification"])-1, document.LastNotification != null ? "Есть" : string.Empty);
+                list.Insert(this.dataGridView.Columns.IndexOf(this.dataGridView.Columns["LastNotification"])-1, document.LastNotification != null ? "Есть" : string.Empty);
             }
 
             if (this.dataGridView.Columns.Contains("PackageNum"))
             {
-                objlist.Insert(this.dataGridView.Columns.IndexOf(this.dataGridView.Columns["PackageNum"])-1, document.PackageNum);
+                list.Insert(this.dataGridView.Columns.IndexOf(this.dataGridView.Columns["PackageNum"])-1, document.PackageNum);
             }
 
-            return objlist.ToArray();
+            return list.ToArray();
         }
 
         /// <summary>
@@ -351,7 +349,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                 // The raw SQL uses the generated join alias org1_, so renaming or reordering the
                 // joins breaks this sort. The cast to Int64 orders OKPO as a number, so "9" comes
                 // before "10". Non-numeric values may make the database cast fail.
-                var dummy = Projections.Cast(
+                var orderByCast = Projections.Cast(
                     NHibernate.NHibernateUtil.Int64,
                     Projections.SqlProjection(
                         string.Format("{0} as OkpoToInt", "org1_.OKPO"),
@@ -360,14 +358,14 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
 
 
                 if (order.Value == true)
-                    root.AddOrder(Order.Asc(dummy));
+                    root.AddOrder(Order.Asc(orderByCast));
                 else
-                    root.AddOrder(Order.Desc(dummy));
+                    root.AddOrder(Order.Desc(orderByCast));
             }
             else if (key.ToLowerInvariant().Contains("Okud".ToLowerInvariant()))
             {
                 // Same as OKPO, but relies on the generated alias tmpl2_ for the template join.
-                var dummy = Projections.Cast(
+                var orderByCast = Projections.Cast(
                     NHibernate.NHibernateUtil.Int64,
                     Projections.SqlProjection(
                         string.Format("{0} as okudToInt", "tmpl2_.OKUD"),
@@ -375,9 +373,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.Controls
                            new[] { NHibernate.NHibernateUtil.String }));
 
                 if (order.Value == true)
-                    root.AddOrder(Order.Asc(dummy));
+                    root.AddOrder(Order.Asc(orderByCast));
                 else
-                    root.AddOrder(Order.Desc(dummy));
+                    root.AddOrder(Order.Desc(orderByCast));
             }
             else if (key.ToLowerInvariant().Contains("Organization".ToLowerInvariant()))
             {

@@ -139,7 +139,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
                 // An empty string clears any earlier error icon on the multi-value editor.
                 errorProviderValidation.SetError(multiEditor, errorMessage ?? string.Empty);
                 errorProviderValidation.SetIconAlignment(multiEditor, ErrorIconAlignment.TopRight);
-                errorProviderValidation.SetIconPadding(multiEditor, 2);
+                errorProviderValidation.SetIconPadding(multiEditor, EditorErrorIconPadding);
                 errorProviderValidation.BlinkStyle = ErrorBlinkStyle.BlinkIfDifferentError;
                 // An added value is rejected only when the validator returns a message.
                 if (errorMessage != null) e.Cancel = true;

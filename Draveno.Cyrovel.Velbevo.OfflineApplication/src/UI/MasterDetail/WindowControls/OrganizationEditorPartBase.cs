@@ -58,10 +58,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
 			this._fields = Organization.GetAdditionalInfoFieldsCache();
 			// Vertical layout cursor: each OrganizeControlInPanel call places one field at lastY
 			// and advances it by that field's height, so fields are laid out in the cache's order.
-			int num = 2;
+			int lastY = 2;
 			foreach (AdditionalInfoField current in this._fields)
 			{
-				this.OrganizeControlInPanel(current, rightBorder, ref num);
+				this.OrganizeControlInPanel(current, rightBorder, ref lastY);
 			}
 		}
 
@@ -210,19 +210,19 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
 		}
 
 		/// <summary>
-		/// Returns true when the value is acceptable; the variable name hasError is inverted.
+		/// Returns true when the value is acceptable.
 		/// Existing marks are cleared first so that at most one error kind is shown. A
 		/// required-field error takes precedence and skips validators. A message box appears only
 		/// in the SaveChanges context, so typing never raises a dialog.
 		/// </summary>
 		internal bool ValidateEditorValue(Control editor, EditorContext editorContext)
 		{
-			bool hasError = true;
+			bool isValid = true;
 			this.ClearAllErrors(editor);
 			if (this.HasRequiredFieldError(editor))
 			{
 				this.SetError(editor, ErrorMessageFieldIsRequired, ErrorType.FieldRequiredError);
-				hasError = false;
+				isValid = false;
 			}
 			else if (!(editor is AddFieldMultiValueEditorPart) && this._validators.ContainsKey(editor.Name))
 			{
@@ -230,14 +230,14 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
 				if (!string.IsNullOrEmpty(validationResult))
 				{
 					this.SetError(editor, validationResult, ErrorType.ValidationError);
-					hasError = false;
+					isValid = false;
 					if (editorContext == EditorContext.SaveChanges)
 					{
 						UserNotifications.ShowErrorMessage(validationResult, "Сохранение изменений", null);
 					}
 				}
 			}
-			return hasError;
+			return isValid;
 		}
 
 		internal abstract bool HasRequiredFieldError(Control editor);

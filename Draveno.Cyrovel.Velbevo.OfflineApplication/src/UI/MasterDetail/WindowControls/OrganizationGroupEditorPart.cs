@@ -187,7 +187,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
         {
             bool valueAccepted = true;
             // An okato shorter than 8 characters, even an empty one, can be padded with zeros on
-            // the right. For example, "4512" + "00000000" becomes "451200000000", and the first 8
+            // the right. For example, "4512" + "000000000" becomes "4512000000000", and the first 8
             // characters give "45120000". Longer values are left as they are.
             if (field.Code == "okato" && editor.Text.Length < 8)
             {
@@ -244,9 +244,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
             else if (field.Code == "oktmo_reg")
             {
                 var oktmoField = Organization.GetAdditionalFieldCodeToFieldMap()["oktmo"];
-                var oktmoOEditor = GetAdditionalFieldEditorOrNull("oktmo", panelFields);
+                var oktmoEditor = GetAdditionalFieldEditorOrNull("oktmo", panelFields);
 
-                if (!String.IsNullOrEmpty(oktmoOEditor.Text) && String.IsNullOrEmpty(editor.Text))
+                if (!String.IsNullOrEmpty(oktmoEditor.Text) && String.IsNullOrEmpty(editor.Text))
                 {
                     if (MessageBox.Show(
                                         String.Format("Поле '{0}' не заполнено. Записать в него значение из поля '{1}'?",
@@ -256,7 +256,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
                                         MessageBoxButtons.YesNo,
                                         MessageBoxIcon.Question) == DialogResult.Yes)
                     {
-                        editor.Text = oktmoOEditor.Text;
+                        editor.Text = oktmoEditor.Text;
                     }
                 }
                 else if (!String.IsNullOrEmpty(editor.Text))
@@ -380,19 +380,19 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
                                 GetAdditionalFieldEditorOrNull("okato", panelFields),
                                 GetAdditionalFieldEditorOrNull("okato_reg", panelFields)
                             };
-                string kadastrNumber = OfflineConfiguration.Default.TogsNumber;
+                string togsNumber = OfflineConfiguration.Default.TogsNumber;
                 // Only ticked okato and okato_reg values are sent for validation. If validation
                 // fails, the error is marked on both editors.
                 if (editors.Any(c => c != null && IsCheckedField(c.Name)))
                 {
-                    var text = Organization.ValidateOkatoByTogsNumber(
+                    var errorMessage = Organization.ValidateOkatoByTogsNumber(
                         editors.Where(c => c != null && IsCheckedField(c.Name)).Select(c => c.Text).ToArray(),
-                        kadastrNumber);
+                        togsNumber);
 
-                    if (!string.IsNullOrEmpty(text))
+                    if (!string.IsNullOrEmpty(errorMessage))
                     {
-                        editors.ForEach(editor => SetError(editor, text, ErrorType.ValidationError));
-                        UserNotifications.ShowScrollableErrorMessage(ParentForm.Owner, text, ErrorCaptionSaveOrganization);
+                        editors.ForEach(editor => SetError(editor, errorMessage, ErrorType.ValidationError));
+                        UserNotifications.ShowScrollableErrorMessage(ParentForm.Owner, errorMessage, ErrorCaptionSaveOrganization);
                         return false;
                     }
                 }
@@ -414,8 +414,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
                 // okato_reg and oktmo_reg are checked only when their base field is ticked and
                 // filled. The check may prompt the user and change the register value before
                 // saving.
-                Control okatoEditorX = GetAdditionalFieldEditorOrNull("okato", panelFields);
-                if (IsCheckedField(okatoEditorX.Name) && !String.IsNullOrEmpty(okatoEditorX.Text))
+                if (IsCheckedField(okatoEditor.Name) && !String.IsNullOrEmpty(okatoEditor.Text))
                 {
                     Control okatoRegEditor =
                         GetAdditionalFieldEditorOrNull("okato_reg", panelFields);

@@ -92,12 +92,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
         public ReportEditorPart(ReportDocument templateDoc)
             : this(templateDoc.Template)
         {
-            ReportDocument templateReport = templateDoc;
             // Merge attaches the sample's organization to this editor's own session, which differs
             // from the sample's session.
-            _report.Organization = _context.Session.Merge(templateReport.Organization);
-            _report.FillExtraKeysBySample(templateReport);
-            _report.Draft = templateReport.WsrBody.GetXmlBytes(false, false);
+            _report.Organization = _context.Session.Merge(templateDoc.Organization);
+            _report.FillExtraKeysBySample(templateDoc);
+            _report.Draft = templateDoc.WsrBody.GetXmlBytes(false, false);
             _report.UpdateReportBody();
 
             _report.WsrBody.Year = _report.PeriodYear;
@@ -188,7 +187,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
         {
             try
             {
-                if (((IManagedFormContent)this).Document == null)
+                if (Document == null)
                     return true;
 
                 // The user cannot save while the title sheet refuses to be left, for example when
@@ -303,11 +302,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
                         // The extra keys are refreshed from the body before validation, so
                         // validation and the save see current values.
                         reportDoc.RefreshExtraKeysValues();                    
-                        var result1 = _isEmpty ? reportDoc.ValidateEmptyReport(_context.Session) : reportDoc.Validate(_context.Session);
+                        var validationResult = _isEmpty ? reportDoc.ValidateEmptyReport(_context.Session) : reportDoc.Validate(_context.Session);
 
-                        if (result1.Status != ValidationStatus.Valid)
+                        if (validationResult.Status != ValidationStatus.Valid)
                         {
-                            UserNotifications.ShowErrorMessage(string.Format("Ошибка при сохранении отчёта:\n{0}", result1.GetErrorMessage()),
+                            UserNotifications.ShowErrorMessage(string.Format("Ошибка при сохранении отчёта:\n{0}", validationResult.GetErrorMessage()),
                                 "Не удалось сохранить отчёт");
                             return false;
                         }
@@ -455,7 +454,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
 
         private void onCaptionChanged()
         {
-            _captionLabel.Text = ((IManagedFormContent)this).Caption;
+            _captionLabel.Text = Caption;
             if (CaptionChanged != null) CaptionChanged(this, EventArgs.Empty);
         }
 
@@ -520,9 +519,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
         {
             _moveNextBtn.Enabled = _reportControl.CanMoveNext;
             _movePrevBtn.Enabled = _reportControl.CanMovePrev;
-            // The cast goes through object because the type of ActiveSection is not directly
-            // convertible.
-            _sectionLabel.Text = ((ReportEditorBaseControl)(object)_reportControl.ActiveSection).FullSectionName;
+            _sectionLabel.Text = _reportControl.ActiveSection.FullSectionName;
         }
 
         private void SetMenuItemsVisibility()
@@ -558,7 +555,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
                 return;
             // Save-and-clear starts a blank report for the same template and year, reusing the
             // existing control.
-            var year = ((ReportDocument) _report).PeriodYear;
+            var year = _report.PeriodYear;
             Document = new ReportDocument(_template, year);
             _reportControl.ResetUserInputControlsState(_report);
         }
@@ -602,7 +599,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.UI.MasterDetail.WindowContr
         {
             bool saveSucceeded;
             WsrReport reportForPrint;
-            var currentReportDocument = (ReportDocument)_report;
+            var currentReportDocument = _report;
             // With autosave off and the save declined, the last saved body is printed instead of
             // the current edits. If no body was ever saved, nothing can be printed.
             if (!OfflineConfiguration.Default.ReportEditorSettings.IsAutoSaveEnabled
