@@ -371,9 +371,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
                     catch (XmlException)
                     {
                         memoryStream.Position = 0;
-                        using (var r1 = new StreamReader(memoryStream, System.Text.Encoding.UTF8))
+                        using (var utf8Reader = new StreamReader(memoryStream, System.Text.Encoding.UTF8))
                         {
-                            xml.Load(r1);
+                            xml.Load(utf8Reader);
                         }
                     }
                 }
@@ -432,11 +432,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
         /// <summary>
         /// Достает данные файла внутри архива
         /// </summary>
-        /// <param name="signIdx"></param>
+        /// <param name="entryIdx"></param>
         /// <returns></returns>
-        private byte[] extractEntry(int signIdx)
+        private byte[] extractEntry(int entryIdx)
         {
-            using (Stream stream = _zipFile.GetInputStream(signIdx))
+            using (Stream stream = _zipFile.GetInputStream(entryIdx))
             using (var memoryStream = new MemoryStream())
             {
                 var buffer = new byte[4096];

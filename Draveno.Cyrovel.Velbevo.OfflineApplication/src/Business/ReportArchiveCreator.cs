@@ -72,16 +72,16 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
         {
             if (folderForZip == null)
             {
-                using (var ofd = new FolderBrowserDialog())
+                using (var folderDialog = new FolderBrowserDialog())
                 {
-                    ofd.Description = "Выберите директорию для сохранения пакетов";
-                    ofd.RootFolder = Environment.SpecialFolder.MyComputer;
-                    if (ofd.ShowDialog() != DialogResult.OK)
+                    folderDialog.Description = "Выберите директорию для сохранения пакетов";
+                    folderDialog.RootFolder = Environment.SpecialFolder.MyComputer;
+                    if (folderDialog.ShowDialog() != DialogResult.OK)
                     {
                         return null;
                     }
 
-                    folderForZip = ofd.SelectedPath;
+                    folderForZip = folderDialog.SelectedPath;
                 }
             }
 
@@ -145,7 +145,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
 
         private static string CombineZipPath(string okpo, string rootPath)
         {
-            // выделяем имя из полного пути
+            // собираем имя архива
             var newZipName = new StringBuilder("STAT_");
             newZipName.AppendFormat("{0}_", okpo);
             newZipName.AppendFormat("{0}_", OfflineConfiguration.Default.TogsId);

@@ -69,19 +69,19 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
             if (udefExists || csvExists)
             {
                 // The caption is plural only when both files exist.
-                string confirm1 = udefExists && csvExists ? "Файлы будут перезаписаны" : "Файл будет перезаписан";
-                string confirm2 = null;
+                string confirmCaption = udefExists && csvExists ? "Файлы будут перезаписаны" : "Файл будет перезаписан";
+                string confirmText = null;
 
                 if (udefExists && csvExists)
-                    confirm2 = string.Format(
+                    confirmText = string.Format(
                         @"В папке ""{0}"" существуют файлы описания ""{1}"" и данных ""{2}"". При выполнении операции файлы будут перезаписаны. Вы уверены, что хотите продолжить?", folderPath, udefFileName, csvFileName);
                 else
-                    confirm2 = string.Format(
+                    confirmText = string.Format(
                         @"В папке ""{0}"" существует файл {1} ""{2}"". При выполнении операции файл будет перезаписан. Вы уверены, что хотите продолжить?",
                         folderPath, udefExists ? "описания" : "данных",
                         udefExists ? udefFileName : csvFileName);
 
-                var result = System.Windows.Forms.MessageBox.Show(confirm2, confirm1, System.Windows.Forms.MessageBoxButtons.YesNo,
+                var result = System.Windows.Forms.MessageBox.Show(confirmText, confirmCaption, System.Windows.Forms.MessageBoxButtons.YesNo,
                                                   System.Windows.Forms.MessageBoxIcon.Question);
 
                 // Any answer other than Yes aborts before anything is built or written.

@@ -140,8 +140,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
                 {
                     // Throws InvalidCastException for a matching action that does not derive from
                     // MasterDetailActionBase.
-                    MasterDetailActionBase mdAction = (MasterDetailActionBase)action;
-                    yield return mdAction;
+                    yield return (MasterDetailActionBase)action;
                 }
             }
         }

@@ -58,7 +58,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions
             
                 if (!string.IsNullOrEmpty(onlineVerInfo.Version) && !string.IsNullOrEmpty(onlineVerInfo.RelativeDownloadPath))
                 {
-                    var localVersion = new Version(((OfflineConfiguration)ConfigurationManager.GetSection("offlineConfiguration")).Version);
+                    var localVersion = new Version(((OfflineConfiguration)ConfigurationManager.GetSection(OfflineConfiguration.SECTION_NAME)).Version);
                     var onlineVersion = new Version(onlineVerInfo.Version);
 
                     if (localVersion.CompareTo(onlineVersion) < 0)
@@ -228,12 +228,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions
             }
         }
 
-        public static void UnZipFile(string inputZipFile, string targerPath)
+        public static void UnZipFile(string inputZipFile, string targetPath)
         {
             if (File.Exists(inputZipFile))
             {
-                var targetPath = targerPath;
-
                 using (var s = new ZipInputStream(File.OpenRead(inputZipFile)))
                 {
                     ZipEntry theEntry;

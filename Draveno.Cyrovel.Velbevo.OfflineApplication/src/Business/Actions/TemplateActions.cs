@@ -22,11 +22,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions
             {
                 var dic = new Dictionary<String, Object>();
 
-                var temp = (Template) SelectedObject;
+                var template = (Template) SelectedObject;
 
-                dic.Add("FormOkud", temp.Okud);
-                dic.Add("FormName", temp.Name);
-                dic.Add("FormVersion", temp.Version);
+                dic.Add("FormOkud", template.Okud);
+                dic.Add("FormName", template.Name);
+                dic.Add("FormVersion", template.Version);
 
                 Program.MainWindow.NavigateTo(Draveno.Cyrovel.Velbevo.OfflineApplication.Misc.MasterDetailsPage.Reports, dic);
                 // MoveToReportsOfThisFormAction переходит к отчётам по данной форме
@@ -55,9 +55,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions
                 var result = new List<Template>();
                 var askToExclude = false;
 
-                foreach (var tmp in templatesForDelete)
+                foreach (var template in templatesForDelete)
                 {
-                    if (tmp.Reports.Count > 0)
+                    if (template.Reports.Count > 0)
                     {
                         if (!askToExclude)
                         {
@@ -76,7 +76,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions
                     }
                     else
                     {
-                        result.Add(tmp);
+                        result.Add(template);
                     }
                 }
                 if (result.Count == 0)
@@ -108,15 +108,15 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions
                 }
 
                 //к тому моменту, как удаляем, стало очевидно, что шаблоны можно удалить
-                foreach (var tmp in templatesForDelete)
+                foreach (var template in templatesForDelete)
                 {
-                    tmp.Remove();
-                    Master.Context.Delete(tmp);
+                    template.Remove();
+                    Master.Context.Delete(template);
                     // Если удалили все шаблоны в форме, то надо удалить и саму форму
-                    if (tmp.Form.Templates.Count == 0)
+                    if (template.Form.Templates.Count == 0)
                     {
-                        Master.Context.FlushActualTemplateCache(tmp.Code);
-                        Master.Context.Delete(tmp.Form);
+                        Master.Context.FlushActualTemplateCache(template.Code);
+                        Master.Context.Delete(template.Form);
                     }
                 }
 

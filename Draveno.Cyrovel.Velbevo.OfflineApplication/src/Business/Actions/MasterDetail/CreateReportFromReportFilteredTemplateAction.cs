@@ -109,13 +109,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.MasterDeta
         /// <param name="cando">Новое значение признака выполнения действия</param>
         private void setCanDo(bool cando)
         {
-            // Holds whether the value changes, not the old value, so the event fires only on a
-            // real change.
-            bool oldValue = CanDo != cando;
+            bool isChanged = CanDo != cando;
 
             CanDo = cando;
 
-            if (oldValue)
+            if (isChanged)
             {
                 onCanDoChanged();
             }

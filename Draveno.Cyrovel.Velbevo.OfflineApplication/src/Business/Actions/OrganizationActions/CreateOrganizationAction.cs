@@ -35,9 +35,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.Organizati
 
 		public override void CheckCanDo(MasterDetailActionContext context)
 		{
-			bool canDo = context.DocumentType == typeof(Organization);
-
-			SetCanDo(canDo);
+			SetCanDo(context.DocumentType == typeof(Organization));
 		}
 
 	}

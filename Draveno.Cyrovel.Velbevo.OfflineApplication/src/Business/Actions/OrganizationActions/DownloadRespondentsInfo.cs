@@ -73,12 +73,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.Organizati
             }
 
             // выбор директории для выгрузки информации о респондентах
-            FolderBrowserDialog filedlg = CreateSelectFolderDialog();
-            if (filedlg.ShowDialog() != DialogResult.OK)
+            FolderBrowserDialog folderDialog = CreateSelectFolderDialog();
+            if (folderDialog.ShowDialog() != DialogResult.OK)
             {
                 return;
             }
-            string path = filedlg.SelectedPath;
+            string path = folderDialog.SelectedPath;
             // Export runs in the master view's context and writes into the chosen folder.
             UnloadRespondents.UnloadRespondentsToFile(Master.Context, selectedOrganizationViewModels, path, togsNumber);
 

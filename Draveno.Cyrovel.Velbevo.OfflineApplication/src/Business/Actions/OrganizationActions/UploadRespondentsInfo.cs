@@ -103,12 +103,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.Organizati
 					// catch turns that into an error result before anything is merged.
 					var okpoColumn = udef.Columns.First(c => c.KspCode == "Entity/Okpo/Main");
 					var nameColumn = udef.Columns.First(c => c.KspCode == "Entity/ShortName");
-					using (var bds = Database.Instance.CreateContext())
+					using (var dbContext = Database.Instance.CreateContext())
 					{
 						// Rows with an empty OKPO are left out here, so they are counted as new in
 						// the dialog although the merge later skips them as errors.
 						var existsInDbOrgOkpoArray = udefRows.Select(c => c[okpoColumn] as string).Where(c => !string.IsNullOrEmpty(c)).ToArray();
-						orgExistsInDb = bds.GetByOkpo(existsInDbOrgOkpoArray);
+						orgExistsInDb = dbContext.GetByOkpo(existsInDbOrgOkpoArray);
 					}
 					var form =
 						new OrganizationLoadDialog(udefRows.Length,
@@ -184,9 +184,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.Organizati
 
 		public override void CheckCanDo(MasterDetailActionContext context)
 		{
-			bool canDo = context.DocumentType == typeof(Organization);
-
-			SetCanDo(canDo);
+			SetCanDo(context.DocumentType == typeof(Organization));
 		}
 
 		private bool TryCreateUdefObject(string respondentsDescFilePath, out UdefObject udef, out UdefRow[] udefRows)
@@ -359,11 +357,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.Organizati
 							rowNum++;
 							continue;
 						}
-						using (var bds = Database.Instance.CreateContext())
+						using (var dbContext = Database.Instance.CreateContext())
 						{
 							// One context per row, so a failed row rolls back only itself and the
 							// rows already saved stay saved.
-							var org = (bds.GetByOkpo(okpo) ?? new Organization());
+							var org = (dbContext.GetByOkpo(okpo) ?? new Organization());
 
 							foreach (var column in usedForUploadColumns)
 							{
@@ -407,25 +405,25 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.Organizati
 														// The value is a comma-separated code list. Codes
 														// that fail validation reject the whole row before
 														// any part of the list is stored.
-														var dubichki = Organization.ParseEnumStringCodes(value, ',');
+														var codes = Organization.ParseEnumStringCodes(value, ',');
 														string message = null;
-														if (!Organization.CheckServiceAttributeCodesAreValid(dubichki, out message))
+														if (!Organization.CheckServiceAttributeCodesAreValid(codes, out message))
 														{
 															throw new System.FormatException(string.Format("Ошибка обработки кодов служебных признаков '{0}': {1}", value, message));
 														}
-														org.SetMultipleFieldValues(field, dubichki);
+														org.SetMultipleFieldValues(field, codes);
 													}
 													break;
 												case "EntityValue/SetOfSubjectNaturalMonopolyMark":
 													{
 														var field = Organization.GetAdditionalFieldCodeToFieldMap()["prizprinestmon"];
-														var dubichki = Organization.ParseEnumStringCodes(value, ',');
+														var codes = Organization.ParseEnumStringCodes(value, ',');
 														string message = null;
-														if (!Organization.CheckMonopolyMarkCodesAreValid(dubichki, out message))
+														if (!Organization.CheckMonopolyMarkCodesAreValid(codes, out message))
 														{
 															throw new System.FormatException(string.Format("Ошибка обработки признаков субъекта естественных монополий '{0}': {1}", value, message));
 														}
-														org.SetMultipleFieldValues(field, dubichki);
+														org.SetMultipleFieldValues(field, codes);
 													}
 													break;
 												default:
@@ -444,9 +442,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.Organizati
 									org.UpdateOrInsertFieldValueByRespondentAttributeCode(respondentAttributeCode, new string[]{});
 								}
 							}
-							org.Save(bds.Session);
+							org.Save(dbContext.Session);
 
-							bds.SaveChanges();
+							dbContext.SaveChanges();
 						}
 						OnStep(string.Format("Загрузка организации [{0}] успешно выполнена", okpo), rowNum / scale);
 					}
@@ -482,9 +480,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.Organizati
 			// This list is filled but never read. The columns that can be uploaded come only from
 			// CheckColumnCanBeUploaded.
 			var names = new Set<string>(new[] { "Okpo", "ShortName", "MailAddress", "PackageNum" });
-			foreach (var _ in Organization.GetAdditionalInfoFieldsCache())
+			foreach (var field in Organization.GetAdditionalInfoFieldsCache())
 			{
-				names.Add(_.Name);
+				names.Add(field.Name);
 			}
 
 			var uploadableColumns = new List<UdefColumn>();
@@ -528,21 +526,19 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.Organizati
 			if (s_uploadableRespondentAttributeCodes == null)
 			{
 				s_uploadableRespondentAttributeCodes = new Set<string>(new[] { "Entity/Okpo/Main", "Entity/ShortName", "Entity/Contacts/AddressFact/Full", "Velbevo/DefaultPackage" });
-				foreach (var _ in Organization.GetAdditionalInfoFieldsCache())
+				foreach (var field in Organization.GetAdditionalInfoFieldsCache())
 				{
 					// Outside TogsSpec mode, service attributes and head-organization links are
 					// never imported from the file.
-					if (OfflineConfiguration.Default.Mode == OfflineApplicationMode.TogsSpec || (_.Code != "service_attr_codes" && _.Code != "head_org_okpo" && _.Code != "is_child_org"))
+					if (OfflineConfiguration.Default.Mode == OfflineApplicationMode.TogsSpec || (field.Code != "service_attr_codes" && field.Code != "head_org_okpo" && field.Code != "is_child_org"))
 					{
-						if (!string.IsNullOrEmpty(_.RespondentAttributeCode))
-							s_uploadableRespondentAttributeCodes.Add(_.RespondentAttributeCode);
+						if (!string.IsNullOrEmpty(field.RespondentAttributeCode))
+							s_uploadableRespondentAttributeCodes.Add(field.RespondentAttributeCode);
 					}
 				}
 			}
 
-			var str = column.KspCode;
-
-			return s_uploadableRespondentAttributeCodes.Contains(str);
+			return s_uploadableRespondentAttributeCodes.Contains(column.KspCode);
 		}
 	}
 }

@@ -76,9 +76,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ProtocolAc
                 return "Не были заданы xml файлы протоколов";
             }
 
-            // The file count, held as a double so that (errors + successes) / step gives a
+            // The file count, held as a double so that (errors + successes) / fileCount gives a
             // progress fraction from 0 to 1; with 4 files, after the third one it is 0.75.
-            double step = context.ProtocolFilesPaths.Length;
+            double fileCount = context.ProtocolFilesPaths.Length;
             double successCount = 0;
             double errorCount = 0;
             StringBuilder messages = new StringBuilder();
@@ -96,7 +96,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ProtocolAc
                         messages.AppendLine(string.Format(@"Файл ""{0}"" не является протоколом.", fileName));
                         // Progress is reported on every path, including skipped files, so the bar
                         // still reaches 1.
-                        OnStep("", (errorCount + successCount) / step);
+                        OnStep("", (errorCount + successCount) / fileCount);
                         continue;
                     }
 
@@ -107,7 +107,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ProtocolAc
                         Title title = protocol.Title;
                         messages.AppendLine(string.Format(@"Не найден отчет [{0}, {1} – {2}, {3}, {4}] для файла протокола ""{5}"".",
                             title.Okpo, title.TemplateCode, title.TemplateName, title.Period, title.File, fileName));
-                        OnStep("", (errorCount + successCount) / step);
+                        OnStep("", (errorCount + successCount) / fileCount);
                         continue;
                     }
 
@@ -126,11 +126,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ProtocolAc
                     successCount++;
                     messages.AppendLine(string.Format(@"Файл ""{0}"" успешно обработан. Отчет ""{1}"" переведен в статус ""{2}"".",
                         fileName, dbReport, EnumHelper.GetUiText(dbReport.TargetState)));
-                    OnStep("", (errorCount + successCount) / step);
+                    OnStep("", (errorCount + successCount) / fileCount);
                 }
             }
             // The total is the number of files chosen, which includes the ones that failed.
-            messages.AppendLine(string.Format(@"Обработано {0} файл(-а/ов), из них загружено {1}.", step, successCount));
+            messages.AppendLine(string.Format(@"Обработано {0} файл(-а/ов), из них загружено {1}.", fileCount, successCount));
             return messages.ToString();
         }
 

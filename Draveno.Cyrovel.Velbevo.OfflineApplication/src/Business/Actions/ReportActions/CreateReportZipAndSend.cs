@@ -188,11 +188,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
                     }
                     else
                     {
-                        foreach (UploadedReportInfo uri in results)
+                        foreach (UploadedReportInfo uploadedReport in results)
                         {
                             // Each returned item is matched only against the reports packed into
                             // this archive.
-                            updateUploadedReport(progress, archiveAndReports.Value, uri);
+                            updateUploadedReport(progress, archiveAndReports.Value, uploadedReport);
                         }
                     }
 

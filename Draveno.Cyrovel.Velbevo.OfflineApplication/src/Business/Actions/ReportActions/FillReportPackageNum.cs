@@ -23,7 +23,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
                     return;
                 }
 
-                var source = string.Empty;
+                var packageNum = string.Empty;
                 using (var form = new FillReportPackageNumParams())
                 {
                     if (form.ShowDialog() != DialogResult.OK)
@@ -33,10 +33,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
 
                     // The number is read before the dialog is disposed at the end of the using
                     // block.
-                    source = form.PackageNum;
+                    packageNum = form.PackageNum;
                 }
 
-                if (string.IsNullOrEmpty(source))
+                if (string.IsNullOrEmpty(packageNum))
                 {
                     // A plain Exception is not caught by the validation handler below, so it
                     // leaves Do and the list is not refreshed.
@@ -45,7 +45,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
 
                 foreach (var item in SelectedReports)
                 {
-                    item.PackageNum = source;
+                    item.PackageNum = packageNum;
                     item.Save(Master.Context.Session);
                 }
 

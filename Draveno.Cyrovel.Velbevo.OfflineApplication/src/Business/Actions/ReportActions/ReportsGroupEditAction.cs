@@ -27,9 +27,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
                 UserNotifications.ShowWarningMessage("Необходимо выбрать хотя бы один отчет", "Невозможно задать номер пачки");
                 return;
             }
-            var table = new FillReportPackageNumParams(SelectedReports, Master.Context);
+            var dialog = new FillReportPackageNumParams(SelectedReports, Master.Context);
             // The dialog receives the shared context and the whole selection.
-            table.ShowDialog();
+            dialog.ShowDialog();
             // The list is refreshed after the dialog closes, whatever the dialog result was.
             Program.MainWindow.MasterDetail.CurrentView.RefreshCollectionView();
 

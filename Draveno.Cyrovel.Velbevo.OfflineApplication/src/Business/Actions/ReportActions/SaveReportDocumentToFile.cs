@@ -13,6 +13,7 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.Properties;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Helpers;
 using Draveno.Cyrovel.Velbevo.OfflineApplication.UI.Windows;
+using Draveno.Cyrovel.Velbevo.Reports.Validation.Reports;
 
 // ReSharper disable CheckNamespace
 
@@ -265,10 +266,10 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
                     }
 
                     // When the template body is invalid, validation is skipped and the status is
-                    // taken as 0, so the report is treated as having no violations.
+                    // taken as Valid, so the report is treated as having no violations.
                     int result = report.Template.IsBodyValid 
                         ? (int)report.ValidateReport(Master.Context.Session, false).Status 
-                        : 0;
+                        : (int)ReportValidationStatus.Valid;
 
                     // Reports with no version get the template version so that the written XML
                     // carries one.
@@ -277,9 +278,9 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
                         report.WsrBody.Version = report.Template.Version;
                     }
 
-                    // Status value 2 is the case that triggers the violation prompts. Every other
-                    // value counts as verified.
-                    if(result == 2)
+                    // NotValid is the status that triggers the violation prompts. Every other
+                    // status counts as verified.
+                    if(result == (int)ReportValidationStatus.NotValid)
                     {
                         if (!ExcludeInvalidReport)
                         {
@@ -364,12 +365,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
                     {
                         // Reports whose target state is Rejected, Accepted or SendingAccepted are
                         // written without being offered for signing.
-                        bool isDraft = report.TargetState == ReportState.Rejected ||
-                                       report.TargetState == ReportState.Accepted ||
-                                       report.TargetState == ReportState.SendingAccepted;
-                        bool isInvalidState = report.TargetState != ReportState.Signed;
+                        bool isExcludedFromSigning = report.TargetState == ReportState.Rejected ||
+                                                     report.TargetState == ReportState.Accepted ||
+                                                     report.TargetState == ReportState.SendingAccepted;
+                        bool isNotSigned = report.TargetState != ReportState.Signed;
 
-                        if (!isDraft && isInvalidState)
+                        if (!isExcludedFromSigning && isNotSigned)
                         {
                             // Yes sends the report to signing, and No writes it unsigned. The "to
                             // all" answers apply to the rest of the loop, and Cancel aborts before
@@ -415,7 +416,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
                                 }
                             }
                         }
-                        else if (isDraft)
+                        else if (isExcludedFromSigning)
                         {
                             createdReports.Add(report);
                         }
@@ -460,11 +461,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
                 }
 
                 // Russian culture formatting is used for the counts in the summary text.
-                NumeralsFormatter gr = new NumeralsFormatter();
-                gr.CultureInfo = new CultureInfo("ru-RU");
+                NumeralsFormatter formatter = new NumeralsFormatter();
+                formatter.CultureInfo = new CultureInfo("ru-RU");
 
                 string doneMessage = string.Format(
-                    gr,
+                    formatter,
                     "Операция выгрузки завершена. Было выбрано отчётов: {0}, из них выгружено отчётов: {1}.",
                     selectedCount, createdReports.Count);
 
@@ -475,7 +476,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
 
                 // The violation count is shown only if something was actually written.
                 if (notifyAboutViolation > 0 && createdReports.Count > 0)
-                    doneMessage += Environment.NewLine + Environment.NewLine + string.Format(gr, "Внимание! Выгружено отчётов с нарушениями контролей: {0}", notifyAboutViolation);
+                    doneMessage += Environment.NewLine + Environment.NewLine + string.Format(formatter, "Внимание! Выгружено отчётов с нарушениями контролей: {0}", notifyAboutViolation);
                 invokeDone(new ActionProgressDoneEventArgs() { Text = doneMessage});
             } catch(Exception doEx)
             {

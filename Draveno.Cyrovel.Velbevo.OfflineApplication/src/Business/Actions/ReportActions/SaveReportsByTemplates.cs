@@ -69,14 +69,14 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
 
         private List<TemplateDataToUnload> SelectedTemplates()
         {
-            using (var d = new TemplatesSelectorPart())
+            using (var dialog = new TemplatesSelectorPart())
             {
-                if (d.ShowDialog() != DialogResult.OK)
+                if (dialog.ShowDialog() != DialogResult.OK)
                 {
                     return null;
                 }
 
-                return d.SelectedTemplates;
+                return dialog.SelectedTemplates;
             }
         }
 
@@ -133,13 +133,13 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
             }
 
             bool isStandardReportExist = false; // есть ли отчет обычного типа
-            bool isSpecialReportExit = false; // есть ли отчет секретного или совершенно секретного доступа
+            bool isSpecialReportExist = false; // есть ли отчет секретного или совершенно секретного доступа
             foreach (var report in _selectedReports)
             {
                 // A report counts as special only for the Special access type; every other type
                 // goes to the standard folder.
                 isStandardReportExist = isStandardReportExist || report.AccessType != ReportAccessType.Special;
-                isSpecialReportExit = isSpecialReportExit || report.AccessType == ReportAccessType.Special;
+                isSpecialReportExist = isSpecialReportExist || report.AccessType == ReportAccessType.Special;
             }
 
             //если есть отчеты обычного типа, то выбираем каталог
@@ -149,7 +149,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
                 return;
             }
             //если есть отчеты секретного типа, то выбираем каталог
-            if (isSpecialReportExit && !this.TryGetSaveSuperSecretFolderPathForReports(out _unloadedSuperSecretFolder))
+            if (isSpecialReportExist && !this.TryGetSaveSuperSecretFolderPathForReports(out _unloadedSuperSecretFolder))
             {
                 _isRunning = false;
                 return;
@@ -158,7 +158,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
             // A null name marks the archive as not needed; the worker and the result message both
             // test it with IsNullOrEmpty.
             _unloadZipFileName = isStandardReportExist ? this.CreateResultFileName(_unloadedFolder) : null;
-            _unloadSuperSecretZipFileName = isSpecialReportExit ? this.CreateResultFileName(_unloadedSuperSecretFolder) : null;
+            _unloadSuperSecretZipFileName = isSpecialReportExist ? this.CreateResultFileName(_unloadedSuperSecretFolder) : null;
 
             // Handlers are removed before being added so repeated runs of the same action do not
             // attach them twice.
@@ -326,7 +326,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
         private void UnloadToFiles(object sender, DoWorkEventArgs e)
         {
             // Counter starts at 1 so the last report brings check progress to exactly one half.
-            double i1 = 1;
+            double checkedCount = 1;
 
             try
             {
@@ -383,8 +383,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
 
                     // The check phase fills the first half of the progress; for 10 reports each
                     // step adds 1/10/2 = 0.05.
-                    invokeStep(new ActionProgressStepEventArgs { Progress = i1 / SelectedReports.Count / 2, Text = "Проверка правил правил формально-логического контроля" });
-                    i1 += 1;
+                    invokeStep(new ActionProgressStepEventArgs { Progress = checkedCount / SelectedReports.Count / 2, Text = "Проверка правил правил формально-логического контроля" });
+                    checkedCount += 1;
                 }
 
                 // When respondent checks fail, the method returns without Done or Cancel, so the
@@ -503,14 +503,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
         private IEnumerable<ReportDocument> GetReportDocumentsForTemplate(TemplateDataToUnload templateData)
         {
             //отчеты по заданным шаблонам и типу отчета
-            var reports = Master.Context.Session.CreateCriteria<ReportDocument>("report").
+            return Master.Context.Session.CreateCriteria<ReportDocument>("report").
                             CreateAlias("Template", "template").
                             Add(NHibernate.Criterion.Restrictions.Eq("report.PeriodYear", int.Parse(templateData.Year))).
                             Add(NHibernate.Criterion.Restrictions.Eq("report.PeriodNumber", int.Parse(templateData.PeriodNumber))).
                             Add(NHibernate.Criterion.Restrictions.Eq("template.Id", templateData.Id)).
                             List<ReportDocument>();
-
-            return reports;
         }
 
         /// <summary>
@@ -523,7 +521,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
         {
             // 1. Сохранить всех респондентов в папку.
             string tempDirPath = Path.Combine(destinationFolder, Path.GetRandomFileName());
-            string nowData = DateTime.Now.ToString("ddMMyyyy");
+            string nowDate = DateTime.Now.ToString("ddMMyyyy");
 
             Directory.CreateDirectory(tempDirPath);
             SaveRespondentsToXml(okud, tempDirPath);
@@ -547,7 +545,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
             periodsName = periodsName.TrimEnd(new char[] { '_' });
 
             //создание ZIP архива с выгружаемыми файлами
-            string outZipFileNameLocal = string.Format("{0}_otchet_{1}_{2}_{3}.zip", _togsNumber, okud, periodsName, nowData);
+            string outZipFileNameLocal = string.Format("{0}_otchet_{1}_{2}_{3}.zip", _togsNumber, okud, periodsName, nowDate);
             //если длина наименования превышает допустимую для файловой системы, то обрезаем длину каталогов, входящих в архив
             if (outZipFileNameLocal.Length>MaxLenghtOfFileName)
             {
@@ -556,7 +554,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
                     // Example: a 275-character name has an excess of 15, so 15 characters are
                     // dropped from the end of the joined period names and the name is rebuilt at
                     // 260 characters.
-                    outZipFileNameLocal = string.Format("{0}_otchet_{1}_{2}_{3}.zip", _togsNumber, okud, periodsName.Substring(0, periodsName.Length - fileNameLenghtDifference), nowData);
+                    outZipFileNameLocal = string.Format("{0}_otchet_{1}_{2}_{3}.zip", _togsNumber, okud, periodsName.Substring(0, periodsName.Length - fileNameLenghtDifference), nowDate);
             }
             outZipFileNameLocal = Path.Combine(tempDirPath, outZipFileNameLocal);
 
@@ -585,12 +583,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
             // Упаковываем папку респондентов с каждым tmpl.
             string[] files = Directory.GetFiles(tempDirPath, string.Format("{0}_resp_*", _togsNumber));
             //создание ZIP архива с выгружаемыми файлами
-            string outZipFileNameRespondent = string.Format("{0}_resp_{1}_{2}_{3}.zip", _togsNumber, okud, periodsName, nowData);
+            string outZipFileNameRespondent = string.Format("{0}_resp_{1}_{2}_{3}.zip", _togsNumber, okud, periodsName, nowDate);
             if (outZipFileNameRespondent.Length > MaxLenghtOfFileName)
             {
                 //если имя превышает длину, то отрезаем до предела и снова наименование
                 int fileNameLenghtDifference = outZipFileNameRespondent.Length - MaxLenghtOfFileName;
-                outZipFileNameRespondent = string.Format("{0}_resp_{1}_{2}_{3}.zip", _togsNumber, okud, periodsName.Substring(0, periodsName.Length - fileNameLenghtDifference), nowData);
+                outZipFileNameRespondent = string.Format("{0}_resp_{1}_{2}_{3}.zip", _togsNumber, okud, periodsName.Substring(0, periodsName.Length - fileNameLenghtDifference), nowDate);
             }
             outZipFileNameRespondent = Path.Combine(tempDirPath, outZipFileNameRespondent);
 
@@ -612,12 +610,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
 
             
             //создание ZIP архива с выгружаемыми файлами
-            string outZipFileName = string.Format("{0}_{1}_{2}_{3}.zip", _togsNumber, okud, periodsName, nowData);
+            string outZipFileName = string.Format("{0}_{1}_{2}_{3}.zip", _togsNumber, okud, periodsName, nowDate);
             if (outZipFileName.Length > MaxLenghtOfFileName)
             {
                 //если имя превышает длину, то отрезаем до предела и снова наименование
                 int fileNameLenghtDifference = outZipFileName.Length - MaxLenghtOfFileName;
-                outZipFileName = string.Format("{0}_{1}_{2}_{3}.zip", _togsNumber, okud, periodsName.Substring(0, periodsName.Length - fileNameLenghtDifference), nowData);
+                outZipFileName = string.Format("{0}_{1}_{2}_{3}.zip", _togsNumber, okud, periodsName.Substring(0, periodsName.Length - fileNameLenghtDifference), nowDate);
             }
             string resultFilePath;
             try

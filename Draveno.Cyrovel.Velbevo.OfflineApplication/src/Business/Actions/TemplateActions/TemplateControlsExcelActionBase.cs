@@ -143,17 +143,17 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.TemplateAc
 
 			WorkbookRender wr = new WorkbookRender(xlWorkbook, options);
 
-			using (var printDoc = new PrintDialog())
+			using (var printDialog = new PrintDialog())
 			{
-				printDoc.UseEXDialog = true;
-				if (printDoc.ShowDialog() != DialogResult.OK)
+				printDialog.UseEXDialog = true;
+				if (printDialog.ShowDialog() != DialogResult.OK)
 				{
 					return;
 				}
                 // Adds one to the page count reported by the renderer before sending it to the
                 // printer.
                 wr.PageCount++;
-				wr.ToPrinter(printDoc.PrinterSettings.PrinterName);
+				wr.ToPrinter(printDialog.PrinterSettings.PrinterName);
 			}
 		}
 	}
