@@ -1,5 +1,6 @@
-// Stand-in for Aspose.Cells (cells, rows, columns, ranges): only the members parts 006, 009 and 010 call,
-// written from those calls, over NPOI's HSSF sheet. Reading a cell or a row creates nothing; writing does.
+// Stand-in for Aspose.Cells (cells, rows, columns, ranges): only the members that Reports.Export, the Excel
+// provider (ObleDor.Data.Squeezer.Provider.Excel) and the program call, written from those calls, over NPOI's HSSF
+// sheet. Reading a cell or a row creates nothing; writing does.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -678,9 +679,9 @@ namespace Aspose.Cells
 			{
 				int c;
 				int r;
-				string columnText = Index(m.Groups[2].Value, column, out c);
-				string rowText = Index(m.Groups[1].Value, row, out r);
-				return columnText + CellReference.ConvertNumToColString(c) + rowText + (r + 1);
+				string columnDollar = Index(m.Groups[2].Value, column, out c);
+				string rowDollar = Index(m.Groups[1].Value, row, out r);
+				return columnDollar + CellReference.ConvertNumToColString(c) + rowDollar + (r + 1);
 			}, _r1c1);
 		}
 

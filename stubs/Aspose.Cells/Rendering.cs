@@ -1,4 +1,4 @@
-// Stand-in for Aspose.Cells.Rendering (printing a workbook): only the members part 010 calls, written from those
+// Stand-in for Aspose.Cells.Rendering (printing a workbook): only the members the program calls, written from those
 // calls. Pages are laid out from the sheets' rows, column widths, margins and paper size, and drawn through
 // System.Drawing.Printing to the named printer.
 using System;

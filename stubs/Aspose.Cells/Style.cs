@@ -1,5 +1,6 @@
-// Stand-in for Aspose.Cells (cell style, font, borders and their enums): only the members parts 006, 009 and 010
-// call, written from those calls. A style is a value: it is read from a cell and set back with Cell.SetStyle.
+// Stand-in for Aspose.Cells (cell style, font, borders and their enums): only the members that Reports.Export, the
+// Excel provider (ObleDor.Data.Squeezer.Provider.Excel) and the program call, written from those calls. A style is
+// a value: it is read from a cell and set back with Cell.SetStyle.
 using System.Drawing;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;

@@ -1,5 +1,6 @@
-// Stand-in for Aspose.Cells (workbook, sheets, licence): only the members parts 006, 009 and 010 call,
-// written from those calls; the .xls work is handed to NPOI's HSSF engine.
+// Stand-in for Aspose.Cells (workbook, sheets, licence): only the members that Reports.Export, the Excel provider
+// (ObleDor.Data.Squeezer.Provider.Excel) and the program call, written from those calls; the .xls work is handed
+// to NPOI's HSSF engine.
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,5 +1,6 @@
-// Stand-in for Aspose.Cells (worksheet, page setup, auto filter, row auto-fit): only the members parts 006, 009
-// and 010 call, written from those calls, over NPOI's HSSF sheet. Margins are in centimetres.
+// Stand-in for Aspose.Cells (worksheet, page setup, auto filter, row auto-fit): only the members that
+// Reports.Export, the Excel provider (ObleDor.Data.Squeezer.Provider.Excel) and the program call, written from
+// those calls, over NPOI's HSSF sheet. Margins are in centimetres.
 using NPOI.HSSF.Model;
 using NPOI.HSSF.Record;
 using NPOI.HSSF.UserModel;

@@ -251,8 +251,8 @@ namespace FarPoint.Win.Spread.CellType
 
         public override Size GetPreferredSize(Graphics g, Size size, Appearance appearance, object value, float zoomFactor)
         {
-            Size text = base.GetPreferredSize(g, size, appearance, Text, zoomFactor);
-            return new Size(text.Width + 8, text.Height + 4);
+            Size textSize = base.GetPreferredSize(g, size, appearance, Text, zoomFactor);
+            return new Size(textSize.Width + 8, textSize.Height + 4);
         }
 
         public override void InitializeEditorControl(Control control, Appearance appearance, float zoomFactor)
@@ -341,8 +341,8 @@ namespace FarPoint.Win.Spread.CellType
             int width = 0, height = 0;
             foreach (string item in Items ?? new string[0])
             {
-                Size text = base.GetPreferredSize(g, size, appearance, item, zoomFactor);
-                int itemWidth = Glyph + 4 + text.Width, itemHeight = Math.Max(Glyph + 2, text.Height);
+                Size textSize = base.GetPreferredSize(g, size, appearance, item, zoomFactor);
+                int itemWidth = Glyph + 4 + textSize.Width, itemHeight = Math.Max(Glyph + 2, textSize.Height);
                 width = Orientation == RadioOrientation.Vertical ? Math.Max(width, itemWidth) : width + itemWidth;
                 height = Orientation == RadioOrientation.Vertical ? height + itemHeight : Math.Max(height, itemHeight);
             }

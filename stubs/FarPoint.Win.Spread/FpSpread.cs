@@ -555,8 +555,8 @@ namespace FarPoint.Win.Spread
             {
                 return;
             }
-            var text = _editType as TextCellType;
-            textBox.MaxLength = text != null && text.MaxLength > 0 ? text.MaxLength : 32767;
+            var textType = _editType as TextCellType;
+            textBox.MaxLength = textType != null && textType.MaxLength > 0 ? textType.MaxLength : 32767;
             var combo = _editType as ComboBoxCellType;
             textBox.AutoCompleteMode = AutoCompleteMode.None;
             if (combo != null && combo.Items != null)

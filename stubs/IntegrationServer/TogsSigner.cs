@@ -49,14 +49,14 @@ namespace IntegrationServer
             AsymmetricCipherKeyPair pair = generator.GenerateKeyPair();
 
             var name = new X509Name("CN=Test TOGS");
-            var certificate = new X509V3CertificateGenerator();
-            certificate.SetSerialNumber(BigInteger.ValueOf(DateTime.UtcNow.Ticks));
-            certificate.SetIssuerDN(name);
-            certificate.SetSubjectDN(name);
-            certificate.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-            certificate.SetNotAfter(DateTime.UtcNow.AddYears(10));
-            certificate.SetPublicKey(pair.Public);
-            File.WriteAllBytes(certFile, certificate.Generate(new Asn1SignatureFactory("SHA256WITHRSA", pair.Private)).GetEncoded());
+            var certificateGenerator = new X509V3CertificateGenerator();
+            certificateGenerator.SetSerialNumber(BigInteger.ValueOf(DateTime.UtcNow.Ticks));
+            certificateGenerator.SetIssuerDN(name);
+            certificateGenerator.SetSubjectDN(name);
+            certificateGenerator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            certificateGenerator.SetNotAfter(DateTime.UtcNow.AddYears(10));
+            certificateGenerator.SetPublicKey(pair.Public);
+            File.WriteAllBytes(certFile, certificateGenerator.Generate(new Asn1SignatureFactory("SHA256WITHRSA", pair.Private)).GetEncoded());
 
             using (var rsa = new RSACryptoServiceProvider())
             {

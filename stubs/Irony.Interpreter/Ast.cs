@@ -1,5 +1,5 @@
-// Заместитель слоя интерпретатора Irony (Irony.Interpreter): узлы AST, которыми пользуется часть 005.
-// Написан по вызовам части 005; разбор выполняет пакет Irony 1.5.3, узлы строятся его AstBuilder.
+// Заместитель слоя интерпретатора Irony (Irony.Interpreter): узлы AST, которыми пользуется язык правил контроля DalmeVia.
+// Написан по вызовам DalmeVia; разбор выполняет пакет Irony 1.5.3, узлы строятся его AstBuilder.
 using System.Collections;
 using System.Collections.Generic;
 using Irony.Interpreter;
@@ -149,7 +149,7 @@ namespace Irony.Ast
     }
 
     /// <summary>
-    /// Идентификатор: переменных в языках части 005 нет, узел даёт имя как значение.
+    /// Идентификатор: переменных в языках DalmeVia нет, узел даёт имя как значение.
     /// </summary>
     public class IdentifierNode : LiteralValueNode { }
 }

@@ -1,4 +1,4 @@
-// Стоит вместо: SecureBlackbox, пространство SBUtils (только члены, которые вызывает часть 008).
+// Стоит вместо: SecureBlackbox, пространство SBUtils (только члены, которые вызывает CertificateHelper из Draveno.Stat.Signature).
 namespace SBUtils
 {
 	/// <summary>

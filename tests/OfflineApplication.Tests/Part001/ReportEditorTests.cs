@@ -140,8 +140,8 @@ namespace OfflineApplication.Tests.Part001
         [Fact]
         public void GridSettingsSaveColumnWidthThatLoadsBackAndSizesTheSection()
         {
-            // The settings file lives in the application-data folder (XDG_CONFIG_HOME on Mono): a temp one, unless part 004's
-            // test database has already set one.
+            // The settings file lives in the application-data folder (XDG_CONFIG_HOME on Mono): a temp one, unless the business
+            // layer's test database has already set one.
             var appData = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             if (appData == null || !appData.StartsWith(Path.GetTempPath()))
             {

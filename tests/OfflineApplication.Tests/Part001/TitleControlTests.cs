@@ -10,7 +10,7 @@ using static OfflineApplication.Tests.Part001.ReportEditorTests;
 namespace OfflineApplication.Tests.Part001
 {
     /// <summary>
-    /// The title sheet over the program's embedded database (built with part 004's tests, which own the database).
+    /// The title sheet over the program's embedded database (built with the database tests, which own the database).
     /// </summary>
     [Collection("Part001 forms")]
     public class TitleControlTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace OfflineApplication.Tests.Part003
 {
     /// <summary>
-    /// Part 005 parses and runs rules on grammar objects shared by all threads: the tests that run controls
+    /// The control-rule language (DalmeVia) parses and runs rules on grammar objects shared by all threads: the tests that run controls
     /// are kept in one collection that runs on its own.
     /// </summary>
     [CollectionDefinition("DalmeVia", DisableParallelization = true)]

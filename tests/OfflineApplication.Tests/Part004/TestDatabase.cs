@@ -51,7 +51,7 @@ namespace OfflineApplication.Tests.Part004
             }
         }
 
-        /// <summary>The quarterly sample template of part 003 under another form code, stored as its form's actual template.</summary>
+        /// <summary>The Reports tests' quarterly sample template under another form code, stored as its form's actual template.</summary>
         public static Template StoreTemplate(OfflineDbSessionContext context, long code, params string[] extraKeys)
         {
             var xml = Samples.TemplateXml.Replace("<metaForm code=\"600001\"", "<metaForm code=\"" + code + "\"");

@@ -45,7 +45,7 @@ namespace OfflineApplication.Tests.Part010
 
         private static string NewFolder()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "oa013-" + Guid.NewGuid().ToString("N"));
+            var folder = Path.Combine(Path.GetTempPath(), "oa010-files-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
         }
@@ -77,7 +77,7 @@ namespace OfflineApplication.Tests.Part010
 
                 Assert.Contains("выгружено отчётов: 2", done);
                 Assert.Equal(2, Directory.GetFiles(folder).Length);
-                // Each file is named by part 003 and holds its report's values.
+                // Each file is named by the Reports library and holds its report's values.
                 Assert.Equal(new[] { "101.5", "102.5" }, reports.Select(r =>
                     Total(File.ReadAllBytes(Directory.GetFiles(folder, r.GetReportFileNameFormatted(false) + "__*.xml").Single()))));
                 Assert.All(reports, r => Assert.Equal(ReportState.Unloaded, TestProgram.Stored(r).TargetState));

@@ -112,11 +112,11 @@ namespace OfflineApplication.Tests.Part010
                 Assert.Equal(10, grid.Rows.Count);
 
                 // Names sort descending as text (9, 8 ... 2, 12, 11 on the first page): the second template is shown and is selected; its controls fill the detail panel.
-                Template first = seeded[1];
-                Assert.True(((IMasterDetailView)page).SetSelectedObject(first));
-                Assert.Equal(first.Id, page.SelectedDocument.Id);
+                Template selected = seeded[1];
+                Assert.True(((IMasterDetailView)page).SetSelectedObject(selected));
+                Assert.Equal(selected.Id, page.SelectedDocument.Id);
                 var detail = (TemplateControlsDetail)page.Details.Single();
-                Assert.Equal(first.Id, ((Template)detail.Document).Id);
+                Assert.Equal(selected.Id, ((Template)detail.Document).Id);
                 var controls = Find<DataGridView>(detail);
                 Assert.Equal(new object[] { 1, 2 }, controls.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value).ToArray());
 
@@ -131,7 +131,7 @@ namespace OfflineApplication.Tests.Part010
                 Assert.True(refresh.CanDo);
                 refresh.Do();
                 Assert.Equal(13, page.TableRowsCount);
-                Assert.Equal(first.Id, page.SelectedDocument.Id);
+                Assert.Equal(selected.Id, page.SelectedDocument.Id);
 
                 Button(filter, "Очистить фильтр").PerformClick();
                 Assert.True(page.TableRowsCount >= 12);

@@ -274,10 +274,10 @@ namespace OfflineApplication.Tests.Part010
 
             foreach (var okpo in new[] { "12345101", "12345102" })
             {
-                var org = Snapshot(okpo);
-                Assert.Equal("новый адрес", org["MailAddress"]);
-                Assert.Equal("02.22", org["okved"]);
-                Assert.Equal("Орг " + okpo, org["ShortName"]);
+                var snapshot = Snapshot(okpo);
+                Assert.Equal("новый адрес", snapshot["MailAddress"]);
+                Assert.Equal("02.22", snapshot["okved"]);
+                Assert.Equal("Орг " + okpo, snapshot["ShortName"]);
             }
             Assert.Equal(other, Snapshot("12345103"));
         }

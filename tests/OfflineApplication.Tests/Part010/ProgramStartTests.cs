@@ -14,7 +14,7 @@ namespace OfflineApplication.Tests.Part010
 {
     /// <summary>
     /// The program's start path on the embedded database in a temp folder (see TestProgram); shares the database
-    /// collection with the part 004 tests.
+    /// collection with the database tests.
     /// </summary>
     [Collection("Part004 database")]
     public class ProgramStartTests

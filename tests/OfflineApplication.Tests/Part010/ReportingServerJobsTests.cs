@@ -140,13 +140,13 @@ namespace OfflineApplication.Tests.Part010
                 // A body the server sends that is not a template is reported and not stored.
                 File.WriteAllText(served, "<metaForm code=\"600002\" OKUD=\"600002\" version=\"02-01-2024\" idp=\"4\" name=\"Сведения\"><broken/></metaForm>");
                 File.SetLastWriteTime(served, DateTime.Now.AddDays(1));
-                var import2 = new Import();
+                var brokenImport = new Import();
                 var errors = new List<string>();
-                import2.Error += (sender, e) => errors.Add(e.Text);
+                brokenImport.Error += (sender, e) => errors.Add(e.Text);
                 using (var download = new InternetDownloadForm())
                 {
-                    Assert.Equal(1, import2.ListAndPick(download));
-                    Assert.Equal(0, import2.DownloadAndStore(download, log).TemplatesCreated);
+                    Assert.Equal(1, brokenImport.ListAndPick(download));
+                    Assert.Equal(0, brokenImport.DownloadAndStore(download, log).TemplatesCreated);
                 }
                 Assert.Contains("некорректен", Assert.Single(errors));
                 using (var context = Database.Instance.CreateContext())

@@ -22,7 +22,7 @@ using Form = System.Windows.Forms.Form;
 namespace OfflineApplication.Tests.Part010
 {
     /// <summary>
-    /// The started program for the part 010 tests: its main window on part 004's test database (the collection
+    /// The started program for the program's tests: its main window on the business layer's test database (the collection
     /// "Part004 database" sets its folder first), a reports page of given reports, and the stop that puts back what
     /// the start changed.
     /// </summary>

@@ -35,23 +35,23 @@ namespace OfflineApplication.Business.Misc
         /// </summary>
         public byte[] UnpackGZip(byte[] compressedData)
         {
-            using (MemoryStream memoryStrem = new MemoryStream(compressedData))
+            using (MemoryStream memoryStream = new MemoryStream(compressedData))
             {
-                using (GZipInputStream s = new GZipInputStream(memoryStrem))
+                using (GZipInputStream s = new GZipInputStream(memoryStream))
                 {
                     using (MemoryStream pStream = new MemoryStream())
                     {
-                        byte[] writeData = new byte[16384];
+                        byte[] buffer = new byte[16384];
                         int size = -1;
-                        size = s.Read(writeData, 0, writeData.Length);
+                        size = s.Read(buffer, 0, buffer.Length);
                         while (size > 0)
                         {
-                            pStream.Write(writeData, 0, size);
-                            size = s.Read(writeData, 0, writeData.Length);
+                            pStream.Write(buffer, 0, size);
+                            size = s.Read(buffer, 0, buffer.Length);
 
                         } // end while
                         s.Close();
-                        writeData = null;
+                        buffer = null;
                         return (pStream.ToArray());
                     } // end using
                 } // end using

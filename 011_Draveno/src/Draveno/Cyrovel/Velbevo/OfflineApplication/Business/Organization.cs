@@ -30,7 +30,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
         private const string OKVED_PATTERN = @"^([0-9]{2})(\.[0-9]{2}){0,1}(\.[0-9]{1,2}){0,1}$";
 
         private const string OKPO_ERROR_MESSAGE = "Значение в поле ОКПО должно состоять только из цифр. Допускается от 1 до 14 цифр. Рекомендуется 10-12.";
-        private const string OKATO_FILED_NAME = "okato";
+        private const string OKATO_FIELD_NAME = "okato";
         private const string OKATO_ERROR_MESSAGE = "Код ОКАТО должен содержать только цифры, от 2 до 11 знаков (включая лидирующие нули).";
         private const string OKVED_FIELD_NAME = "okved";
         private const string OKVED_ERROR_MESSAGE = "Код ОКВЭД должен содержать только цифры и точки, от 2 до 8 знаков, в формате xx.xx.xx.";
@@ -335,25 +335,25 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
 
             // Lengths 13 and 14 keep the maximum width of 14. Shorter codes are rounded up to 8,
             // 10 or 12 digits.
-            int newLenght = MAX_OKPO_LENGTH;
+            int newLength = MAX_OKPO_LENGTH;
 
             if (okpo.Length <= 8)
             {
-                newLenght = 8;
+                newLength = 8;
             }
             else if (okpo.Length <= 10)
             {
-                newLenght = 10;
+                newLength = 10;
             }
             else if (okpo.Length <= 12)
             {
-                newLenght = 12;
+                newLength = 12;
             }
 
             // A custom format of all zeros pads with leading zeros to the chosen width, for
             // example 123456789 with width 10 gives "0123456789". Leading zeros in the input are
             // dropped by the parse, so only the digit count of the input string picks the width.
-            return longOkpo.ToString(new string('0', newLenght));
+            return longOkpo.ToString(new string('0', newLength));
         }
 
         public static Organization GetById(int id)
@@ -419,11 +419,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
                 }
             }
             //Проверка дополнительных полей
-            AdditionalInfoFieldValue fldValue = this[OKATO_FILED_NAME];
+            AdditionalInfoFieldValue fldValue = this[OKATO_FIELD_NAME];
             // The OKATO pattern allows an empty string, so an empty value passes this check.
             if (fldValue != null && !Regex.IsMatch(fldValue.Value, OKATO_PATTERN))
             {
-                result.AddError(new ValidationError(OKATO_ERROR_MESSAGE, OKATO_FILED_NAME, ValidationStatus.Error));
+                result.AddError(new ValidationError(OKATO_ERROR_MESSAGE, OKATO_FIELD_NAME, ValidationStatus.Error));
             }
             IList<string> codes = GetMultipleFieldValues(OKVED_FIELD_NAME);
             foreach (string code in codes)
@@ -459,7 +459,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
                     }
                     switch (extendedKey.ToString())
                     {
-                        case OKATO_FILED_NAME:
+                        case OKATO_FIELD_NAME:
                             return new RegexValidator(OKATO_PATTERN, OKATO_ERROR_MESSAGE);
                         case OKVED_FIELD_NAME:
                             return new RegexValidator(OKVED_PATTERN, OKVED_ERROR_MESSAGE);

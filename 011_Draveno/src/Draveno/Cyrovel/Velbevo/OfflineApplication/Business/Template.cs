@@ -25,7 +25,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
         #endregion static
 
         /// <summary>
-        /// Массив байт - содержмое шаблона
+        /// Разобранный шаблон (DTO); байты — в Body
         /// </summary>
         private WsrtTemplate _body;
 
@@ -181,8 +181,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
                 return existing;
             }
 
-            Template template = new Template(wsrt);
-            return template;
+            return new Template(wsrt);
         }
 
         #endregion loaders
@@ -373,8 +372,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
             if (Enum.IsDefined(typeof(WsrtPeriodType), _body.PeriodType))
                 PeriodType = _body.PeriodType;
 
-            Form newForm = Form.GetActualTemplate(_body.Code) ?? new Form();
-            Form = newForm;
+            Form = Form.GetActualTemplate(_body.Code) ?? new Form();
 
             // A new empty set replaces any existing one; the constructor then copies keys from the
             // actual template.

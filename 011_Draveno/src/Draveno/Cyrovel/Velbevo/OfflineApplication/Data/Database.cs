@@ -439,8 +439,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Data
 		/// <returns>Объект запроса</returns>
 		private ISQLQuery getCommand(string commandText)
 		{
-			ISQLQuery sqlCommand = Session.CreateSQLQuery(commandText);
-			return sqlCommand;
+			return Session.CreateSQLQuery(commandText);
 		}
 
 		/// <summary>

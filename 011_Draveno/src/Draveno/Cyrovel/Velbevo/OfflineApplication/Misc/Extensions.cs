@@ -17,8 +17,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Misc
 		/// </summary>
 		internal static T[] ToArray<T>(System.Collections.Generic.IEnumerable<T> list)
 		{
-			System.Collections.Generic.List<T> objectList = new System.Collections.Generic.List<T>(list);
-			return objectList.ToArray();
+			return new System.Collections.Generic.List<T>(list).ToArray();
 		}
 
 		/// <summary>

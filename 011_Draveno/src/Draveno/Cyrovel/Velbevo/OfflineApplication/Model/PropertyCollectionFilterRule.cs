@@ -2,13 +2,13 @@ using System;
 
 namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
 {
-    public class PropertyCollectionFilterRule<TItem, TValue, TColectionItem> : PropertyFilterRuleBase<TItem, TValue>
+    public class PropertyCollectionFilterRule<TItem, TValue, TCollectionItem> : PropertyFilterRuleBase<TItem, TValue>
         where TValue : IComparable
-        where TColectionItem : IDocumentObject
+        where TCollectionItem : IDocumentObject
     {
-        public delegate TValue ConvertCollectionItem(TColectionItem item);
+        public delegate TValue ConvertCollectionItem(TCollectionItem item);
 
-        IDocumentCollection<TColectionItem> _values;
+        IDocumentCollection<TCollectionItem> _values;
         public ConvertCollectionItem _converter;
 
         protected override bool ValidateValue(TValue value)
@@ -33,31 +33,31 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Model
             }
         }
 
-        private void Values_ItemRemoved(object sender, CollectionChangeEventArgs<TColectionItem> e)
+        private void Values_ItemRemoved(object sender, CollectionChangeEventArgs<TCollectionItem> e)
         {
             OnChanged();
         }
 
-        private void Values_ItemChanged(object sender, CollectionChangeEventArgs<TColectionItem> e)
+        private void Values_ItemChanged(object sender, CollectionChangeEventArgs<TCollectionItem> e)
         {
             OnChanged();
         }
 
-        private void Values_ItemAdded(object sender, CollectionChangeEventArgs<TColectionItem> e)
+        private void Values_ItemAdded(object sender, CollectionChangeEventArgs<TCollectionItem> e)
         {
             OnChanged();
         }
 
-        public PropertyCollectionFilterRule(string propertyName, IDocumentCollection<TColectionItem> values, ConvertCollectionItem converter)
+        public PropertyCollectionFilterRule(string propertyName, IDocumentCollection<TCollectionItem> values, ConvertCollectionItem converter)
             : base(propertyName)
         {
             _values = values;
             _converter = converter;
             // Subscribing keeps this rule alive as long as the collection, and any change to the
             // values raises Changed so results can be rebuilt. values must not be null.
-            _values.ItemAdded += new CollectionChangeEventHandler<TColectionItem>(Values_ItemAdded);
-            _values.ItemChanged += new CollectionChangeEventHandler<TColectionItem>(Values_ItemChanged);
-            _values.ItemRemoved += new CollectionChangeEventHandler<TColectionItem>(Values_ItemRemoved);
+            _values.ItemAdded += new CollectionChangeEventHandler<TCollectionItem>(Values_ItemAdded);
+            _values.ItemChanged += new CollectionChangeEventHandler<TCollectionItem>(Values_ItemChanged);
+            _values.ItemRemoved += new CollectionChangeEventHandler<TCollectionItem>(Values_ItemRemoved);
         }
 
 

@@ -11,11 +11,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.AccelerationTables
         {
             // Every report is loaded once and keyed by ReportId for the filtered views built on
             // top.
-            WritableDocumentCollectionBase<ReportDocument> tmp = new WritableDocumentCollectionBase<ReportDocument>();
+            WritableDocumentCollectionBase<ReportDocument> allReports = new WritableDocumentCollectionBase<ReportDocument>();
             foreach (ReportDocument item in ReportDocument.All)
-                tmp.Add(item.ReportId, item);
+                allReports.Add(item.ReportId, item);
 
-            _items = new FilterDocumentCollectionBase<ReportDocument>(tmp);
+            _items = new FilterDocumentCollectionBase<ReportDocument>(allReports);
 
             // The checked list sits on top of _items and follows its additions and removals.
             _checkedItems = new FilterDocumentCollectionBase<ReportDocument>(_items);

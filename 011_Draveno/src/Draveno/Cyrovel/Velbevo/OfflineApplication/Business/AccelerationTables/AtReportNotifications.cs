@@ -18,12 +18,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.AccelerationTables
         {
             // Notifications are keyed by their id in the writable collection that feeds the
             // filtered views.
-            WritableDocumentCollectionBase<ReportNotification> tmp = new WritableDocumentCollectionBase<ReportNotification>();
+            WritableDocumentCollectionBase<ReportNotification> allNotifications = new WritableDocumentCollectionBase<ReportNotification>();
             foreach (ReportNotification item in ReportNotification.All)
-                tmp.Add(item.NotificationId, item);
+                allNotifications.Add(item.NotificationId, item);
 
             // Both views are built without rules, so they start with every notification loaded.
-            _items = new FilterDocumentCollectionBase<ReportNotification>(tmp);
+            _items = new FilterDocumentCollectionBase<ReportNotification>(allNotifications);
 
             // The checked view is filtered from _items, not from the writable collection, so it
             // only ever holds what _items shows.
