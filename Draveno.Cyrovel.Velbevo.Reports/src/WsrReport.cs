@@ -744,8 +744,8 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                     {
                         // A format version is written when the report has one or when a template
                         // is present. It is taken from the report first, then from the template.
-                        // The DefaultFormatVersion fallback can only be reached if both of those
-                        // are missing.
+                        // The DefaultFormatVersion fallback is never reached here, since the check
+                        // above needs one of them.
                         writer.WriteAttributeString(_formatVersionAttrib, !String.IsNullOrEmpty(FormatVersion) ? FormatVersion : Template != null ? Template.FormatVersion : WsrtTemplate.DefaultFormatVersion);
                     }
                     _titleItems.SaveToXml(writer);

@@ -105,7 +105,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Controls.ReportEditor.Model
 
         #endregion
 
-        #region Private methodsZF
+        #region Private methods
 
         /// <summary>
         /// A column with no label gets a fixed id, so every unlabeled title column shares a single
