@@ -130,5 +130,15 @@ namespace OfflineApplication.Business.Data
         /// Not readonly: FbNetworkInitializer assigns it in its constructor.
         /// </summary>
         protected string CONFIGURATION_FILE_NAME = "Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Resources.DbConfigurations.Firebird.xml";
+
+        /// <summary>
+        /// The version number of an update script, e.g. 15 for prefix + "15.sql"; a name whose suffix
+        /// is not an integer sorts last.
+        /// </summary>
+        protected static int GetScriptVersion(string resourceName, string prefix)
+        {
+            int version;
+            return int.TryParse(Path.GetFileNameWithoutExtension(resourceName.Replace(prefix, "")), out version) ? version : int.MaxValue;
+        }
     }
 }

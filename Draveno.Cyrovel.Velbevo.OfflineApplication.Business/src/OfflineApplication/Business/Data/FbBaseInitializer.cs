@@ -131,7 +131,7 @@ namespace OfflineApplication.Business.Data
                 Array.Sort(resources);
                 // Scripts run in numeric version order. A name whose suffix is not an integer is
                 // skipped.
-                foreach (var resourceStreamName in resources.Where(e => e.StartsWith(TO_VERSION_SQL_FILE_PREFIX)).OrderBy(GetScriptVersion))
+                foreach (var resourceStreamName in resources.Where(e => e.StartsWith(TO_VERSION_SQL_FILE_PREFIX)).OrderBy(name => GetScriptVersion(name, TO_VERSION_SQL_FILE_PREFIX)))
                 {
                     int changeVersion;
                     if (int.TryParse(Path.GetFileNameWithoutExtension(resourceStreamName.Replace(TO_VERSION_SQL_FILE_PREFIX, "")), out changeVersion))
@@ -148,12 +148,6 @@ namespace OfflineApplication.Business.Data
             // Always-run scripts follow the updates on their own connection, so they see the
             // updated schema.
             ExecuteAlwaysRunDbScripts(connectionString);
-        }
-
-        private static int GetScriptVersion(string resourceStreamName)
-        {
-            int version;
-            return int.TryParse(Path.GetFileNameWithoutExtension(resourceStreamName.Replace(TO_VERSION_SQL_FILE_PREFIX, "")), out version) ? version : int.MaxValue;
         }
     }
 }

@@ -164,7 +164,7 @@ namespace OfflineApplication.Business.Data
                 Array.Sort(resourceNames);
                 // With startNotIncludedVersion 5 and scripts ToVersion1..8, only ToVersion6, 7 and
                 // 8 run, in numeric version order.
-                foreach (var resourceName in resourceNames.Where(e => e.StartsWith(TO_VERSION_SQL_FILE_PREFIX)).OrderBy(GetScriptVersion))
+                foreach (var resourceName in resourceNames.Where(e => e.StartsWith(TO_VERSION_SQL_FILE_PREFIX)).OrderBy(name => GetScriptVersion(name, TO_VERSION_SQL_FILE_PREFIX)))
                 {
                     int toVersion;
                     if (int.TryParse(Path.GetFileNameWithoutExtension(resourceName.Replace(TO_VERSION_SQL_FILE_PREFIX, "")), out toVersion) &&
@@ -177,12 +177,6 @@ namespace OfflineApplication.Business.Data
             }
             // AlwaysRun scripts run even when no version script was applied.
             ExecuteAlwaysRunDbScripts(connectionString);
-        }
-
-        private static int GetScriptVersion(string resourceName)
-        {
-            int version;
-            return int.TryParse(Path.GetFileNameWithoutExtension(resourceName.Replace(TO_VERSION_SQL_FILE_PREFIX, "")), out version) ? version : int.MaxValue;
         }
     }
 }
