@@ -982,7 +982,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports
             var result = new ReportValidationResult(template.Settings.Validation, template.Version);
 
             // Валидация титульного листа
-            ReportValidationResult titleResult = ValidateTitle();
+            ReportValidationResult titleResult = ValidateTitle(template);
             result.AddRange(titleResult);
             bool hasValues = false;
 
@@ -1599,7 +1599,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports
 		    }
 		    else
 		    {
-			    // A report created here (not loaded) has no raw period: its own period number is used.
+			    // A report with no valid raw period (created without a period number) uses its own period number.
 			    code = string.Format("{0:00}{1:00}", (int)_periodType.GetValueOrDefault(), _periodNumber > 0 ? _periodNumber : Template.RecodePeriod(_rawPeriod));
 		    }
 	    }
@@ -1719,7 +1719,10 @@ namespace Draveno.Cyrovel.Velbevo.Reports
                     // если количество строк в условиях совпадает с количеством строк в загруженных данных, то есть смысл выяснить, есть ли необходимое пересечение
                     for (int j = 0; j < conditionalRows.Count; j++)
                     {
-                        conditionalRows[j][0] = normalrows[conditionRowCodes.IndexOf(conditionalRows[j][0])];
+                        // Condition rows dropped above have no counterpart and keep their code.
+                        int index = conditionRowCodes.IndexOf(conditionalRows[j][0]);
+                        if (index >= 0)
+                            conditionalRows[j][0] = normalrows[index];
                     }
                     var specifiercompare = new SpecificComparer
                     {
@@ -2095,6 +2098,8 @@ namespace Draveno.Cyrovel.Velbevo.Reports
             ValidatePeriodNumberOrThrow(periodNumber);
             _year = year;
             _periodNumber = periodNumber;
+            // The raw period is built in the new TTNN form, as for a report built from data.
+            _rawPeriod = (int)_periodType.Value * 100 + _periodNumber;
             _titleItems = new WsrTitleItemList(this);
             _sections = new WsrSectionList(this, null, false);
         }

@@ -36,6 +36,7 @@ namespace OfflineApplication.Tests.Reports
             report.SetTitleValue("okpo", "1234567");
             report.SetTitleValue("name", "Ромашка");
             Assert.Throws<ArgumentException>(() => report.PeriodNumber = 5);
+            Assert.Equal("2", report.StatekPeriodNumber);
 
             var name = report.CreateFileName(new Dictionary<string, string> { { "name", "Ромашка" } });
             Assert.Equal("0600001_012_004_01234567_2024_0402_Ромашка.xml", name);

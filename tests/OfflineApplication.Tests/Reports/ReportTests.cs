@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using Draveno.Cyrovel.Velbevo.DalmeVia.Grammars.Runtime.Types;
 using Draveno.Cyrovel.Velbevo.Reports;
 using Draveno.Cyrovel.Velbevo.Reports.Templates;
 using Draveno.Cyrovel.Velbevo.Reports.Validation.Reports;
@@ -122,6 +124,21 @@ namespace OfflineApplication.Tests.Reports
             Set(wide, "[1][1][3]", "400");
             Set(wide, "[1][2][3]", "200");
             Assert.Equal(600, wide.Validate().Errors.Single(e => e.SourceName == "3").Left);
+
+            // an empty report checked against another template is checked by that template's title and settings
+            var other = WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes(Samples.TemplateXml
+                .Replace("<notEmpty>true</notEmpty>", "<notEmpty>false</notEmpty>").Replace("version=\"01-02-2020\"", "version=\"01-03-2020\"")));
+            Assert.Equal("01-03-2020", new WsrReport(2024, 2, _template).Validate(other).TemplateVersion);
+        }
+
+        [Fact]
+        public void ConditionRowWithoutCounterpartInTheQueriedTableKeepsItsCode()
+        {
+            // row 2 of section 1 is a single row: it is left out of the mapping onto the multiple rows of section 2
+            var values = Filled(2, "40", "50").GetCurrentValues(2, new ValueList { "1" }, new ValueList { "3" },
+                new List<ValueList> { new ValueList { "*" } }, new List<string[]> { new[] { "2" }, new[] { "1", "01" } }, false);
+
+            Assert.Equal(new double?[] { 7, 9 }, values.Rows.Select((r, i) => values[i, 0]).Where(v => v != null));
         }
 
         [Fact]

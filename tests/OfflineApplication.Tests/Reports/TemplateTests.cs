@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using Draveno.Cyrovel.Velbevo.Reports.Templates;
+using Draveno.Cyrovel.Velbevo.Reports.Templates.Loaders;
 using Xunit;
 
 namespace OfflineApplication.Tests.Reports
@@ -45,6 +46,11 @@ namespace OfflineApplication.Tests.Reports
             Assert.Throws<FormatException>(() => WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes("<report code=\"1\"/>")));
             Assert.Throws<FormatException>(() => WsrtTemplate.LoadFromBytes(Encoding.UTF8.GetBytes("<metaForm code=\"1\">")));
             Assert.Throws<InvalidOperationException>(() => WsrtTemplate.LoadFromBytes(new byte[0]));
+
+            // the loader checks a template given as its content
+            string errors;
+            Assert.True(new WsrtLoader_2010().CanLoad(Samples.TemplateXml, out errors), errors);
+            Assert.False(new WsrtLoader_2010().CanLoad(badType, out errors));
         }
     }
 }

@@ -83,7 +83,7 @@ namespace Draveno.Cyrovel.Velbevo.Reports.Templates.Loaders
 			{
 				if (template is string)
 				{
-					reader = XmlReader.Create((string) template, settings, context);
+					reader = XmlReader.Create(new StringReader((string) template), settings, context);
 				}
 				else if (template is Stream)
 				{
