@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 
 namespace ObleDor.Data.Squeezer.Provider.Excel {
@@ -30,9 +31,11 @@ namespace ObleDor.Data.Squeezer.Provider.Excel {
 			this._expression = ownerWorksheet.GetMarkupTag(currentRow);
 			int nextRow = currentRow + 1;
 			string nextMarkupTag = ownerWorksheet.GetMarkupTag(nextRow);
-			// Rows with no tag are skipped. A missing closing tag makes this loop run forever.
+			// Rows with no tag are skipped. A closing tag still missing past the last row is an error.
 			while (true) {
 				if (nextMarkupTag == null) {
+					if (nextRow > ownerWorksheet._worksheet.Cells.MaxRow)
+						throw new Exception("Unable to locate closing tag of <" + this._expression + ">.");
 					nextRow++;
 					nextMarkupTag = ownerWorksheet.GetMarkupTag(nextRow);
 					continue;

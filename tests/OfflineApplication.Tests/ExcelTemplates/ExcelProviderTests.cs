@@ -68,6 +68,11 @@ namespace OfflineApplication.Tests.ExcelTemplates
             Assert.Equal("Итого: 3, скрыто 1", sheet.GetRow(3).GetCell(0).StringCellValue);
             Assert.Null(sheet.GetRow(4));
             Assert.True(sheet.GetColumnWidth(1) > 0);
+
+            // a sheet whose block has no closing tag is left out, as one without markup
+            Workbook unclosed = MakeTemplate();
+            unclosed.Worksheets[0].Cells[6, 3].PutValue("");
+            Assert.NotEqual("Data", Transform(unclosed, "<list/>").GetSheetAt(0).SheetName);
         }
 
         [Fact]
