@@ -8,6 +8,7 @@ using Draveno.Cyrovel.Velbevo.OfflineApplication.Model;
 using Draveno.Cyrovel.Velbevo.Reports;
 using Draveno.Cyrovel.Velbevo.Reports.Templates;
 using OfflineApplication.Business.Misc;
+using OfflineApplication.Business.Model;
 using OfflineApplication.Business.Validation;
 using Xunit;
 
@@ -150,6 +151,23 @@ namespace OfflineApplication.Tests.Business
         }
 
         [Fact]
+        public void BodyLaidOverAReportWithASavedDraftIsTheOneItThenHolds()
+        {
+            using (var context = TestDatabase.Context())
+            {
+                var template = TestDatabase.StoreTemplate(context, 660001);
+                var organization = TestDatabase.StoreOrganization(context, "6666666", "ООО Мак");
+                var report = TestDatabase.NewReport(template, organization, 2024, 1, "1");
+                report.SaveDraft(context.Session);
+
+                // the report as the server holds it, laid over the stored one as the report loader does
+                var fresh = TestDatabase.NewReport(template, organization, 2024, 1, "2");
+                ReportDocument.OverrideReportBody(report, new ReportDocument(template) { Body = fresh.WsrBody.GetXmlBytes(false, false) });
+                Assert.Equal("2", TestDatabase.Total(report));
+            }
+        }
+
+        [Fact]
         public void ReportStateChangeIsStored()
         {
             int id;
@@ -217,6 +235,13 @@ namespace OfflineApplication.Tests.Business
                 var rules = new IFilterRule<Organization>[] { new PropertyEqualityFilterRule<Organization, string>("ShortName", "Пачка 7") };
                 var all = context.GetAll<Organization>();
                 Assert.Equal("05500007", all.Where(o => FilterDocumentCollectionBase<Organization>.Validate(o, rules)).Single().Okpo);
+
+                // a rule's handler of Changed sees the new value
+                var byDate = new ReportDocumentNotificationsFilterRule(false);
+                var seen = DateTime.MinValue;
+                byDate.Changed += (sender, e) => seen = byDate.Value;
+                byDate.Value = new DateTime(2024, 7, 1);
+                Assert.Equal(new DateTime(2024, 7, 1), seen);
             }
         }
     }

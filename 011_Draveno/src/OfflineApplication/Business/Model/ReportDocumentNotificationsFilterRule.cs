@@ -35,11 +35,11 @@ namespace OfflineApplication.Business.Model
 			}
 			set
 			{
-				// Changed is raised before the new value is stored, so a handler that reads Value
-				// during the event still gets the old date.
 				if (_value != value)
+				{
+					_value = value;
 					OnChanged();
-				_value = value;
+				}
 			}
 		}
 

@@ -14,13 +14,11 @@ namespace OfflineApplication.Business.Model
             get{ return _value; }
             set
             {
-                // Changed is raised before _value is assigned, so a handler reading Value still
-                // sees the old date.
                 if (_value != value)
                 {
+                    _value = value;
                     OnChanged();
                 }
-                _value = value;
             }
         }
 

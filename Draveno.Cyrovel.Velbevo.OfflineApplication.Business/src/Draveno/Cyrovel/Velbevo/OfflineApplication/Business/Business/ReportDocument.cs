@@ -216,10 +216,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Business
             get { return _body; }
             set
             {
-                // Unsaved edits in the parsed body are kept; otherwise the cached parse is dropped
-                // so the next read of WsrBody reparses the new bytes.
-                if (!_isModified)
-                    _wsrBody = null;
+                // The cached parse is dropped so the next read of WsrBody reparses the new bytes.
+                _wsrBody = null;
                 _body = value;
             }
         }
