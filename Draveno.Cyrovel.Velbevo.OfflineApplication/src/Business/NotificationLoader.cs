@@ -134,12 +134,12 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
                 if (string.Compare(packageDescription.TransactionType, "квитанция ЕССО", ci, CompareOptions.IgnoreCase) == 0)
                 {
                     notif.TargetState = ReportState.SentToVelbeVo;
-                    notif.Type = ReportNotificationType.Notification;
+                    notif.Type = ReportNotificationType.Receipt;
                 }
                 else if (string.Compare(packageDescription.TransactionType, "уведомление ЕССО", ci, CompareOptions.IgnoreCase) == 0)
                 {
                     notif.TargetState = ReportState.AcceptedByTogs;
-                    notif.Type = ReportNotificationType.Receipt;
+                    notif.Type = ReportNotificationType.Notification;
                 }
                 else
                 {
@@ -423,7 +423,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business
                 {
                     throw new Exception("Некорректный XML: не удалось прочесть декларацию XML");
                 }
-                return xmlDeclaration.Encoding;
+                // A declaration without an encoding attribute means the default UTF-8.
+                return string.IsNullOrEmpty(xmlDeclaration.Encoding) ? DefaultEncodingName : xmlDeclaration.Encoding;
             }
 
             return DefaultEncodingName;

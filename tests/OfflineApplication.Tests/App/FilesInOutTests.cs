@@ -81,6 +81,24 @@ namespace OfflineApplication.Tests.App
                 Assert.Equal(new[] { "101.5", "102.5" }, reports.Select(r =>
                     Total(File.ReadAllBytes(Directory.GetFiles(folder, r.GetReportFileNameFormatted(false) + "__*.xml").Single()))));
                 Assert.All(reports, r => Assert.Equal(ReportState.Unloaded, TestProgram.Stored(r).TargetState));
+
+                // In the signing mode a report already signed is written as it is, with no signing prompt.
+                var mode = OfflineConfiguration.Default.Mode;
+                OfflineConfiguration.Default.Mode = OfflineApplicationMode.Sos;
+                try
+                {
+                    reports[0].ChangeState(ReportState.Signed);
+                    page.Check(reports[0]);
+                    action.Done += onDone;
+                    typeof(SaveReportDocumentToFile).GetField("_unloadedFolder", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(action, NewFolder());
+                    TestProgram.Call(action, typeof(SaveReportDocumentToFile), "UnloadToXMLFiles", null, new DoWorkEventArgs(null));
+                    action.Done -= onDone;
+                    Assert.Contains("выгружено отчётов: 1", done);
+                }
+                finally
+                {
+                    OfflineConfiguration.Default.Mode = mode;
+                }
             }
             finally
             {
@@ -240,7 +258,8 @@ namespace OfflineApplication.Tests.App
             try
             {
                 var folder = NewFolder();
-                var good = MakeReceiptZip(folder, report.ReportFileName, b => b);
+                // (a declaration without encoding, which means UTF-8)
+                var good = MakeReceiptZip(folder, report.ReportFileName, b => Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(b).Replace(" encoding=\"utf-8\"", "")));
                 var changed = MakeReceiptZip(folder, report.ReportFileName, b => Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(b).Replace("принят", "принят!")));
                 var action = ActionsManager.Instance["LoadNotificationsFromFile"];
 
@@ -255,7 +274,7 @@ namespace OfflineApplication.Tests.App
                 var stored = TestProgram.Stored(report);
                 Assert.Equal(ReportState.Sent, stored.TargetState);
                 Assert.Equal("Отчёт принят", stored.LastNotification.TextBody);
-                Assert.Equal(ReportNotificationType.Notification, stored.LastNotification.Type);
+                Assert.Equal(ReportNotificationType.Receipt, stored.LastNotification.Type);
 
                 // The same package again is not attached twice.
                 result = (string)TestProgram.Call(action, action.GetType(), "Run", new List<string> { good });

@@ -225,7 +225,7 @@ namespace OfflineApplication.Tests.App
                 Assert.StartsWith("Получено уведомлений 1, из них загружено 1", result);
                 stored = TestProgram.Stored(report);
                 Assert.Equal("Отчёт " + report.ReportFileName + " принят", stored.LastNotification.TextBody.Split(new[] { " " + DateTime.Today.ToString("dd.MM.yyyy") }, StringSplitOptions.None)[0]);
-                Assert.Equal(ReportNotificationType.Notification, stored.LastNotification.Type);
+                Assert.Equal(ReportNotificationType.Receipt, stored.LastNotification.Type);
                 Assert.NotEqual(Guid.Empty, stored.LastNotification.SsoId);
                 Assert.Equal(ReportState.Sent, stored.TargetState);
 

@@ -363,8 +363,8 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
 
                     foreach (ReportDocument report in verifiedReports)
                     {
-                        // Reports whose target state is Rejected, Accepted or SendingAccepted are
-                        // written without being offered for signing.
+                        // Reports whose target state is Rejected, Accepted or SendingAccepted, and
+                        // reports already signed, are written without being offered for signing.
                         bool isExcludedFromSigning = report.TargetState == ReportState.Rejected ||
                                                      report.TargetState == ReportState.Accepted ||
                                                      report.TargetState == ReportState.SendingAccepted;
@@ -416,7 +416,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
                                 }
                             }
                         }
-                        else if (isExcludedFromSigning)
+                        else
                         {
                             createdReports.Add(report);
                         }

@@ -107,12 +107,11 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
             }
             // Templates are asked for before the running check, so a second start still shows the
             // template dialog before the warning.
-            _selectedTemplates = this.SelectedTemplates();
-            if (_selectedTemplates == null)
+            // The choice is kept apart until the running check passes, so a second start does not
+            // replace the templates that a running export reads.
+            var selectedTemplates = this.SelectedTemplates();
+            if (selectedTemplates == null)
             {
-                // Cancelling the template dialog clears the running flag even while an earlier
-                // export is in progress.
-                _isRunning = false;
                 return;
             }
 
@@ -123,6 +122,7 @@ namespace Draveno.Cyrovel.Velbevo.OfflineApplication.Business.Actions.ReportActi
             }
 
             _isRunning = true;
+            _selectedTemplates = selectedTemplates;
             //получаем отчёты 
             _selectedReports = this.GetReportDocumentsForUnload(_selectedTemplates);
             if (_selectedReports.Count == 0)
